@@ -1,0 +1,131 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using OblaTro.Models.Entities.Sitemap;
+using OblaTro.Models.Interface.PersistInterface;
+using NHibernate;
+
+namespace OblaTro.Persists
+{
+    public class CategoryDAOImpl : GenericNHibernateDAO<Category,int>, CategoryDAO
+    {
+        public CategoryDAOImpl(IUnitOfWork IUnitOfWork) : base(IUnitOfWork) { }
+
+        public IList<Category> FindByParentCategory(Category cat)
+        {
+            // This matches CatID followed by a dot anywhere in Node. CatID 5 gives "%5.%", which
+            // also matches "15." or "25." inside a Node.
+            return _IUnitOfWork.Session.CreateQuery("select from Category c where c.Node like :Cat order by c.SubCatSortOrder")
+                         .SetString("Cat", "%" + cat.CatID + ".%")
+                         .List<Category>();
+        }
+
+        public IList<Category> FindCategoriesByName(string Name)
+        {
+            return _IUnitOfWork.Session.CreateQuery("select from Category c where c.Name =:Name")
+                .SetString("Name", Name)
+                .List<Category>();
+        }
+
+        public int GetMaxSortOrder(Category cat)
+        {
+            // Highest sub-sort order among the children of the given parent; SetEntity compares by
+            // the parent's identifier.
+            return _IUnitOfWork.Session.CreateQuery("select max(c.SubCatSortOrder) from Category c where c.PCat =:PCat")
+                                       .SetEntity("PCat", cat)
+                                       .UniqueResult<int>();
+        }
+
+        public int GetMaxSortOrder()
+        {
+            // Highest top-level sort order over every category.
+            return _IUnitOfWork.Session.CreateQuery("select max(c.CatSortOrder) from Category c")
+                                       .UniqueResult<int>();
+        }
+
+
+        /// <summary>
+        /// Finds all category after the given sort order.
+        /// </summary>
+        /// <param name="cat">
+        /// A <see cref="Category"/>
+        /// </param>
+        /// <returns>
+        /// A <see cref="IList{Category}"/>
+        /// </returns>
+        public IList<Category> FindCategoriesSortOrderAfter(Category cat)
+        {
+            string CategoriesSortOrderAfter = "select from Category c where c.CatSortOrder > :SortOrder order by c.CatSortOrder asc";//asc
+            // Level 1 compares CatSortOrder; any other level compares SubCatSortOrder across all
+            // categories, with no filter on parent or level.
+            if (cat.Level == 1)
+            {
+                return _IUnitOfWork.Session.CreateQuery(CategoriesSortOrderAfter)
+                                       .SetInt32("SortOrder", cat.CatSortOrder)
+                                       .List<Category>();
+
+            }
+            else
+            {
+                return _IUnitOfWork.Session.CreateQuery("select from Category c where c.SubCatSortOrder > :SubCatSortOrder order by c.SubCatSortOrder asc")
+                                       .SetInt32("SubCatSortOrder", cat.SubCatSortOrder)
+                                       .List<Category>();
+            }
+        }
+
+
+        /// <summary>
+        /// Finds all category after the given sort order with same level.
+        /// </summary>
+        /// <param name="cat">
+        /// A <see cref="Category"/>
+        /// </param>
+        /// <returns>
+        /// A <see cref="IList{Category}"/>
+        /// </returns>
+        public IList<Category> FindCategoriesSortOrderAfterWithSameLevel(Category cat)
+        {
+            string CategoriesSortOrderAfterWithSameLevel = "select from Category c where c.Level = 1 and c.CatSortOrder > :SortOrder order by c.CatSortOrder asc";//asc
+            // Level 1 stays among level-1 categories; deeper levels keep to the same Level but not
+            // to the same parent.
+            if (cat.Level == 1)
+            {
+                return _IUnitOfWork.Session.CreateQuery(CategoriesSortOrderAfterWithSameLevel)
+                                       .SetInt32("SortOrder", cat.CatSortOrder)
+                                       .List<Category>();
+            }
+            else
+            {
+                return _IUnitOfWork.Session.CreateQuery("select from Category c where c.Level =:Level and c.SubCatSortOrder > :SubCatSortOrder order by c.SubCatSortOrder asc")
+                                       .SetInt32("Level", cat.Level)
+                                       .SetInt32("SubCatSortOrder", cat.SubCatSortOrder)
+                                       .List<Category>();
+            }
+        }
+
+
+        public IList<Category> FindCategoriesByNode(string Node)
+        {
+            // Prefix match: the category with this Node and every Node starting with it, top-level
+            // order first, then sub order.
+            return _IUnitOfWork.Session.CreateQuery("select from Category c where c.Node like :Node order by c.CatSortOrder asc, c.SubCatSortOrder asc ")
+                                       .SetString("Node", Node + "%")
+                                       .List<Category>();
+        }
+
+        public void DeleteCategoriesByCategory(Category cat)
+        {
+            // This form loads every match and deletes them one by one, including cat itself since
+            // its own Node starts with the prefix; rows go at flush.
+            _IUnitOfWork.Session.Delete("select from Category c where c.Node like :Node", cat.Node + "%", NHibernateUtil.String);
+        }
+
+        //find all cats with provided cat ids 
+        public IList<Category> FindCategories(int[] CatIDs)
+        {
+            // Each ID becomes a bound parameter; unknown or repeated IDs add no extra rows.
+            return _IUnitOfWork.Session.CreateQuery("select from Category c where c.CatID in (:CatIDs)").SetParameterList("CatIDs", CatIDs).List<Category>();
+        }
+
+    }
+}

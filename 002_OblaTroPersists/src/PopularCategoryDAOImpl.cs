@@ -1,0 +1,14 @@
+using System;
+using OblaTro.Models.Entities.Sitemap;
+using OblaTro.Models.Interface.PersistInterface;
+using Lantevik.Generic.Persists.NHibernate;
+
+namespace OblaTro.Persists
+{
+    /// <summary>
+    /// Data access for PopularCategory, keyed by Guid; all operations are inherited.
+    /// </summary>
+    public class PopularCategoryDAOImpl : GenericNHibernateDAO<PopularCategory, Guid>, PopularCategoryDAO
+    {
+    }
+}

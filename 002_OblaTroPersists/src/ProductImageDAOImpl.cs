@@ -1,0 +1,14 @@
+using System;
+using OblaTro.Models.Entities.Module;
+using OblaTro.Models.Interface;
+using OblaTro.Models.Interface.PersistInterface;
+using Lantevik.Generic.Persists.NHibernate;
+
+namespace OblaTro.Persists
+{
+    /// <summary>
+    /// Data access for ProductImage, keyed by Guid; all operations come from GenericNHibernateDAO.
+    /// </summary>
+    public class ProductImageDAOImpl : GenericNHibernateDAO<ProductImage, Guid>, ProductImageDAO
+    { }
+}
