@@ -8,16 +8,12 @@ namespace OblaTro.Models.Entities.Module
     /// lazy loading. A new public member added here should also be virtual, or NHibernate's proxy
     /// validation can reject the entity when the mapping is lazy.
     /// </summary>
-    public class News
+    public class News : Content
     {
         /// <summary>
-        /// News id
+        /// News item number
         /// </summary>
-        public virtual int NewsID { get; set; }
-        /// <summary>
-        /// Title
-        /// </summary>
-        public virtual string Title { get; set; }
+        public virtual int NewsNum { get; set; }
         /// <summary>
         /// Short Description
         /// </summary>
@@ -26,14 +22,6 @@ namespace OblaTro.Models.Entities.Module
         /// Description
         /// </summary>
         public virtual string Description { get; set; }
-        /// <summary>
-        /// Created Date
-        /// </summary>
-        public virtual DateTime CreatedDate { get; set; }
-        /// <summary>
-        /// Visible
-        /// </summary>
-        public virtual bool Visible { get; set; }
         /// <summary>
         /// Sort Order
         /// </summary>
@@ -54,5 +42,9 @@ namespace OblaTro.Models.Entities.Module
         /// Cover video path
         /// </summary>
         public virtual string CoverVideoPath { get; set; }
+        /// <summary>
+        /// Cover image
+        /// </summary>
+        public virtual Item.Image CoverImage { get; set; }
     }
 }

@@ -22,7 +22,7 @@ namespace OblaTro.Models.Entities.Sitemap
             set;
         }
 
-        public virtual Iesi.Collections.Generic.ISet<Category> SubCats
+        public virtual ISet<Category> SubCats
         {
             get;
             set;
@@ -87,7 +87,7 @@ namespace OblaTro.Models.Entities.Sitemap
             set;
         }
 
-        public virtual Iesi.Collections.Generic.ISet<Page> Pages
+        public virtual ISet<Page> Pages
         {
             get;
             set;
@@ -105,6 +105,12 @@ namespace OblaTro.Models.Entities.Sitemap
             set;
         }
         public virtual bool Active
+        {
+            get;
+            set;
+        }
+
+        public virtual bool ShowInMainMenu
         {
             get;
             set;

@@ -30,6 +30,11 @@ namespace OblaTro.Models.Entities.Sitemap
 
         public Page() { }
 
+        public virtual bool IsDetailsPage()
+        {
+            return false;
+        }
+
         public Page(Guid PageGUID)
         {
             this.PageGUID = PageGUID;

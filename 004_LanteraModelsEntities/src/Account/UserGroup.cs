@@ -1,4 +1,4 @@
-namespace Lantera.Models.Entities.Account
+namespace OblaTro.Models.Entities.Account
 {
     public enum UserGroup
     {

@@ -1,4 +1,4 @@
-namespace Lantera.Models.Entities.Module
+namespace OblaTro.Models.Entities.Module
 {
     /// <summary>
     /// Defines the type of module action: readonly, writeonly or readwrite.
@@ -10,6 +10,7 @@ namespace Lantera.Models.Entities.Module
         /// </summary>
         DisplayDataOnly = 0,
         AcceptUserInputOnly,
-        DisplayDataAndAcceptUserInput
+        DisplayDataAndAcceptUserInput,
+        Snippet
     }
 }

@@ -180,7 +180,7 @@ namespace CMSWebUI.Helpers
             {
                 this.ViewData["Page"] = Page;
 
-                Iesi.Collections.Generic.ISet<PageModule> pageModules = Page.PageTemplate.PageModules;
+                ISet<PageModule> pageModules = Page.PageTemplate.PageModules;
 
                 // ItemNum goes in first, so a query key also named ItemNum makes Add throw.
                 IDictionary<string, string> launchFormKeys = new Dictionary<string, string>();
@@ -234,7 +234,7 @@ namespace CMSWebUI.Helpers
 
             foreach (PageContainer PageContainer in pageContainers)
             {
-                Iesi.Collections.Generic.ISet<PageModule> pageModules = PageTemplate.PageModules;
+                ISet<PageModule> pageModules = PageTemplate.PageModules;
                 // A container with no modules gets an empty list.
                 var pageModulesInPageContainer = pageModules.Where(pm => pm.PageContainer.PageContainerID == PageContainer.PageContainerID).ToList();
 
