@@ -5,6 +5,11 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build CMS.slnx -nologo -v q
 log=$(mktemp)
+# The debugging SMTP server that receives the mail the code sends (port 2525, as the configs say).
+export SMTP_LOG="$PWD/tests/bin/smtp.log"
+python3 -u -W ignore -m smtpd -n -c DebuggingServer 127.0.0.1:2525 > "$SMTP_LOG" 2>&1 &
+smtp_pid=$!
+trap 'kill $smtp_pid 2>/dev/null || true' EXIT
 status=0
 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/CMS.Tests.dll -noshadow | tee "$log" || status=$?
 awk '/Total:/ { gsub(",", ""); for (i = 1; i <= NF; i++) { if ($i == "Total:") t = $(i+1); if ($i == "Errors:") e = $(i+1); if ($i == "Failed:") f = $(i+1); if ($i == "Skipped:") s = $(i+1) } }
