@@ -4,6 +4,18 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build CMS.slnx -nologo -v q
+
+# A fresh PostgreSQL database for this run, made from the site's Content/db.sql, and the site's
+# hibernate.cfg.xml with its placeholders filled as the install wizard fills them.
+pg_ctlcluster 15 main start 2>/dev/null || true
+su postgres -c "psql -q -v ON_ERROR_STOP=1" <<'SQL'
+DROP DATABASE IF EXISTS cms_test WITH (FORCE);
+DO $$ BEGIN IF NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'cms_test') THEN CREATE ROLE cms_test LOGIN PASSWORD 'cms_test'; END IF; END $$;
+CREATE DATABASE cms_test OWNER cms_test;
+SQL
+PGPASSWORD=cms_test psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U cms_test -d cms_test -f 007_CMSWebUI/Content/db.sql
+sed -e 's/\[host\]/127.0.0.1/; s/\[databaseName\]/cms_test/; s/\[databaseUsername\]/cms_test/; s/\[password\]/cms_test/' \
+  007_CMSWebUI/bin/hibernate.cfg.xml > tests/bin/hibernate.cfg.xml
 log=$(mktemp)
 # The debugging SMTP server that receives the mail the code sends (port 2525, as the configs say).
 export SMTP_LOG="$PWD/tests/bin/smtp.log"
@@ -11,7 +23,7 @@ python3 -u -W ignore -m smtpd -n -c DebuggingServer 127.0.0.1:2525 > "$SMTP_LOG"
 smtp_pid=$!
 trap 'kill $smtp_pid 2>/dev/null || true' EXIT
 status=0
-mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/CMS.Tests.dll -noshadow | tee "$log" || status=$?
+mono --debug ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/CMS.Tests.dll -noshadow | tee "$log" || status=$?
 awk '/Total:/ { gsub(",", ""); for (i = 1; i <= NF; i++) { if ($i == "Total:") t = $(i+1); if ($i == "Errors:") e = $(i+1); if ($i == "Failed:") f = $(i+1); if ($i == "Skipped:") s = $(i+1) } }
      END { printf "%d passed, %d failed, %d skipped\n", t - f - s, f + e, s }' "$log"
 exit $status

@@ -2,11 +2,10 @@ using System.Collections.Generic;
 using OblaTro.Models.Entities.Admin;
 using OblaTro.Models.Interface;
 using OblaTro.Models.Interface.PersistInterface;
-using Lantevik.Generic.Persists.NHibernate;
 
 namespace OblaTro.Persists
 {
-    public class AdminMenuDAOImpl : GenericNHibernateDAO<AdminMenu, int>, AdminMenuDAO
+    public class AdminMenuDAOImpl : GenericNHibernateDAO<AdminMenu, int>, OblaTro.Models.Interface.PersistInterface.AdminMenuDAO
     {
         /// <summary>
         /// Menus of one section whose AccessRoles contains Role anywhere, sorted by SortOrder

@@ -1,14 +1,13 @@
 using OblaTro.Models.Entities.Admin;
 using OblaTro.Models.Interface;
 using OblaTro.Models.Interface.PersistInterface;
-using Lantevik.Generic.Persists.NHibernate;
 
 namespace OblaTro.Persists
 {
     /// <summary>
     /// Data access for AdminSection, keyed by int; all operations come from GenericNHibernateDAO.
     /// </summary>
-    public class AdminSectionDAOImpl : GenericNHibernateDAO<AdminSection, int>, AdminSectionDAO
+    public class AdminSectionDAOImpl : GenericNHibernateDAO<AdminSection, int>, OblaTro.Models.Interface.PersistInterface.AdminSectionDAO
     {
     }
 }

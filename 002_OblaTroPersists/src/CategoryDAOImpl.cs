@@ -10,6 +10,7 @@ namespace OblaTro.Persists
     public class CategoryDAOImpl : GenericNHibernateDAO<Category,int>, CategoryDAO
     {
         public CategoryDAOImpl(IUnitOfWork IUnitOfWork) : base(IUnitOfWork) { }
+        public CategoryDAOImpl() { }
 
         public IList<Category> FindByParentCategory(Category cat)
         {
@@ -117,7 +118,7 @@ namespace OblaTro.Persists
         {
             // This form loads every match and deletes them one by one, including cat itself since
             // its own Node starts with the prefix; rows go at flush.
-            _IUnitOfWork.Session.Delete("select from Category c where c.Node like :Node", cat.Node + "%", NHibernateUtil.String);
+            foreach (Category c in _IUnitOfWork.Session.CreateQuery("select from Category c where c.Node like :Node").SetString("Node", cat.Node + "%").List<Category>()) _IUnitOfWork.Session.Delete(c);
         }
 
         //find all cats with provided cat ids 

@@ -23,6 +23,18 @@ namespace OblaTro.Persists
         }
 
         /// <summary>
+        /// For the DAOs that PersistFactory creates by name: the request's unit of work.
+        /// </summary>
+        public GenericNHibernateDAO() : this(StructureMap.ObjectFactory.GetInstance<IUnitOfWork>())
+        {
+        }
+
+        public ISession Session
+        {
+            get { return _IUnitOfWork.Session; }
+        }
+
+        /// <summary>
         /// Finds an entity by it&apos;s id.
         /// <param name="id">
         /// A <see cref="ID"/>

@@ -32,7 +32,7 @@ namespace OblaTro.Persists
                                        .SetString("ModuleName", ModuleName)
                                        .SetString("Lang", Lang)
                                        .SetString("Key", Key)
-                                       .SetFirstResult(1)
+                                       .SetMaxResults(1)
                                        .UniqueResult<MultipleLang>();
         }
     }

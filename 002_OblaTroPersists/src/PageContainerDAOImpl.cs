@@ -7,6 +7,7 @@ namespace OblaTro.Persists
     public class PageContainerDAOImpl : GenericNHibernateDAO<PageContainer,int>,PageContainerDAO
     {
         public PageContainerDAOImpl(IUnitOfWork IUnitOfWork) : base(IUnitOfWork) { }
+        public PageContainerDAOImpl() { }
 
         public IList<PageContainer> FindPageContainers(PageTemplate PageTemplate)
         {

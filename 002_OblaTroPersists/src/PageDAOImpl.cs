@@ -9,6 +9,7 @@ namespace OblaTro.Persists
     public class PageDAOImpl : GenericNHibernateDAO<Page, Guid>, PageDAO
     {
         public PageDAOImpl(IUnitOfWork IUnitOfWork) : base(IUnitOfWork) { }
+        public PageDAOImpl() { }
 
         /// <summary>
         /// find default page within a given category

@@ -9,5 +9,6 @@ namespace OblaTro.Persists
     public class PageTemplateDAOImpl : GenericNHibernateDAO<PageTemplate,int>,PageTemplateDAO
     {
         public PageTemplateDAOImpl(IUnitOfWork IUnitOfWork) : base(IUnitOfWork) { }
+        public PageTemplateDAOImpl() { }
     }
 }

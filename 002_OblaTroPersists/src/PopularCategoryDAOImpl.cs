@@ -1,7 +1,6 @@
 using System;
 using OblaTro.Models.Entities.Sitemap;
 using OblaTro.Models.Interface.PersistInterface;
-using Lantevik.Generic.Persists.NHibernate;
 
 namespace OblaTro.Persists
 {

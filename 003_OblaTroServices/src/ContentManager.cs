@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Collections.Generic;
-using OblaTro.Utilities;
 using OblaTro.Models.Entities.Sitemap;
 using OblaTro.Models.Entities.Module;
 using OblaTro.Models.Interface;

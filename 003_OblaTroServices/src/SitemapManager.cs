@@ -5,7 +5,6 @@ using OblaTro.Models.Interface.PersistInterface;
 using OblaTro.Models.Interface.ServiceInterface;
 using OblaTro.Models.Entities.Sitemap;
 using OblaTro.Models.Entities.Module;
-using OblaTro.Models.Handler;
 
 namespace OblaTro.Services
 {

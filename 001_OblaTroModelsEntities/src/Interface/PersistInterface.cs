@@ -91,11 +91,6 @@ namespace OblaTro.Models.Interface.PersistInterface
 
     public interface INewsDAO : GenericDAO<News, Guid> { }
 
-    public interface NewsDAO : GenericDAO<News, Guid>
-    {
-        IList<News> LoadHomepageNews(int MaxSize);
-    }
-
     public interface IDownloadDAO : GenericDAO<Download, Guid> { }
 
     public interface IImageGalleryDAO : GenericDAO<ImageGallery, Guid> { }
