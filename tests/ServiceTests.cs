@@ -130,12 +130,12 @@ namespace CMS.Tests
             Category b = AddCategory(NewName("B"));
             Category c = AddCategory(NewName("C"));
 
-            // -1 on a later top category: a takes c's order, c and b move up one (b, c, a).
+            // -1 (after) a later top category: a takes c's order, c and b move up one (b, c, a).
             Request(() => Get<ISitemapManager>().ResortCategory(a.CatID, c.CatID, -1));
             Assert.Equal(new[] { a.CatSortOrder, b.CatSortOrder, c.CatSortOrder },
                 new[] { Load(b.CatID).CatSortOrder, Load(c.CatID).CatSortOrder, Load(a.CatID).CatSortOrder });
 
-            // 1 on an earlier top category: c takes b's order, b moves down one (c, b, a).
+            // 1 (before) an earlier top category: c takes b's order, b moves down one (c, b, a).
             Request(() => Get<ISitemapManager>().ResortCategory(c.CatID, b.CatID, 1));
             Assert.Equal(new[] { a.CatSortOrder, b.CatSortOrder, c.CatSortOrder },
                 new[] { Load(c.CatID).CatSortOrder, Load(b.CatID).CatSortOrder, Load(a.CatID).CatSortOrder });
@@ -157,6 +157,46 @@ namespace CMS.Tests
             Assert.Equal(1, movedB.Level);
             Assert.Equal(b.CatID + ".", movedB.Node);
             Assert.Equal(b.CatID, movedB.PCat.CatID);
+        }
+
+        [Fact]
+        public void AdminServiceResortsSiblingsAndMovesBetweenLevels()
+        {
+            Category parent = AddCategory(NewName("P"));
+            Category x = AddCategory(NewName("X"), parent.CatID);
+            Category y = AddCategory(NewName("Y"), parent.CatID);
+            Category t = AddCategory(NewName("T"));
+
+            // 1 (before) an earlier sibling: y takes x's place, x moves down one.
+            Request(() => Get<IAdminService>().ResortCategory(y.CatID, x.CatID, 1));
+            Assert.Equal(x.SubCatSortOrder, Load(y.CatID).SubCatSortOrder);
+            Assert.Equal(x.SubCatSortOrder + 1, Load(x.CatID).SubCatSortOrder);
+
+            // 1 (before) a child from the top level: t becomes x's sibling in x's place.
+            int xOrder = Load(x.CatID).SubCatSortOrder;
+            Request(() => Get<IAdminService>().ResortCategory(t.CatID, x.CatID, 1));
+            Category movedT = Load(t.CatID);
+            Assert.Equal(2, movedT.Level);
+            Assert.Equal(parent.Node + t.CatID + ".", movedT.Node);
+            Assert.Equal(parent.CatID, movedT.PCat.CatID);
+            Assert.Equal(Load(parent.CatID).CatSortOrder, movedT.CatSortOrder);
+            Assert.Equal(xOrder, movedT.SubCatSortOrder);
+            Assert.Equal(xOrder + 1, Load(x.CatID).SubCatSortOrder);
+
+            // -1 (after) a top category from a child: t is top level again, right after it.
+            Request(() => Get<IAdminService>().ResortCategory(t.CatID, parent.CatID, -1));
+            movedT = Load(t.CatID);
+            Assert.Equal(1, movedT.Level);
+            Assert.Equal(t.CatID + ".", movedT.Node);
+            Assert.Equal(Load(parent.CatID).CatSortOrder + 1, movedT.CatSortOrder);
+
+            // Deleting a top category moves the ones after it up.
+            Request(() => Get<IAdminService>().DeleteCategory(Get<IAdminService>().LoadCategory(parent.CatID)));
+            Request(() =>
+            {
+                Assert.DoesNotContain(Get<IAdminService>().LoadCategories(), c => c.CatID == parent.CatID);
+                Assert.Equal(Load(t.CatID).CatSortOrder, movedT.CatSortOrder - 1);
+            });
         }
 
         [Fact]
