@@ -8,14 +8,11 @@ using System.Web.Hosting;
 using StructureMap;
 using CMS;
 
-using OblaTro.Models.Mappings;
 using OblaTro.Util;
 using CMSWebUI.Areas.Admin.Models;
 using OblaTro.Models.Entities.Admin;
 using OblaTro.Models.Interface.WebUIInterface;
-using OblaTro.Repository.Entities;
 using OblaTro.Models.Interface.ServiceInterface;
-using OblaTro.Models.Entities.Core;
 
 namespace CMSWebUI.Helpers
 {
@@ -58,7 +55,7 @@ namespace CMSWebUI.Helpers
                 ViewData["MultipleLangList"] = supportedLang;
             }
 
-            IList<OblaTro.Models.Entities.Admin.AdminSection> adminSectionList = adminService.ShowAdminSections();
+            IList<OblaTro.Models.Entities.Admin.AdminSection> adminSectionList = adminService.ShowAdminSections(Roles.GetRolesForUser()[0]);
 
             IList<Areas.Admin.Models.AdminSection> adminSections = new List<Areas.Admin.Models.AdminSection>();
 
