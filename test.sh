@@ -16,12 +16,13 @@ SQL
 PGPASSWORD=cms_test psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U cms_test -d cms_test -f 007_CMSWebUI/Content/db.sql
 sed -e 's/\[host\]/127.0.0.1/; s/\[databaseName\]/cms_test/; s/\[databaseUsername\]/cms_test/; s/\[password\]/cms_test/' \
   007_CMSWebUI/bin/hibernate.cfg.xml > tests/bin/hibernate.cfg.xml
+# The site, started as the README's start command starts it, on its own ports, folder and database; its debugging
+# SMTP server (127.0.0.1:2525, as the configs say) receives the mail of all the tests.
+export CMS_RUN="$PWD/tests/bin/run" CMS_PORT=18080 CMS_FCGI_PORT=19000 CMS_DB=cms_site_test CMS_DB_USER=cms_test CMS_DB_PASSWORD=cms_test
+export CMS_SITE_URL="http://127.0.0.1:$CMS_PORT" SMTP_LOG="$CMS_RUN/mail.log"
+bash start.sh --fresh > /dev/null
 log=$(mktemp)
-# The debugging SMTP server that receives the mail the code sends (port 2525, as the configs say).
-export SMTP_LOG="$PWD/tests/bin/smtp.log"
-python3 -u -W ignore -m smtpd -n -c DebuggingServer 127.0.0.1:2525 > "$SMTP_LOG" 2>&1 &
-smtp_pid=$!
-trap 'kill $smtp_pid 2>/dev/null || true' EXIT
+trap 'bash start.sh stop; rm -f "$log"' EXIT
 status=0
 mono --debug ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/CMS.Tests.dll -noshadow | tee "$log" || status=$?
 awk '/Total:/ { gsub(",", ""); for (i = 1; i <= NF; i++) { if ($i == "Total:") t = $(i+1); if ($i == "Errors:") e = $(i+1); if ($i == "Failed:") f = $(i+1); if ($i == "Skipped:") s = $(i+1) } }

@@ -20,6 +20,16 @@ namespace CMS.Tests
             AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
             if (!setup.ApplicationBase.EndsWith("/")) setup.ApplicationBase += "/";
         }
+
+        /// <summary>
+        /// A T in a hosted ASP.NET domain whose root is tests/ (its Web.config) and whose bin/ is the test build,
+        /// laid out as the site is; System.Web takes over the configuration of a domain that has had an HttpContext.
+        /// </summary>
+        public static T Hosted<T>() where T : MarshalByRefObject
+        {
+            string root = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')) + "/";
+            return (T)System.Web.Hosting.ApplicationHost.CreateApplicationHost(typeof(T), "/", root);
+        }
     }
 
     /// <summary>

@@ -188,11 +188,9 @@ namespace CMS.Tests
         public void WriteToLogUnderTheUploadFolder()
         {
             string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Uploads", "log.txt");
-            string root = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')) + "/";
             Directory.CreateDirectory(Path.GetDirectoryName(log));
             File.Delete(log);
-            // A hosted ASP.NET domain whose root is tests/, its bin/ the test build, as the site's is.
-            LogWriter writer = (LogWriter)System.Web.Hosting.ApplicationHost.CreateApplicationHost(typeof(LogWriter), "/", root);
+            LogWriter writer = Hosted<LogWriter>();
             writer.Write("first error");
             writer.Write("second error");
             string text = File.ReadAllText(log);

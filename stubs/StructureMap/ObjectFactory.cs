@@ -143,7 +143,11 @@ namespace StructureMap
         {
             IDictionary<Registry.Instance, object> scope = Scope();
             foreach (IDisposable disposable in scope.Values.OfType<IDisposable>().ToList())
-                disposable.Dispose();
+            {
+                // The request may have disposed an object itself already, and a second Dispose throw.
+                try { disposable.Dispose(); }
+                catch (Exception) { }
+            }
             scope.Clear();
         }
 
