@@ -15,13 +15,14 @@ fcgi_port=${CMS_FCGI_PORT:-9000}
 db=${CMS_DB:-cms}; db_user=${CMS_DB_USER:-cms}; db_password=${CMS_DB_PASSWORD:-cms}
 
 stop() {
-  for name in nginx fastcgi smtp; do
+  for name in "$@"; do
     [ -f "$run/$name.pid" ] && kill "$(cat "$run/$name.pid")" 2>/dev/null || true
     rm -f "$run/$name.pid"
   done
 }
-if [ "${1:-}" = stop ]; then stop; exit 0; fi
-stop
+if [ "${1:-}" = stop ]; then stop nginx fastcgi smtp; exit 0; fi
+# A start again (as after the install wizard) restarts the site; the mail server goes on.
+stop nginx fastcgi
 
 dotnet build CMS.slnx -nologo -v q >/dev/null
 
@@ -43,8 +44,10 @@ $( [ -n "${fresh_db:-}" ] && echo "DROP DATABASE IF EXISTS $db WITH (FORCE);" )
 SELECT 'CREATE DATABASE $db OWNER $db_user' WHERE NOT EXISTS (SELECT FROM pg_database WHERE datname = '$db') \gexec
 SQL
 
-python3 -u -W ignore -m smtpd -n -c DebuggingServer 127.0.0.1:2525 >> "$run/mail.log" 2>&1 &
-echo $! > "$run/smtp.pid"
+if ! { [ -f "$run/smtp.pid" ] && kill -0 "$(cat "$run/smtp.pid")" 2>/dev/null; }; then
+  python3 -u -W ignore -m smtpd -n -c DebuggingServer 127.0.0.1:2525 >> "$run/mail.log" 2>&1 &
+  echo $! > "$run/smtp.pid"
+fi
 
 MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:"$fcgi_port" > "$run/fastcgi.log" 2>&1 &
 echo $! > "$run/fastcgi.pid"

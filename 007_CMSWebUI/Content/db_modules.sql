@@ -9,3 +9,8 @@ INSERT INTO Module (ModuleGUID, Name, Description, Path, IsCoreModule, Authorize
 ('10000000-0000-0000-0000-000000000007', 'Download list', 'The downloads, paged', '/Views/ModuleTemplates/DownloadList.vm', true, '', '1.0', true, 'DownloadList', 0, 'OblaTro.Modules.DownloadList'),
 ('10000000-0000-0000-0000-000000000008', 'Search', 'Downloads by keyword', '/Views/ModuleTemplates/Search.vm', true, '', '1.0', true, 'Search', 0, 'OblaTro.Modules.Search'),
 ('10000000-0000-0000-0000-000000000009', 'Contact us', 'The contact form', '/Views/ModuleTemplates/Contact.vm', true, '', '1.0', true, 'Contact', 2, 'OblaTro.Modules.Contact');
+-- The item type of images, and the image shown where an item has none (NoImageGuid, NoImage in Module.cfg.xml).
+INSERT INTO ItemType (ItemTypeID, TypeDesc) VALUES (1, 'Image');
+SELECT setval('itemtype_itemtypeid_seq', 1);
+INSERT INTO Item (ItemGUID, ItemKind, ItemTypeID, FileName, Title, Alt, Path) VALUES
+('40000000-0000-0000-0000-000000000001', 'Image', 1, 'noimage.gif', 'No image', 'No image', '/Content/Upload/noimage.gif');

@@ -10,3 +10,6 @@ INSERT INTO Page (PageGUID, PageType, Title, TemplateID, AuthorizedRoles, CatID,
 ('20000000-0000-0000-0000-000000000007', 'Page', 'Downloads', 6, '', 6, 1, NULL),
 ('20000000-0000-0000-0000-000000000008', 'Page', 'Search', 7, '', 7, 1, NULL),
 ('20000000-0000-0000-0000-000000000009', 'Page', 'Contact', 8, '', 8, 1, NULL);
+-- The gallery of the Gallery page, which the admin fills with images.
+INSERT INTO Content (ContentGUID, ContentType, Title, PageGUID) VALUES
+('50000000-0000-0000-0000-000000000001', 'ImageGallery', 'Gallery', '20000000-0000-0000-0000-000000000006');

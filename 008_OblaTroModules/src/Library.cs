@@ -484,7 +484,7 @@ namespace OblaTro.Modules
                     // Item URLs append "number-title" to the list URL, which is the segment
                     // EventDetails reads its number from; the list URL's trailing slash is trimmed
                     // to avoid a double slash.
-                    string url = ModuleContext.URL.TrimEnd(new char[] { '/' }) + @"/" + n.NewsNum + @"-" + n.Title;
+                    string url = ModuleContext.URL.TrimEnd(new char[] { '/' }) + @"/" + n.NewsNum.ToString("D4") + @"-" + n.Title;
                     var item = new { title = n.Title, shortDesc = n.ShortDesc, url = url, CoverImage = coverImage };
                     viewDataList.Add(item);
                 }

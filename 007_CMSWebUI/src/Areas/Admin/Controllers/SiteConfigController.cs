@@ -478,10 +478,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                                 c => c.ContainerID == containerID);
                         var moduleInfoLists = pageManager.LoadPageModules(template, pageContainer);
                         
-                        foreach (var moduleInfo in moduleInfoLists)
-                        {
-                            fileSource = fileSource.Replace(match.Value, "#parse('" + moduleInfo.Module.Path + "')");
-                        }
+                        fileSource = fileSource.Replace(match.Value, string.Concat(moduleInfoLists.OrderBy(m => m.ModuleSortOrder).Select(m => "#parse('" + m.Module.Path + "')")));
                         
                     }
                     sr.Close();
