@@ -1,5 +1,5 @@
 -- The CMS schema on PostgreSQL (the install wizard runs this file). Deleting a category deletes its pages
--- and their content with it.
+-- and their content with it, and deleting a gallery its gallery images.
 CREATE TABLE ItemType (ItemTypeID serial PRIMARY KEY, TypeDesc varchar(255));
 CREATE TABLE ImageSize (ID serial PRIMARY KEY, Width int NOT NULL DEFAULT 0, Height int NOT NULL DEFAULT 0);
 CREATE TABLE Item (ItemGUID uuid PRIMARY KEY, ItemKind varchar(50) NOT NULL, ItemTypeID int, CreatedDate timestamp NOT NULL DEFAULT now(),
@@ -33,7 +33,7 @@ CREATE TABLE Content (ContentGUID uuid PRIMARY KEY, ContentType varchar(50) NOT 
   NewsNum int NOT NULL DEFAULT nextval('NewsNumSeq'), ShortDesc text, Description text, SortOrder int NOT NULL DEFAULT 0, Author varchar(255),
   NewsCatID int, DispOnHomepage boolean NOT NULL DEFAULT false, CoverVideoPath varchar(500), CoverImageGUID uuid,
   FileSize varchar(50), FileFormat varchar(50), DownloadLink varchar(500), UploadedDate timestamp NOT NULL DEFAULT now());
-CREATE TABLE GalleryImage (ID uuid PRIMARY KEY, ImageGalleryGUID uuid, ImageGUID uuid, Title varchar(500), SortOrder int NOT NULL DEFAULT 0,
+CREATE TABLE GalleryImage (ID uuid PRIMARY KEY, ImageGalleryGUID uuid REFERENCES Content ON DELETE CASCADE, ImageGUID uuid, Title varchar(500), SortOrder int NOT NULL DEFAULT 0,
   Visible boolean NOT NULL DEFAULT true, CreatedDate timestamp NOT NULL DEFAULT now());
 CREATE TABLE MultipleLang (ID uuid PRIMARY KEY, MatchID varchar(255), ModuleName varchar(255), LangKey varchar(255), Lang varchar(50),
   Content text, CreatedDate timestamp NOT NULL DEFAULT now());

@@ -335,7 +335,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                             MultipleLang multipleLang = new MultipleLang
                             {
                                 CreatedDate = DateTime.Now,
-                                MatchID = addedNews.NewsNum.ToString(),
+                                MatchID = addedNews.ContentGUID.ToString(),
                                 ModuleName = "News",
                                 Key = key,
                                 Content = content,
@@ -692,6 +692,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                 {
                     galleryImageObjs.Add(new
                     {
+                        galleryImage.ID,
                         galleryImage.Title,
                         ImagePath = galleryImage.Image.Path,
                         ImageThumb = galleryImagePath + galleryImage.Image.FileName,

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Specialized;
+using System.Text.RegularExpressions;
+using Npgsql;
+using PgMembership;
+using Xunit;
+
+namespace CMS.Tests
+{
+    /// <summary>
+    /// The admin's control panel, content, news, image galleries and downloads, each change seen on the public page.
+    /// </summary>
+    [Collection("Site")]
+    public class AdminTests
+    {
+        private const string About = "2", News = "4", Downloads = "6", Gallery = "50000000-0000-0000-0000-000000000001";
+        private readonly InstalledSite site;
+        private readonly SiteClient admin;
+        private readonly SiteClient visitor = new SiteClient();
+
+        public AdminTests(InstalledSite site)
+        {
+            this.site = site;
+            admin = site.SignIn();
+        }
+
+        private static string Unique(string text)
+        {
+            return text + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        }
+
+        private static string Success(SiteClient.Response response)
+        {
+            Assert.True(response.Body.Contains("\"Success\":true"), response.Body);
+            return response.Body;
+        }
+
+        /// <summary>The ContentGUID of the item titled so in a list page of the admin.</summary>
+        private string GuidOf(string listPage, string title)
+        {
+            Match row = Regex.Match(admin.Get(listPage).Body, "<td>" + Regex.Escape(title) + "</td>.*?ContentGUID=([0-9a-f-]{36})", RegexOptions.Singleline);
+            Assert.True(row.Success, title + " is not listed on " + listPage);
+            return row.Groups[1].Value;
+        }
+
+        /// <summary>A user the site's membership knows, with the roles given (the wizard makes only the root user).</summary>
+        private static SiteClient UserWithRoles(params string[] roles)
+        {
+            string name = "user" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            PgMembershipProvider members = new PgMembershipProvider();
+            members.Initialize("members", new NameValueCollection { { "connectionStringName", "CMS" } });
+            System.Web.Security.MembershipCreateStatus status;
+            members.CreateUser(name, "password1", name + "@example.org", null, null, true, null, out status);
+            PgRoleProvider roleProvider = new PgRoleProvider();
+            roleProvider.Initialize("roles", new NameValueCollection { { "connectionStringName", "CMS" } });
+            if (roles.Length > 0) roleProvider.AddUsersToRoles(new[] { name }, roles);
+            SiteClient client = new SiteClient();
+            Assert.Equal(302, client.Post("/Account/Login", "UserName", name, "Password", "password1").Status);
+            return client;
+        }
+
+        [Fact]
+        public void ControlPanelShowsTheMenuOfTheSignedInRole()
+        {
+            string root = admin.Get("/Admin/CP").Body;
+            Assert.Contains("<a href=\"/Admin/CMS/News\">News</a>", root);
+            Assert.Contains("<a href=\"/Admin/SiteConfig/PageLayout\">Page layouts</a>", root);
+
+            string administrator = UserWithRoles("Administrator").Get("/Admin/CP").Body;
+            Assert.Contains("<a href=\"/Admin/CMS/Download\">Downloads</a>", administrator);
+            Assert.DoesNotContain("/Admin/SiteConfig", administrator);
+
+            // Signed in without an admin role: sent to the sign-in page.
+            SiteClient.Response noRole = UserWithRoles().Get("/Admin/CMS");
+            Assert.Equal(302, noRole.Status);
+            Assert.Contains("/Account/Login/?ReturnUrl=", noRole.Location);
+            Assert.EndsWith("/Admin/CMS", noRole.Location);
+        }
+
+        [Fact]
+        public void ContentIsAddedListedLoadedUpdatedAndDeleted()
+        {
+            string first = Unique("Our story"), second = Unique("Our values");
+            Success(admin.Post("/Admin/CMS/AddContent", "Title", first, "Body", "<p>Since 1990</p>", "Visible", "true", "ContentCategory", About));
+            Success(admin.Post("/Admin/CMS/AddContent", "Title", second, "Body", "<p>Care</p>", "Visible", "true", "ContentCategory", About));
+            // The page shows its category's newest content.
+            Assert.Contains("<h1>" + second + "</h1>", visitor.Get("/About").Body);
+
+            string guid = GuidOf("/Admin/CMS", second);
+            Assert.Contains(second, Success(admin.Get("/Admin/CMS/LoadContents/" + About)));
+            Assert.Contains(first, admin.Get("/Admin/CMS/LoadContents/" + About).Body);
+            string loaded = Success(admin.Get("/Admin/CMS/LoadContent?ContentGUID=" + guid + "&Key=Body"));
+            Assert.Contains("\"Body\":\"\\u003cp\\u003eCare\\u003c/p\\u003e\"", loaded);
+
+            string renamed = Unique("Our promise");
+            Success(admin.Post("/Admin/CMS/UpdateContent", "ContentGUID", guid, "Title", renamed, "Body", "<p>Kept</p>", "MultipleLangKey", "Body"));
+            string page = visitor.Get("/About").Body;
+            Assert.Contains("<h1>" + renamed + "</h1>", page);
+            Assert.Contains("<p>Kept</p>", page);
+
+            Success(admin.Get("/Admin/CMS/DeleteContent?ContentGUID=" + guid + "&Key=Body"));
+            Assert.Contains("<h1>" + first + "</h1>", visitor.Get("/About").Body);
+        }
+
+        [Fact]
+        public void NewsIsAddedWithOrWithoutACoverAndListedLoadedUpdatedDeleted()
+        {
+            string withCover = Unique("Opening"), withoutCover = Unique("Closing");
+            Success(admin.Post("/Admin/CMS/AddNews", "Title", withCover, "ShortDesc", "We open", "Body", "<p>Open</p>", "Visible", "true",
+                "ContentCategory", News, "UploadItem", "opening.jpg", "IsDefaultImage", "opening.jpg"));
+            Success(admin.Post("/Admin/CMS/AddNews", "Title", withoutCover, "ShortDesc", "We close", "Body", "<p>Close</p>", "Visible", "true", "ContentCategory", News));
+
+            Assert.Contains(withCover, Success(admin.Get("/Admin/CMS/LoadNewsList/" + News)));
+            string coverGuid = GuidOf("/Admin/CMS/News", withCover), plainGuid = GuidOf("/Admin/CMS/News", withoutCover);
+            Assert.Contains("\"FileName\":\"opening.jpg\"", Success(admin.Get("/Admin/CMS/LoadNews?ContentGUID=" + coverGuid + "&Key=Title")));
+            Assert.Contains("\"FileName\":\"noimage.gif\"", Success(admin.Get("/Admin/CMS/LoadNews?ContentGUID=" + plainGuid + "&Key=Title")));
+            string list = visitor.Get("/News").Body;
+            Assert.Contains("<img src=\"/Content/Uploads/W200H134opening.jpg\" alt=\"\" /><a href=\"/News/", list);
+            Assert.Contains("<img src=\"/Content/Upload/W200H134noimage.gif\" alt=\"\" />", list);
+
+            string renamed = Unique("Reopening");
+            Success(admin.Post("/Admin/CMS/UpdateNews", "ContentGUID", plainGuid, "Title", renamed, "ShortDesc", "Again", "Key", "Title"));
+            Assert.Contains(renamed, visitor.Get("/News").Body);
+
+            Success(admin.Get("/Admin/CMS/DeleteNews?ContentGUID=" + plainGuid + "&Key=Title"));
+            Assert.DoesNotContain(renamed, visitor.Get("/News").Body);
+        }
+
+        [Fact]
+        public void GalleryImagesAreAddedLoadedUpdatedAndAGalleryDeleted()
+        {
+            Success(admin.Post("/Admin/CMS/AddGalleryImages", "ContentGUID", Gallery, "UploadItem", "bay.jpg", "UploadItem", "hill.jpg",
+                "IsDefaultImage", "hill.jpg", "ImageTitle-bay.jpg", "The bay", "ImageTitle-hill.jpg", "The hill"));
+            Assert.Contains("<td>Gallery</td>", admin.Get("/Admin/CMS/Image").Body);
+            string loaded = Success(admin.Get("/Admin/CMS/LoadImageGallery?ContentGUID=" + Gallery));
+            Assert.Contains("\"FileName\":\"hill.jpg\",\"CoverImage\"", loaded);
+            string bay = Regex.Match(loaded, "\"ID\":\"([0-9a-f-]{36})\",\"Title\":\"The bay\"").Groups[1].Value;
+            Assert.NotEqual("", bay);
+
+            Success(admin.Post("/Admin/CMS/UpdateGalleryImage", "ID", bay, "Title", "The bay at night", "SortOrder", "5", "Visible", "true"));
+            string page = visitor.Get("/Gallery").Body;
+            Assert.Contains("alt=\"The bay at night\"", page);
+            Assert.Contains("alt=\"The hill\"", page);
+
+            // A gallery of its own (the admin has no screen that adds one) is deleted with its images.
+            string doomed = Guid.NewGuid().ToString();
+            using (NpgsqlConnection connection = new NpgsqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["CMS"].ConnectionString))
+            {
+                connection.Open();
+                NpgsqlCommand insert = new NpgsqlCommand("INSERT INTO Content (ContentGUID, ContentType, Title, PageGUID) VALUES (@id, 'ImageGallery', @title, '20000000-0000-0000-0000-000000000001')", connection);
+                insert.Parameters.AddWithValue("id", Guid.Parse(doomed));
+                insert.Parameters.AddWithValue("title", "Old gallery " + doomed);
+                insert.ExecuteNonQuery();
+            }
+            Success(admin.Post("/Admin/CMS/AddGalleryImages", "ContentGUID", doomed, "UploadItem", "old.jpg"));
+            Success(admin.Get("/Admin/CMS/DeleteImageGallery?ContentGUID=" + doomed));
+            Assert.DoesNotContain(doomed, admin.Get("/Admin/CMS/Image").Body);
+            Assert.Contains("alt=\"The hill\"", visitor.Get("/Gallery").Body);
+        }
+
+        [Fact]
+        public void DownloadsAreAddedListedLoadedUpdatedAndDeleted()
+        {
+            string guide = Unique("Guide"), sheet = Unique("Sheet");
+            Success(admin.Post("/Admin/CMS/AddDownload", "Title", guide, "ShortDesc", "How to", "FileSize", "1 MB", "FileFormat", "PDF",
+                "DownloadLink", "/Content/Uploads/guide.pdf", "Visible", "true", "ContentCategory", Downloads, "UploadItem", "guide.png", "IsDefaultImage", "guide.png"));
+            Success(admin.Post("/Admin/CMS/AddDownload", "Title", sheet, "ShortDesc", "Numbers", "FileSize", "9 KB", "FileFormat", "XLS",
+                "DownloadLink", "/Content/Uploads/sheet.xls", "Visible", "true", "ContentCategory", Downloads));
+
+            string guideGuid = GuidOf("/Admin/CMS/Download", guide), sheetGuid = GuidOf("/Admin/CMS/Download", sheet);
+            Assert.Contains("\"FileName\":\"guide.png\"", Success(admin.Get("/Admin/CMS/LoadDownload?ContentGUID=" + guideGuid + "&Key=Title")));
+            string loaded = Success(admin.Get("/Admin/CMS/LoadDownload?ContentGUID=" + sheetGuid + "&Key=Title"));
+            Assert.Contains("\"FileName\":\"noimage.gif\"", loaded);
+            Assert.Contains("\"FileFormat\":\"XLS\"", loaded);
+
+            Success(admin.Post("/Admin/CMS/UpdateDownload", "ContentGUID", sheetGuid, "Title", sheet, "ShortDesc", "Numbers", "FileSize", "12 KB", "ContentCategory", Downloads, "Key", "Title"));
+            Assert.Contains("Size: 12 KB, Format: XLS", visitor.Get("/Downloads").Body);
+
+            Success(admin.Get("/Admin/CMS/DeleteDownload?ContentGUID=" + guideGuid + "&Key=Title"));
+            string list = visitor.Get("/Downloads").Body;
+            Assert.DoesNotContain(guide, list);
+            Assert.Contains(sheet, list);
+        }
+    }
+}
