@@ -181,5 +181,51 @@ namespace CMS.Tests
             Assert.DoesNotContain(guide, list);
             Assert.Contains(sheet, list);
         }
+    
+        [Fact]
+        public void LanguagesAreKeptOnlyWithMultipleLanguagesOn()
+        {
+            string title = Unique("Bilingual");
+            Success(admin.Post("/Admin/CMS/AddNews", "Title", title, "Body", "<p>b</p>", "Visible", "true", "ContentCategory", News,
+                "Key", "Title", "News-Title-MultipleLangs", "fr:Sans langues"));
+            string off = GuidOf("/Admin/CMS/News", title);
+            Assert.Contains("\"Langs\":[]", Success(admin.Get("/Admin/CMS/LoadNews?ContentGUID=" + off + "&Key=Title")));
+            Assert.DoesNotContain("News-Title-MultipleLangs", admin.Get("/Admin/CMS/News").Body);
+
+            // The site reads the setting when it starts.
+            Assert.Contains("\"OpResult\":true", admin.Post("/Admin/SiteConfig/UpdateSiteConfig", "EnableMultipleLang", "1").Body);
+            SiteClient.Restart();
+            try
+            {
+                SiteClient editor = site.SignIn();
+                Assert.Contains("name=\"News-Title-MultipleLangs\" value=\"zh:\"", editor.Get("/Admin/CMS/News").Body);
+
+                string news = Unique("Nouvelles");
+                Success(editor.Post("/Admin/CMS/AddNews", "Title", news, "Body", "<p>b</p>", "Visible", "true", "ContentCategory", News,
+                    "Key", "Title", "News-Title-MultipleLangs", "fr:Les nouvelles", "News-Title-MultipleLangs", "en:The news"));
+                string guid = GuidOf("/Admin/CMS/News", news);
+                string loaded = Success(editor.Get("/Admin/CMS/LoadNews?ContentGUID=" + guid + "&Key=Title"));
+                Assert.Contains("{\"MultipleLangKey\":\"Title\",\"Lang\":\"fr\",\"Content\":\"Les nouvelles\"}", loaded);
+                Assert.Contains("\"Lang\":\"en\",\"Content\":\"The news\"", loaded);
+
+                Success(editor.Post("/Admin/CMS/UpdateNews", "ContentGUID", guid, "Title", news, "ShortDesc", "s", "Key", "Title", "News-Title-MultipleLangs", "fr:Nouvelles"));
+                loaded = Success(editor.Get("/Admin/CMS/LoadNews?ContentGUID=" + guid + "&Key=Title"));
+                Assert.Contains("\"Content\":\"Nouvelles\"", loaded);
+                Assert.DoesNotContain("The news", loaded);
+
+                string content = Unique("Page text");
+                Success(editor.Post("/Admin/CMS/AddContent", "Title", content, "Body", "<p>x</p>", "Visible", "true", "ContentCategory", About,
+                    "Content-Body-MultipleLangs", "fr:Texte"));
+                string contentGuid = GuidOf("/Admin/CMS", content);
+                Assert.Contains("{\"Lang\":\"fr\",\"Content\":\"Texte\"}", Success(editor.Get("/Admin/CMS/LoadContent?ContentGUID=" + contentGuid + "&Key=Body")));
+                Success(editor.Get("/Admin/CMS/DeleteContent?ContentGUID=" + contentGuid + "&Key=Body"));
+                Success(editor.Get("/Admin/CMS/DeleteNews?ContentGUID=" + guid + "&Key=Title"));
+            }
+            finally
+            {
+                site.SignIn().Post("/Admin/SiteConfig/UpdateSiteConfig", "EnableMultipleLang", "0");
+                SiteClient.Restart();
+            }
+        }
     }
 }
