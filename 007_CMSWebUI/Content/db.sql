@@ -1,5 +1,6 @@
 -- The CMS schema on PostgreSQL (the install wizard runs this file). Deleting a category deletes its pages
--- and their content with it, and deleting a gallery its gallery images.
+-- and their content with it, deleting a gallery its gallery images, and deleting a template, a container or a
+-- module the page modules placed with them.
 CREATE TABLE ItemType (ItemTypeID serial PRIMARY KEY, TypeDesc varchar(255));
 CREATE TABLE ImageSize (ID serial PRIMARY KEY, Width int NOT NULL DEFAULT 0, Height int NOT NULL DEFAULT 0);
 CREATE TABLE Item (ItemGUID uuid PRIMARY KEY, ItemKind varchar(50) NOT NULL, ItemTypeID int, CreatedDate timestamp NOT NULL DEFAULT now(),
@@ -12,7 +13,7 @@ CREATE TABLE PopularCategory (ID uuid PRIMARY KEY, CatID int REFERENCES Category
   SubCatID int REFERENCES Category ON DELETE CASCADE, SortOrder int NOT NULL DEFAULT 0);
 CREATE TABLE PageTemplate (TemplateID serial PRIMARY KEY, Title varchar(255), Description text, LayoutViewPath varchar(500),
   TemplateViewPath varchar(500), CreatedDate timestamp NOT NULL DEFAULT now());
-CREATE TABLE PageContainer (PageContainerID serial PRIMARY KEY, TemplateID int, ContainerID int NOT NULL DEFAULT 0, Note text,
+CREATE TABLE PageContainer (PageContainerID serial PRIMARY KEY, TemplateID int REFERENCES PageTemplate ON DELETE CASCADE, ContainerID int NOT NULL DEFAULT 0, Note text,
   CreatedDate timestamp NOT NULL DEFAULT now());
 CREATE TABLE Page (PageGUID uuid PRIMARY KEY, PageType varchar(50) NOT NULL DEFAULT 'Page', Title varchar(255), TemplateID int,
   AuthorizedRoles varchar(500), MetaInfo text, IsExternalLink boolean NOT NULL DEFAULT false, ExternalLink varchar(500),
@@ -22,7 +23,8 @@ CREATE TABLE Module (ModuleGUID uuid PRIMARY KEY, Name varchar(255), Description
   CreatedDate timestamp NOT NULL DEFAULT now(), AuthorizeRoles varchar(500) NOT NULL DEFAULT '', Version varchar(50),
   IsConfigurable boolean NOT NULL DEFAULT false, ConfigName varchar(255), ModuleImageGUID uuid, ModuleType int NOT NULL DEFAULT 0,
   ModuleHandler varchar(500));
-CREATE TABLE PageModule (PageModuleGUID uuid PRIMARY KEY, TemplateID int, PageContainerID int, ModuleGUID uuid,
+CREATE TABLE PageModule (PageModuleGUID uuid PRIMARY KEY, TemplateID int REFERENCES PageTemplate ON DELETE CASCADE,
+  PageContainerID int REFERENCES PageContainer ON DELETE CASCADE, ModuleGUID uuid REFERENCES Module ON DELETE CASCADE,
   ModuleSortOrder int NOT NULL DEFAULT 0, Visible boolean NOT NULL DEFAULT true, ModuleIndex int NOT NULL DEFAULT 0,
   ModuleConfigID int NOT NULL DEFAULT 0, Title varchar(255), Description text, CssClass varchar(255), ParentGUID uuid);
 CREATE TABLE ContentGroup (ContentGroupID serial PRIMARY KEY, GroupName varchar(255), GroupDesc text, CatID int, SortOrder int NOT NULL DEFAULT 0);

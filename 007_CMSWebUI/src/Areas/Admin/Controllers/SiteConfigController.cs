@@ -105,7 +105,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
             IList<PageTemplate> pageLayouts = pageManager.LoadPageTemplates();
             foreach (string file in files)
             {
-                string[] titles = pageLayouts.Where(p => p.LayoutViewPath.Contains(file)).Select(p => p.Title).ToArray();
+                string[] titles = pageLayouts.Where(p => Path.GetFileName(p.LayoutViewPath) == Path.GetFileName(file)).Select(p => p.Title).ToArray();
                 string str = string.Empty;
                 foreach (string title in titles)
                 {
