@@ -11,22 +11,11 @@ namespace CMS.Tests
     /// The admin's control panel, content, news, image galleries and downloads, each change seen on the public page.
     /// </summary>
     [Collection("Site")]
-    public class AdminTests
+    public class AdminTests : SignedInTest
     {
         private const string About = "2", News = "4", Downloads = "6", Gallery = "50000000-0000-0000-0000-000000000001";
-        private readonly InstalledSite site;
-        private readonly SiteClient admin;
-        private readonly SiteClient visitor = new SiteClient();
-
-        public AdminTests(InstalledSite site)
+        public AdminTests(InstalledSite site) : base(site)
         {
-            this.site = site;
-            admin = site.SignIn();
-        }
-
-        private static string Unique(string text)
-        {
-            return text + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
         }
 
         private static string Success(SiteClient.Response response)

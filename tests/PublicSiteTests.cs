@@ -9,23 +9,12 @@ namespace CMS.Tests
     /// The public pages and their modules, with content added through the admin's own actions.
     /// </summary>
     [Collection("Site")]
-    public class PublicSiteTests
+    public class PublicSiteTests : SignedInTest
     {
         // The seeded categories (Content/db_categories.sql) and the gallery of the Gallery page (db_pages.sql).
         private const string Home = "1", Team = "3", News = "4", Downloads = "6", Gallery = "50000000-0000-0000-0000-000000000001";
-        private readonly InstalledSite site;
-        private readonly SiteClient admin;
-        private readonly SiteClient visitor = new SiteClient();
-
-        public PublicSiteTests(InstalledSite site)
+        public PublicSiteTests(InstalledSite site) : base(site)
         {
-            this.site = site;
-            admin = site.SignIn();
-        }
-
-        private static string Unique(string text)
-        {
-            return text + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
         }
 
         private void AddContent(string category, string title, string body)

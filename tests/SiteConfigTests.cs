@@ -8,23 +8,12 @@ namespace CMS.Tests
     /// The admin's site settings, page layouts, page templates and module manager, each change seen where the site uses it.
     /// </summary>
     [Collection("Site")]
-    public class SiteConfigTests
+    public class SiteConfigTests : SignedInTest
     {
         // The seeded Content template (pages About and Team: Content/db_pagetemplates.sql) and its side container.
         private const string ContentTemplate = "2", ContentSide = "4", ContactModule = "10000000-0000-0000-0000-000000000009";
-        private readonly InstalledSite site;
-        private readonly SiteClient admin;
-        private readonly SiteClient visitor = new SiteClient();
-
-        public SiteConfigTests(InstalledSite site)
+        public SiteConfigTests(InstalledSite site) : base(site)
         {
-            this.site = site;
-            admin = site.SignIn();
-        }
-
-        private static string Name(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 6);
         }
 
         private static string Ok(SiteClient.Response response)
@@ -63,7 +52,7 @@ namespace CMS.Tests
         [Fact]
         public void PageLayoutsAreAddedLoadedUpdatedAndDeleted()
         {
-            string file = Name("Promo") + ".vm";
+            string file = Unique("Promo").Replace(" ", "") + ".vm";
             Ok(admin.Post("/Admin/SiteConfig/AddPageLayout", "Filename", file, "PageLayoutSource", "<div>[[Container1]]</div>"));
             Assert.Contains("<td>" + file + "</td>", admin.Get("/Admin/SiteConfig/PageLayout").Body);
             Ok(admin.Post("/Admin/SiteConfig/UpdatPageLayout", "Filename", file, "PageLayoutSource", "<div>[[Container1]]</div><p>[[Container2]]</p>"));
@@ -83,7 +72,7 @@ namespace CMS.Tests
         [Fact]
         public void PageTemplatesTakeTheirContainersFromTheirLayoutAndShowInstalledModules()
         {
-            string two = Name("Two") + ".vm", three = Name("Three") + ".vm", title = Name("Landing");
+            string two = Unique("Two").Replace(" ", "") + ".vm", three = Unique("Three").Replace(" ", "") + ".vm", title = Unique("Landing").Replace(" ", "");
             Ok(admin.Post("/Admin/SiteConfig/AddPageLayout", "Filename", two, "PageLayoutSource", "<div>[[Container1]]</div><div>[[Container2]]</div>"));
             Ok(admin.Post("/Admin/SiteConfig/AddPageLayout", "Filename", three, "PageLayoutSource", "[[Container1]][[Container2]][[Container3]]"));
             Ok(admin.Post("/Admin/SiteConfig/AddPageTemplate", "Title", title, "Description", "d", "LayoutFilename", two));
@@ -121,7 +110,7 @@ namespace CMS.Tests
         [Fact]
         public void SnippetModulesAreAddedShownUpdatedAndDeleted()
         {
-            string name = Name("Notice"), file = name + ".vm";
+            string name = Unique("Notice").Replace(" ", ""), file = name + ".vm";
             Ok(admin.Post("/Admin/SiteConfig/AddModule", "Name", name, "Desc", "A notice", "AuthorizeRoles", "Everyone", "Version", "1.0",
                 "Filename", file, "ModuleFrontView", "<p class=\"notice\">Closed on Monday</p>"));
             string guid = Regex.Match(admin.Get("/Admin/SiteConfig/ModuleManager").Body, "<td>" + name + "</td>.*?ModuleGUID=([0-9a-f-]{36})", RegexOptions.Singleline).Groups[1].Value;

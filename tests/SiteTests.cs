@@ -46,6 +46,27 @@ namespace CMS.Tests
         }
     }
 
+    /// <summary>
+    /// A test of the installed site with the root user signed in (admin) and a visitor.
+    /// </summary>
+    public abstract class SignedInTest
+    {
+        protected readonly InstalledSite site;
+        protected readonly SiteClient admin;
+        protected readonly SiteClient visitor = new SiteClient();
+
+        protected SignedInTest(InstalledSite site)
+        {
+            this.site = site;
+            admin = site.SignIn();
+        }
+
+        protected static string Unique(string text)
+        {
+            return text + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        }
+    }
+
     [CollectionDefinition("Site")]
     public class SiteCollection : ICollectionFixture<InstalledSite> { }
 
