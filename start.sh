@@ -28,9 +28,8 @@ dotnet build CMS.slnx -nologo -v q >/dev/null
 
 if [ "${1:-}" = --fresh ]; then rm -rf "$site"; fi
 if [ ! -d "$site" ]; then
-  mkdir -p "$site/Content/Uploads" "$site/Views/ViewLayouts" "$site/Views/ViewTemplates" "$site/Views/ModuleTemplates"
-  (cd 007_CMSWebUI && cp -r Global.asax Web.config Database.cfg.xml StructureMap.config bin Content "$site/" &&
-    for views in Views Areas; do [ -d "$views" ] && cp -r "$views" "$site/"; done; true)
+  mkdir -p "$site/Content/Uploads"
+  (cd 007_CMSWebUI && cp -r Global.asax Web.config Database.cfg.xml StructureMap.config bin Content Views Areas "$site/")
   fresh_db=1
 else
   cp 007_CMSWebUI/bin/*.dll "$site/bin/"
