@@ -37,10 +37,13 @@ else
 fi
 
 pg_ctlcluster 15 main start 2>/dev/null || true
-su postgres -c "psql -q -v ON_ERROR_STOP=1" <<SQL
-DO \$\$ BEGIN IF NOT EXISTS (SELECT FROM pg_roles WHERE rolname = '$db_user') THEN CREATE ROLE $db_user LOGIN PASSWORD '$db_password'; END IF; END \$\$;
-$( [ -n "${fresh_db:-}" ] && echo "DROP DATABASE IF EXISTS $db WITH (FORCE);" )
-SELECT 'CREATE DATABASE $db OWNER $db_user' WHERE NOT EXISTS (SELECT FROM pg_database WHERE datname = '$db') \gexec
+# The names and password go to psql as variables, which it quotes (:'x' a literal, :"x" a name).
+su postgres -c "psql -q -v ON_ERROR_STOP=1 -v db=\"\$0\" -v db_user=\"\$1\" -v db_password=\"\$2\" -v fresh=\"\$3\"" "$db" "$db_user" "$db_password" "${fresh_db:-0}" <<'SQL'
+SELECT format('CREATE ROLE %I LOGIN PASSWORD %L', :'db_user', :'db_password') WHERE NOT EXISTS (SELECT FROM pg_roles WHERE rolname = :'db_user') \gexec
+\if :fresh
+DROP DATABASE IF EXISTS :"db" WITH (FORCE);
+\endif
+SELECT format('CREATE DATABASE %I OWNER %I', :'db', :'db_user') WHERE NOT EXISTS (SELECT FROM pg_database WHERE datname = :'db') \gexec
 SQL
 
 if ! { [ -f "$run/smtp.pid" ] && kill -0 "$(cat "$run/smtp.pid")" 2>/dev/null; }; then

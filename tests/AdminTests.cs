@@ -32,6 +32,26 @@ namespace CMS.Tests
             return row.Groups[1].Value;
         }
 
+        /// <summary>Runs the SQL, with the value @id, on the site's database.</summary>
+        private static object Sql(string sql, Guid id)
+        {
+            using (NpgsqlConnection connection = new NpgsqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["CMS"].ConnectionString))
+            {
+                connection.Open();
+                NpgsqlCommand command = new NpgsqlCommand(sql, connection);
+                command.Parameters.AddWithValue("id", id);
+                return command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>A new gallery on the Gallery page (the admin has no screen that adds one; the wizard seeds one).</summary>
+        private static string NewGallery()
+        {
+            Guid id = Guid.NewGuid();
+            Sql("INSERT INTO Content (ContentGUID, ContentType, Title, PageGUID) VALUES (@id, 'ImageGallery', 'Gallery ' || @id, '20000000-0000-0000-0000-000000000001')", id);
+            return id.ToString();
+        }
+
         /// <summary>A user the site's membership knows, with the roles given (the wizard makes only the root user).</summary>
         private static SiteClient UserWithRoles(params string[] roles)
         {
@@ -95,9 +115,14 @@ namespace CMS.Tests
         public void NewsIsAddedWithOrWithoutACoverAndListedLoadedUpdatedDeleted()
         {
             string withCover = Unique("Opening"), withoutCover = Unique("Closing");
-            Success(admin.Post("/Admin/CMS/AddNews", "Title", withCover, "ShortDesc", "We open", "Body", "<p>Open</p>", "Visible", "true",
-                "ContentCategory", News, "UploadItem", "opening.jpg", "IsDefaultImage", "opening.jpg"));
-            Success(admin.Post("/Admin/CMS/AddNews", "Title", withoutCover, "ShortDesc", "We close", "Body", "<p>Close</p>", "Visible", "true", "ContentCategory", News));
+            using (Browser browser = Browser.SignedIn())
+            {
+                // The cover field names the cover; left empty, the item takes the NoImage cover.
+                browser.Open("/Admin/CMS/News");
+                Assert.Contains("\"Success\":true", browser.Submit("/Admin/CMS/AddNews", "ContentCategory", News, "Title", withCover, "ShortDesc", "We open", "Body", "<p>Open</p>", "UploadItem", "opening.jpg"));
+                browser.Open("/Admin/CMS/News");
+                Assert.Contains("\"Success\":true", browser.Submit("/Admin/CMS/AddNews", "ContentCategory", News, "Title", withoutCover, "ShortDesc", "We close", "Body", "<p>Close</p>"));
+            }
 
             Assert.Contains(withCover, Success(admin.Get("/Admin/CMS/LoadNewsList/" + News)));
             string coverGuid = GuidOf("/Admin/CMS/News", withCover), plainGuid = GuidOf("/Admin/CMS/News", withoutCover);
@@ -118,11 +143,18 @@ namespace CMS.Tests
         [Fact]
         public void GalleryImagesAreAddedLoadedUpdatedAndAGalleryDeleted()
         {
-            Success(admin.Post("/Admin/CMS/AddGalleryImages", "ContentGUID", Gallery, "UploadItem", "bay.jpg", "UploadItem", "hill.jpg",
-                "IsDefaultImage", "hill.jpg", "ImageTitle-bay.jpg", "The bay", "ImageTitle-hill.jpg", "The hill"));
+            using (Browser browser = Browser.SignedIn())
+            {
+                // Two of the three upload fields named: two images.
+                browser.Open("/Admin/CMS/Image");
+                Assert.Contains("\"Success\":true", browser.Submit("/Admin/CMS/AddGalleryImages", "ContentGUID", Gallery, "UploadItem", "bay.jpg", "title1", "The bay",
+                    "UploadItem", "", "title2", "", "UploadItem", "hill.jpg", "title3", "The hill", "IsDefaultImage", "hill.jpg"));
+            }
             Assert.Contains("<td>Gallery</td>", admin.Get("/Admin/CMS/Image").Body);
             string loaded = Success(admin.Get("/Admin/CMS/LoadImageGallery?ContentGUID=" + Gallery));
             Assert.Contains("\"FileName\":\"hill.jpg\",\"CoverImage\"", loaded);
+            Assert.Equal(2, Regex.Matches(loaded, "\"ImagePath\":").Count);
+            Assert.Contains("Not found image gallery!", admin.Get("/Admin/CMS/LoadImageGallery?ContentGUID=" + Guid.NewGuid()).Body);
             string bay = Regex.Match(loaded, "\"ID\":\"([0-9a-f-]{36})\",\"Title\":\"The bay\"").Groups[1].Value;
             Assert.NotEqual("", bay);
 
@@ -131,16 +163,8 @@ namespace CMS.Tests
             Assert.Contains("alt=\"The bay at night\"", page);
             Assert.Contains("alt=\"The hill\"", page);
 
-            // A gallery of its own (the admin has no screen that adds one) is deleted with its images.
-            string doomed = Guid.NewGuid().ToString();
-            using (NpgsqlConnection connection = new NpgsqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["CMS"].ConnectionString))
-            {
-                connection.Open();
-                NpgsqlCommand insert = new NpgsqlCommand("INSERT INTO Content (ContentGUID, ContentType, Title, PageGUID) VALUES (@id, 'ImageGallery', @title, '20000000-0000-0000-0000-000000000001')", connection);
-                insert.Parameters.AddWithValue("id", Guid.Parse(doomed));
-                insert.Parameters.AddWithValue("title", "Old gallery " + doomed);
-                insert.ExecuteNonQuery();
-            }
+            // A gallery of its own is deleted with its images.
+            string doomed = NewGallery();
             Success(admin.Post("/Admin/CMS/AddGalleryImages", "ContentGUID", doomed, "UploadItem", "old.jpg"));
             Success(admin.Get("/Admin/CMS/DeleteImageGallery?ContentGUID=" + doomed));
             Assert.DoesNotContain(doomed, admin.Get("/Admin/CMS/Image").Body);
@@ -150,11 +174,22 @@ namespace CMS.Tests
         [Fact]
         public void DownloadsAreAddedListedLoadedUpdatedAndDeleted()
         {
-            string guide = Unique("Guide"), sheet = Unique("Sheet");
-            Success(admin.Post("/Admin/CMS/AddDownload", "Title", guide, "ShortDesc", "How to", "FileSize", "1 MB", "FileFormat", "PDF",
-                "DownloadLink", "/Content/Uploads/guide.pdf", "Visible", "true", "ContentCategory", Downloads, "UploadItem", "guide.png", "IsDefaultImage", "guide.png"));
-            Success(admin.Post("/Admin/CMS/AddDownload", "Title", sheet, "ShortDesc", "Numbers", "FileSize", "9 KB", "FileFormat", "XLS",
-                "DownloadLink", "/Content/Uploads/sheet.xls", "Visible", "true", "ContentCategory", Downloads));
+            string guide = Unique("Guide"), sheet = Unique("Sheet"), bare = Unique("Bare");
+            using (Browser browser = Browser.SignedIn())
+            {
+                browser.Open("/Admin/CMS/Download");
+                Assert.Contains("\"Success\":true", browser.Submit("/Admin/CMS/AddDownload", "ContentCategory", Downloads, "Title", guide, "ShortDesc", "How to",
+                    "FileSize", "1 MB", "FileFormat", "PDF", "DownloadLink", "/Content/Uploads/guide.pdf", "UploadItem", "guide.png"));
+                browser.Open("/Admin/CMS/Download");
+                Assert.Contains("\"Success\":true", browser.Submit("/Admin/CMS/AddDownload", "ContentCategory", Downloads, "Title", sheet, "ShortDesc", "Numbers",
+                    "FileSize", "9 KB", "FileFormat", "XLS", "DownloadLink", "/Content/Uploads/sheet.xls"));
+                // No summary: the form is not sent.
+                browser.Open("/Admin/CMS/Download");
+                browser.Submit("/Admin/CMS/AddDownload", "ContentCategory", Downloads, "Title", bare, "FileSize", "1 KB", "FileFormat", "TXT", "DownloadLink", "/Content/Uploads/bare.txt");
+                Assert.Equal("/Admin/CMS/Download", browser.Url);
+            }
+            Assert.DoesNotContain(bare, admin.Get("/Admin/CMS/Download").Body);
+            Assert.Contains(sheet, visitor.Get("/Search?Keyword=Numbers").Body);
 
             string guideGuid = GuidOf("/Admin/CMS/Download", guide), sheetGuid = GuidOf("/Admin/CMS/Download", sheet);
             Assert.Contains("\"FileName\":\"guide.png\"", Success(admin.Get("/Admin/CMS/LoadDownload?ContentGUID=" + guideGuid + "&Key=Title")));
@@ -209,6 +244,22 @@ namespace CMS.Tests
                 Assert.Contains("{\"Lang\":\"fr\",\"Content\":\"Texte\"}", Success(editor.Get("/Admin/CMS/LoadContent?ContentGUID=" + contentGuid + "&Key=Body")));
                 Success(editor.Get("/Admin/CMS/DeleteContent?ContentGUID=" + contentGuid + "&Key=Body"));
                 Success(editor.Get("/Admin/CMS/DeleteNews?ContentGUID=" + guid + "&Key=Title"));
+
+                // A gallery's texts come with its images, are replaced by an image's update and go with the gallery.
+                Assert.Contains("name=\"ImageGallery-Title-MultipleLangs\" value=\"zh:\"", editor.Get("/Admin/CMS/Image").Body);
+                string gallery = NewGallery();
+                Success(editor.Post("/Admin/CMS/AddGalleryImages", "ContentGUID", gallery, "UploadItem", "sea.jpg", "ImageTitle-sea.jpg", "Sea",
+                    "MultipleLangKey", "Title", "ImageGallery-Title-MultipleLangs", "fr:La mer"));
+                loaded = Success(editor.Get("/Admin/CMS/LoadImageGallery?ContentGUID=" + gallery + "&Key=Title"));
+                Assert.Contains("{\"MultipleLangKey\":\"Title\",\"Lang\":\"fr\",\"Content\":\"La mer\"}", loaded);
+                string image = Regex.Match(loaded, "\"ID\":\"([0-9a-f-]{36})\"").Groups[1].Value;
+                Success(editor.Post("/Admin/CMS/UpdateGalleryImage", "ID", image, "Title", "Sea", "SortOrder", "0", "Visible", "true", "Visible", "false",
+                    "Key", "Title", "ImageGallery-Title-MultipleLangs", "fr:Les vagues"));
+                loaded = Success(editor.Get("/Admin/CMS/LoadImageGallery?ContentGUID=" + gallery + "&Key=Title"));
+                Assert.Contains("\"Content\":\"Les vagues\"", loaded);
+                Assert.DoesNotContain("La mer", loaded);
+                Success(editor.Get("/Admin/CMS/DeleteImageGallery?ContentGUID=" + gallery + "&Key=Title"));
+                Assert.Equal(0L, Sql("SELECT count(*) FROM MultipleLang WHERE MatchID = @id::text", Guid.Parse(gallery)));
             }
             finally
             {

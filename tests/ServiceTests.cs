@@ -210,8 +210,15 @@ namespace CMS.Tests
             {
                 IList<Category> all = Get<ISitemapManager>().LoadCategories();
                 Assert.DoesNotContain(all, c => c.CatID == top.CatID || c.CatID == child.CatID);
+                Assert.Null(Get<IPageManager>().LoadDefaultPage(child.Name));
                 Assert.Equal(after.CatSortOrder - 1, all.Single(c => c.CatID == after.CatID).CatSortOrder);
             });
+
+            // An unknown id does nothing, in both services.
+            int count = Request(() => Get<ISitemapManager>().LoadCategories().Count);
+            Request(() => Get<ISitemapManager>().DeleteCategory(999999));
+            Request(() => Get<IAdminService>().DeleteCategory(999999));
+            Assert.Equal(count, Request(() => Get<ISitemapManager>().LoadCategories().Count));
 
             Category other = AddCategory(NewName("Gone2"));
             Request(() => Get<ISitemapManager>().DeleteCategory(Get<ISitemapManager>().LoadCategory(other.CatID)));
@@ -445,10 +452,12 @@ namespace CMS.Tests
         [Fact]
         public void SessionManagerBuildsOneSessionFactory()
         {
+            Category cat = AddCategory(NewName("Seen"));
             NHibernate.ISessionFactory factory = SessionManager.SessionFactory;
             Assert.Same(factory, SessionManager.SessionFactory);
+            // Its sessions read the site's database, where the services wrote.
             using (NHibernate.ISession session = factory.OpenSession())
-                Assert.NotNull(session.CreateQuery("from Category").SetMaxResults(1).List<Category>());
+                Assert.Equal(cat.Name, session.Get<Category>(cat.CatID).Name);
             Assert.Throws<NHibernate.HibernateException>(() => SessionManager.GetSession());
         }
     }

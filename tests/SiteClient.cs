@@ -42,11 +42,17 @@ namespace CMS.Tests
             request.Proxy = null;
             request.AllowAutoRedirect = false;
             request.CookieContainer = cookies;
+            return Exchange(request, "application/x-www-form-urlencoded", form);
+        }
+
+        /// <summary>Sends the request with the body, if any, and reads its answer, whatever its status.</summary>
+        public static Response Exchange(HttpWebRequest request, string contentType, string body)
+        {
             request.Timeout = 120000;
-            if (form != null)
+            if (body != null)
             {
-                request.ContentType = "application/x-www-form-urlencoded";
-                byte[] bytes = Encoding.UTF8.GetBytes(form);
+                request.ContentType = contentType;
+                byte[] bytes = Encoding.UTF8.GetBytes(body);
                 using (Stream stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
             }
             HttpWebResponse response;

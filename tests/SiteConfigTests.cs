@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -128,10 +129,18 @@ namespace CMS.Tests
             Ok(admin.Post("/Admin/SiteConfig/UpdateModule", "ModuleGUID", guid, "Name", name + " renamed", "AuthorizeRoles", "Everyone", "Filename", file));
             Assert.Contains("\"Name\":\"" + name + " renamed\"", Ok(admin.Get("/Admin/SiteConfig/LoadModule?ModuleGUID=" + guid)));
 
+            // A new file name: the template moves to the new file, which the page shows once its template is parsed again.
+            Ok(admin.Post("/Admin/SiteConfig/UpdateModule", "ModuleGUID", guid, "Name", name, "AuthorizeRoles", "Everyone", "Filename", "Moved" + file,
+                "ModuleFrontView", "<p class=\"notice\">Open on Monday</p>"));
+            Assert.Contains("\"FileName\":\"Moved" + file + "\"", Ok(admin.Get("/Admin/SiteConfig/LoadModule?ModuleGUID=" + guid)));
+            Assert.False(File.Exists(Environment.GetEnvironmentVariable("CMS_RUN") + "/site/Views/ModuleTemplates/" + file));
+            Ok(admin.Post("/Admin/SiteConfig/ParsePageLayoutToTemplate", "TemplateID", ContentTemplate));
+            Assert.Contains("<p class=\"notice\">Open on Monday</p>", visitor.Get("/About/Team").Body);
+
             Ok(admin.Get("/Admin/SiteConfig/DeleteModule?ModuleGUID=" + guid));
             Assert.DoesNotContain(name, admin.Get("/Admin/SiteConfig/ModuleManager").Body);
             Ok(admin.Post("/Admin/SiteConfig/ParsePageLayoutToTemplate", "TemplateID", ContentTemplate));
-            Assert.DoesNotContain("Closed on Monday", visitor.Get("/About/Team").Body);
+            Assert.DoesNotContain("on Monday", visitor.Get("/About/Team").Body);
         }
     }
 }

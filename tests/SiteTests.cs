@@ -23,8 +23,8 @@ namespace CMS.Tests
             SiteClient visitor = new SiteClient();
             InstallPageBefore = visitor.Get("/Admin/Install");
             string db = Environment.GetEnvironmentVariable("CMS_DB") ?? "cms_site_test";
-            string user = Environment.GetEnvironmentVariable("CMS_DB_USER") ?? "cms_test";
-            string password = Environment.GetEnvironmentVariable("CMS_DB_PASSWORD") ?? "cms_test";
+            string user = Environment.GetEnvironmentVariable("CMS_DB_USER") ?? "cms_site_test";
+            string password = Environment.GetEnvironmentVariable("CMS_DB_PASSWORD") ?? "cms_test's";
             Wizard.Add(visitor.Post("/Admin/Install/SetupDatabase", "DatabaseHost", "127.0.0.1", "DatabaseName", db, "DatabaseUsername", user, "DatabasePassword", password));
             string connection = Uri.EscapeDataString("Server=127.0.0.1;Database=" + db + ";User Id=" + user + ";Password=" + password);
             for (int step = 1; step <= 7; step++)

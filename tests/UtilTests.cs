@@ -41,6 +41,11 @@ namespace CMS.Tests
                 bitmap.Save(source, System.Drawing.Imaging.ImageFormat.Png);
             }
             Assert.Equal(new Size(200, 100), ThumbnailSize(source, 200, 200, "Auto"));
+            // Auto fits the box by the side that overflows it more, also when the two ratios share an integer part.
+            using (Bitmap tall = new Bitmap(450, 500)) tall.Save(Temp("tall.png"), System.Drawing.Imaging.ImageFormat.Png);
+            Assert.Equal(new Size(180, 200), ThumbnailSize(Temp("tall.png"), 200, 200, "Auto"));
+            using (Bitmap wide = new Bitmap(640, 480)) wide.Save(Temp("wide.png"), System.Drawing.Imaging.ImageFormat.Png);
+            Assert.Equal(new Size(200, 150), ThumbnailSize(Temp("wide.png"), 200, 200, "Auto"));
             Assert.Equal(new Size(200, 200), ThumbnailSize(source, 200, 200, "HW"));
             Assert.Equal(new Size(300, 150), ThumbnailSize(source, 300, 999, "W"));
             Assert.Equal(new Size(100, 50), ThumbnailSize(source, 999, 50, "H"));
@@ -135,24 +140,28 @@ namespace CMS.Tests
         {
             using (LocalWebServer server = new LocalWebServer())
             {
-                server.Pages["/list"] = "<html><body><div class=\"menu\">x</div><div class=\"items list\"><h1><a href=\"./goods.php?id=7\">Desk lamp</a></h1></div></body></html>";
+                server.Pages["/list"] = "<html><body><div class=\"menu\">x</div><div class=\"items list\">" +
+                    string.Concat(new[] { "Desk", "Floor", "Wall" }.Select(lamp => "<h1><a href=\"./goods.php?id=7\">" + lamp + " lamp</a></h1>")) + "</div></body></html>";
                 server.Pages["/goods.php?id=7"] = "<html><body><div class=\"GoodsInfoWarp\"><input type=\"hidden\" id=\"FORM_GOODS_ID\" value=\"7\" />" +
                     "<h2>Spec</h2>\n<table><tr><th>Item：</th> <td>B-007</td></tr><tr><th>Features：</th> <td>Bright</td></tr><tr><th>Price：</th> <td>$12</td></tr></table></div>" +
                     "<div class=\"GoodsDetailsWarp\"><p>Full text</p></div></body></html>";
-                // GetListHtml leaves its responses open, and two open connections to one server
-                // would hold the next request until it times out.
-                ServicePointManager.DefaultConnectionLimit = 10;
                 IWebProxy previous = WebRequest.DefaultWebProxy;
                 WebRequest.DefaultWebProxy = new WebProxy(server.Url);
                 try
                 {
-                    string list = Util.GetListHtml(server.Url + "/list", "div", "", "items list", "h1", "", "");
-                    Assert.StartsWith("<div class=\"items list\">", list);
+                    // Each call closes its response: a third open one to the same server would wait for a free connection.
+                    string list = "";
+                    for (int i = 0; i < 5; i++)
+                    {
+                        list = Util.GetListHtml(server.Url + "/list", "div", "", "items list", "h1", "", "");
+                        Assert.StartsWith("<div class=\"items list\">", list);
+                    }
                     Assert.Equal("", Util.GetListHtml(server.Url + "/list", "div", "", "none", "h1", "", ""));
                     Assert.Equal("", Util.GetListHtml(server.Url + "/missing", "div", "", "items list", "h1", "", ""));
 
-                    ProductObject product = Util.GetProductFromHtml(list, "h1", "", "").Single();
-                    Assert.Equal("Desk lamp", product.Title);
+                    IList<ProductObject> products = Util.GetProductFromHtml(list, "h1", "", "");
+                    Assert.Equal(new[] { "Desk lamp", "Floor lamp", "Wall lamp" }, products.Select(p => p.Title));
+                    ProductObject product = products[0];
                     Assert.Equal("http://www.shop.example/goods.php?id=7", product.DetailLink);
                     Assert.EndsWith("/small/7.jpg", product.SmlImgLinl);
                     Assert.EndsWith("/big/7.jpg", product.BigImgLink);

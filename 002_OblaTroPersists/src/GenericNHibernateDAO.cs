@@ -44,9 +44,8 @@ namespace OblaTro.Persists
         /// </returns>
         public T FindById(ID id)
         {
-           // Load may return an uninitialised proxy without querying; a missing row shows up as an
-           // exception when the proxy is first used, not as null.
-           return _IUnitOfWork.Session.Load<T>(id);
+           // Get reads the row (or the session's copy of it), so a missing row gives null.
+           return _IUnitOfWork.Session.Get<T>(id);
         }
         /// <summary>
         /// Finds an entity by it&apos;s id, with lock.

@@ -70,10 +70,9 @@ namespace OblaTro.Util
                         // value, so h is unchanged by this line.
                         if (oh < height) h = height;
 
-                        // Integer division: for a 1000x500 source in a 200x200 box, 1000/200=5 and
-                        // 500/200=2, so the else branch runs and h becomes 500*200/1000=100. A w
-                        // or h of zero throws here and is swallowed by the outer catch.
-                        if ((ow / w) < (oh / h))
+                        // The side that overflows the box more sets the scale: a 450x500 source in
+                        // a 200x200 box gives 2.25 < 2.5, so w becomes 450*200/500=180.
+                        if ((double)ow / w < (double)oh / h)
                         {
                             w = originalImg.Width * h / originalImg.Height;
                         }
@@ -641,6 +640,7 @@ namespace OblaTro.Util
                 {
                     html = html + strReader.ReadToEnd();
                 }
+                response.Close();
 
                 Winista.Text.HtmlParser.Parser parser = Winista.Text.HtmlParser.Parser.CreateParser(html, "utf-8");
                 Type filterClass = null;
@@ -734,6 +734,7 @@ namespace OblaTro.Util
                                 HttpWebResponse response = request.GetResponse() as HttpWebResponse;
                                 StreamReader reader = new StreamReader(response.GetResponseStream());
                                 string strHtml = reader.ReadToEnd();
+                                response.Close();
 
                                 #region parse content
                                 Winista.Text.HtmlParser.Parser detailParser = Winista.Text.HtmlParser.Parser.CreateParser(strHtml, "utf-8");

@@ -614,7 +614,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     string[] keys = MultipleLangKey.Split(',');
                     foreach (string key in keys)
                     {
-                        string[] langObjs = Request.Form.GetValues("GalleryImage-" + key + "-MultipleLangs");
+                        string[] langObjs = Request.Form.GetValues("ImageGallery-" + key + "-MultipleLangs");
                         foreach (string langObj in langObjs)
                         {
                             string[] langInfo = langObj.Split(':');
@@ -625,7 +625,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                             {
                                 CreatedDate = DateTime.Now,
                                 MatchID = ImageGallery.ContentGUID.ToString(),
-                                ModuleName = "GalleryImage",
+                                ModuleName = "ImageGallery",
                                 Key = key,
                                 Content = content,
                                 Lang = lang
@@ -652,7 +652,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                 ImageGallery imageGallery = imageGalleryManager.LoadImageGallery(ContentGUID);
                 if (imageGallery == null)
                 {
-                    return Json(new { Success = false, Message = "Not found image gallery!" }, "text/html");
+                    return Json(new { Success = false, Message = "Not found image gallery!" }, "text/html", JsonRequestBehavior.AllowGet);
                 }
 
                 IList<GalleryImage> galleryImages = imageGalleryManager.LoadGalleryImages(imageGallery).OrderBy(i => i.SortOrder).ToList<GalleryImage>();
@@ -757,7 +757,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     string[] keyArray = Key.Split(',');
                     foreach (string key in keyArray)
                     {
-                        IList<MultipleLang> matchedLangs = multipleLangManager.LoadMultipleLangs(gi.ID.ToString(), "ImageGallery", key);
+                        IList<MultipleLang> matchedLangs = multipleLangManager.LoadMultipleLangs(gi.ImageGallery.ContentGUID.ToString(), "ImageGallery", key);
                         if (matchedLangs != null)
                         {
                             langs = langs.Concat(matchedLangs).ToList<MultipleLang>();
@@ -779,7 +779,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                             MultipleLang multipleLang = new MultipleLang
                             {
                                 CreatedDate = DateTime.Now,
-                                MatchID = GalleryImage.ImageGallery.ContentGUID.ToString(),
+                                MatchID = gi.ImageGallery.ContentGUID.ToString(),
                                 ModuleName = "ImageGallery",
                                 Key = key,
                                 Content = content,

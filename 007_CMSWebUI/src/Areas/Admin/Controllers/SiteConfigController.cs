@@ -653,8 +653,9 @@ namespace CMSWebUI.Areas.Admin.Controllers
                 if (!fileName.ToLower().Equals(Request.Form["Filename"].ToString().ToLower()))
                 {
                     string moduleFilePath = MapPathInFolder("/Views/ModuleTemplates/", Request.Form["Filename"]);
-                    var fileInfo = new FileInfo(Server.MapPath(fileName));
+                    var fileInfo = new FileInfo(Server.MapPath(module.Path));
                     fileInfo.Delete();
+                    module.Path = "/Views/ModuleTemplates/" + Request.Form["Filename"];
                     using (var sw = new StreamWriter(moduleFilePath))
                     {
                         sw.Write(Request.Form["ModuleFrontView"]);
