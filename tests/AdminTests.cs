@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Npgsql;
 using PgMembership;
@@ -163,9 +164,14 @@ namespace CMS.Tests
             Assert.Contains("alt=\"The bay at night\"", page);
             Assert.Contains("alt=\"The hill\"", page);
 
-            // A gallery of its own is deleted with its images.
+            // A gallery of its own, its images replaced without its cover (as the form sends it): the cover goes with its image.
             string doomed = NewGallery();
-            Success(admin.Post("/Admin/CMS/AddGalleryImages", "ContentGUID", doomed, "UploadItem", "old.jpg"));
+            Success(admin.Post("/Admin/CMS/AddGalleryImages", "ContentGUID", doomed, "UploadItem", "a.png", "UploadItem", "b.png", "IsDefaultImage", "b.png", "MultipleLangKey", "Title"));
+            Success(admin.Post("/Admin/CMS/AddGalleryImages", "ContentGUID", doomed, "UploadItem", "a.png", "UploadItem", "c.png", "MultipleLangKey", "Title"));
+            loaded = Success(admin.Get("/Admin/CMS/LoadImageGallery?ContentGUID=" + doomed + "&Key=Title"));
+            Assert.Contains("\"FileName\":\"\",\"CoverImage\":\"\"", loaded);
+            Assert.Equal(new[] { "a.png", "c.png" }, Regex.Matches(loaded, "\"ImageThumb\":\"[^\"]*\",\"FileName\":\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
+            // It is deleted with its images.
             Success(admin.Get("/Admin/CMS/DeleteImageGallery?ContentGUID=" + doomed));
             Assert.DoesNotContain(doomed, admin.Get("/Admin/CMS/Image").Body);
             Assert.Contains("alt=\"The hill\"", visitor.Get("/Gallery").Body);
@@ -185,7 +191,7 @@ namespace CMS.Tests
                     "FileSize", "9 KB", "FileFormat", "XLS", "DownloadLink", "/Content/Uploads/sheet.xls"));
                 // No summary: the form is not sent.
                 browser.Open("/Admin/CMS/Download");
-                browser.Submit("/Admin/CMS/AddDownload", "ContentCategory", Downloads, "Title", bare, "FileSize", "1 KB", "FileFormat", "TXT", "DownloadLink", "/Content/Uploads/bare.txt");
+                browser.Submit(TimeSpan.FromSeconds(10), "/Admin/CMS/AddDownload", "ContentCategory", Downloads, "Title", bare, "FileSize", "1 KB", "FileFormat", "TXT", "DownloadLink", "/Content/Uploads/bare.txt");
                 Assert.Equal("/Admin/CMS/Download", browser.Url);
             }
             Assert.DoesNotContain(bare, admin.Get("/Admin/CMS/Download").Body);

@@ -68,16 +68,34 @@ namespace CMS.Tests
 
         /// <summary>
         /// Types the values into the fields of the shown page's form with that action (name, value...; a name given again is its
-        /// next field), clicks the form's submit button and returns the text of the page the browser then shows.
+        /// next field), clicks the form's submit button and returns the text of the page that the click leads to, once it has
+        /// loaded; after a minute with no new page, the text of the page the browser shows.
         /// </summary>
         public string Submit(string action, params string[] fields)
         {
-            const string fill = "var form = document.querySelector('form[action=\"' + arguments[0] + '\"]'), seen = {};" +
+            return Submit(TimeSpan.FromMinutes(1), action, fields);
+        }
+
+        /// <summary>As Submit, waiting at most that long for the new page (a form the browser does not send leads to none).</summary>
+        public string Submit(TimeSpan wait, string action, params string[] fields)
+        {
+            // The shown page is marked, so that the new page is told from it.
+            const string fill = "window.cmsFormPage = true; var form = document.querySelector('form[action=\"' + arguments[0] + '\"]'), seen = {};" +
                 "for (var i = 0; i + 1 < arguments[1].length; i += 2) { var name = arguments[1][i], n = seen[name] = (seen[name] || 0) + 1;" +
                 "  form.querySelectorAll('[name=\"' + name + '\"], [id=\"' + name + '\"]')[n - 1].value = arguments[1][i + 1]; }" +
                 "return form.querySelector('[type=submit]');";
             Dictionary<string, object> button = (Dictionary<string, object>)Command("execute/sync", new { script = fill, args = new object[] { action, fields } });
             Command("element/" + button[ElementKey] + "/click", new { });
+            const string loaded = "return window.cmsFormPage || document.readyState != 'complete' ? null : document.body.innerText";
+            for (Stopwatch waited = Stopwatch.StartNew(); waited.Elapsed < wait; Thread.Sleep(100))
+            {
+                try
+                {
+                    string text = (string)Command("execute/sync", new { script = loaded, args = new object[0] });
+                    if (text != null) return text;
+                }
+                catch (InvalidOperationException) { } // the page went while the script ran
+            }
             return Text;
         }
 

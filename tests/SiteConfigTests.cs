@@ -126,8 +126,11 @@ namespace CMS.Tests
             Ok(admin.Post("/Admin/SiteConfig/ParsePageLayoutToTemplate", "TemplateID", ContentTemplate));
             Assert.Contains("<p class=\"notice\">Closed on Monday</p>", visitor.Get("/About/Team").Body);
 
-            Ok(admin.Post("/Admin/SiteConfig/UpdateModule", "ModuleGUID", guid, "Name", name + " renamed", "AuthorizeRoles", "Everyone", "Filename", file));
+            // The same file name: the new text shows on the page at once.
+            Ok(admin.Post("/Admin/SiteConfig/UpdateModule", "ModuleGUID", guid, "Name", name + " renamed", "Desc", "", "AuthorizeRoles", "Everyone", "Filename", file,
+                "ModuleFrontView", "<p class=\"notice\">Closed on Tuesday</p>"));
             Assert.Contains("\"Name\":\"" + name + " renamed\"", Ok(admin.Get("/Admin/SiteConfig/LoadModule?ModuleGUID=" + guid)));
+            Assert.Contains("<p class=\"notice\">Closed on Tuesday</p>", visitor.Get("/About/Team").Body);
 
             // A new file name: the template moves to the new file, which the page shows once its template is parsed again.
             Ok(admin.Post("/Admin/SiteConfig/UpdateModule", "ModuleGUID", guid, "Name", name, "AuthorizeRoles", "Everyone", "Filename", "Moved" + file,

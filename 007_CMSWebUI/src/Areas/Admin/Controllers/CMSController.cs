@@ -569,6 +569,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     //If unselected, delete the image and file forever
                     if (UploadItem != null && !UploadItem.Contains(existingGalleryImage.Image.FileName))
                     {
+                        if (imgGallery.CoverImage != null && imgGallery.CoverImage.ItemGUID == existingGalleryImage.Image.ItemGUID) { imgGallery.CoverImage = null; }
                         imageManager.DeleteImage(existingGalleryImage.Image.ItemGUID);
                         System.IO.File.Delete(Server.MapPath(existingGalleryImage.Image.Path));
                         GC.Collect();

@@ -650,17 +650,17 @@ namespace CMSWebUI.Areas.Admin.Controllers
                 Module module = moduleService.LoadModule(Module.ModuleGUID);
                 TryUpdateModel(module);
                 string fileName = Path.GetFileName(module.Path);
+                string moduleFilePath = MapPathInFolder("/Views/ModuleTemplates/", Request.Form["Filename"]);
                 if (!fileName.ToLower().Equals(Request.Form["Filename"].ToString().ToLower()))
                 {
-                    string moduleFilePath = MapPathInFolder("/Views/ModuleTemplates/", Request.Form["Filename"]);
                     var fileInfo = new FileInfo(Server.MapPath(module.Path));
                     fileInfo.Delete();
                     module.Path = "/Views/ModuleTemplates/" + Request.Form["Filename"];
-                    using (var sw = new StreamWriter(moduleFilePath))
-                    {
-                        sw.Write(Request.Form["ModuleFrontView"]);
-                        sw.Close();
-                    }
+                }
+                using (var sw = new StreamWriter(moduleFilePath))
+                {
+                    sw.Write(Request.Form["ModuleFrontView"]);
+                    sw.Close();
                 }
                 return Json(new { OpResult = true }, "text/html");
             }
