@@ -87,6 +87,12 @@ namespace CMS.Tests
                 Assert.True(Get<ISitemapManager>().IsCategoryNameExist(top.Name));
                 Assert.False(Get<ISitemapManager>().IsCategoryNameExist(NewName("None")));
             });
+
+            // A category whose id ends in the parent's id (top 12, other 9000012) is no part of its subtree.
+            int other = int.Parse("90000" + top.CatID);
+            Request(() => Session.CreateSQLQuery("INSERT INTO Category (CatID, PCatID, Name, Level, Node) VALUES (:id, :id, :name, 1, :node)")
+                .SetInt32("id", other).SetString("name", NewName("Other")).SetString("node", other + ".").ExecuteUpdate());
+            Assert.DoesNotContain(other, Request(() => Get<ISitemapManager>().LoadCategoriesByParentCategory(top).Select(c => c.CatID).ToArray()));
         }
 
         [Fact]
@@ -197,6 +203,42 @@ namespace CMS.Tests
                 Assert.DoesNotContain(Get<IAdminService>().LoadCategories(), c => c.CatID == parent.CatID);
                 Assert.Equal(Load(t.CatID).CatSortOrder, movedT.CatSortOrder - 1);
             });
+        }
+
+        [Fact]
+        public void ResortCategoryKeepsEachBranchTogetherInBothServices()
+        {
+            foreach (bool adminService in new[] { false, true })
+            {
+                Action<Category, Category, int> resort = (cat, reference, direction) => Request(() =>
+                {
+                    if (adminService) Get<IAdminService>().ResortCategory(cat.CatID, reference.CatID, direction);
+                    else Get<ISitemapManager>().ResortCategory(cat.CatID, reference.CatID, direction);
+                });
+                Func<Category[], int[]> orders = cats => cats.Select(c => Load(c.CatID).CatSortOrder).ToArray();
+                Category a = AddCategory(NewName("A")), b = AddCategory(NewName("B")), c = AddCategory(NewName("C"));
+                Category bChild = AddCategory(NewName("BChild"), b.CatID);
+                int first = a.CatSortOrder;
+
+                // -1 (after) an earlier category: c comes right after a, and b's branch moves down one (a, c, b).
+                resort(c, a, -1);
+                Assert.Equal(new[] { first, first + 1, first + 2, first + 2 }, orders(new[] { a, c, b, bChild }));
+                // -1 (after) a later category with a child: its whole branch moves up one (c, b, a).
+                resort(a, b, -1);
+                Assert.Equal(new[] { first, first + 1, first + 1, first + 2 }, orders(new[] { c, b, bChild, a }));
+
+                // 0: a child goes last among the children of its new parent.
+                Category cChild = AddCategory(NewName("CChild"), c.CatID);
+                resort(cChild, b, 0);
+                Assert.Equal(Load(bChild.CatID).SubCatSortOrder + 1, Load(cChild.CatID).SubCatSortOrder);
+
+                // -1 (after) a top category from a child: top level right after it, the branches after it down one.
+                resort(cChild, c, -1);
+                Category moved = Load(cChild.CatID);
+                Assert.Equal(1, moved.Level);
+                Assert.Equal(1, moved.SubCatSortOrder);
+                Assert.Equal(new[] { first, first + 1, first + 2, first + 2, first + 3 }, orders(new[] { c, cChild, b, bChild, a }));
+            }
         }
 
         [Fact]
@@ -459,6 +501,12 @@ namespace CMS.Tests
             using (NHibernate.ISession session = factory.OpenSession())
                 Assert.Equal(cat.Name, session.Get<Category>(cat.CatID).Name);
             Assert.Throws<NHibernate.HibernateException>(() => SessionManager.GetSession());
+
+            // Closed by a client, it is built again for the next one.
+            SessionManager.CloseSessionFactory();
+            Assert.NotSame(factory, SessionManager.SessionFactory);
+            using (NHibernate.ISession session = SessionManager.SessionFactory.OpenSession())
+                Assert.Equal(cat.Name, session.Get<Category>(cat.CatID).Name);
         }
     }
 }

@@ -59,7 +59,8 @@ namespace CMS.Tests
             }
 
             string missing = Temp("no-thumbnail.png");
-            Util.MakeThumbnail(Temp("missing.png"), missing, 10, 10, "HW");
+            // A missing source is a failure the caller sees, and no thumbnail is written.
+            Assert.ThrowsAny<Exception>(() => Util.MakeThumbnail(Temp("missing.png"), missing, 10, 10, "HW"));
             Assert.False(File.Exists(missing));
         }
 
@@ -133,6 +134,12 @@ namespace CMS.Tests
             Assert.Equal("42", table.Rows[0]["Code"]);
             Assert.Equal("Lamp", table.Rows[0]["Name"]);
             Assert.Equal("Chair", table.Rows[1]["Name"]);
+
+            // A file that is no spreadsheet fails, and is not left open.
+            string broken = Temp("broken.xlsx");
+            File.WriteAllText(broken, "not a spreadsheet");
+            Assert.ThrowsAny<Exception>(() => Util.ImportFromExcel(broken));
+            using (new FileStream(broken, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
         }
 
         [Fact]

@@ -14,10 +14,10 @@ namespace OblaTro.Persists
 
         public IList<Category> FindByParentCategory(Category cat)
         {
-            // This matches CatID followed by a dot anywhere in Node. CatID 5 gives "%5.%", which
-            // also matches "15." or "25." inside a Node.
-            return _IUnitOfWork.Session.CreateQuery("select from Category c where c.Node like :Cat order by c.SubCatSortOrder")
-                         .SetString("Cat", "%" + cat.CatID + ".%")
+            // This matches CatID as a whole part of Node: a dot is put before Node, so CatID 5
+            // gives "%.5.%", which matches ".5." and ".3.5." but not ".15.".
+            return _IUnitOfWork.Session.CreateQuery("select from Category c where concat('.', c.Node) like :Cat order by c.SubCatSortOrder")
+                         .SetString("Cat", "%." + cat.CatID + ".%")
                          .List<Category>();
         }
 

@@ -60,6 +60,7 @@ namespace OblaTro.Persists
             if (SessionFactory != null)
             {
                 SessionFactory.Close();
+                _sessionFactory = null;
             }
         }
     }

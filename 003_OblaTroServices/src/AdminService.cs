@@ -251,7 +251,7 @@ namespace OblaTro.Services
                     cat1.CatSortOrder=cat2.CatSortOrder;
                     
                     cat2.SubCats.Remove(cat2);
-                    cat1.SubCatSortOrder = cat2.SubCats.Count+ 1;
+                    cat1.SubCatSortOrder = dao.GetMaxSortOrder(cat2) + 1;
                     cat1.PCat = cat2;
 
                     // Descendants are found by the old node prefix, and the prefix is swapped for
@@ -364,7 +364,9 @@ namespace OblaTro.Services
                         catS.Remove(cat1);
                         foreach (Category c in catS)
                         {
-                            c.CatSortOrder = c.CatSortOrder - 1;
+                            // A top-level cat1 leaves a gap among the branches, a deeper one among
+                            // its siblings.
+                            if (cat1.Level == 1) c.CatSortOrder = c.CatSortOrder - 1; else c.SubCatSortOrder = c.SubCatSortOrder - 1;
                             if (cat2.CatID == c.CatID)
                                 cat2.CatSortOrder = c.CatSortOrder;
                             
@@ -531,8 +533,9 @@ namespace OblaTro.Services
                     break;
                 case -1: // insert after ref_cat
 
-                    // Top-level move after cat2: the categories between them shift down by one,
-                    // cat1 takes cat2's slot, and cat2 moves one place earlier.
+                    // Top-level move after a later cat2: the categories between them shift down by
+                    // one, cat1 takes cat2's slot, and cat2's branch moves one place earlier. After
+                    // an earlier cat2, the categories between shift up by one instead.
                     if (cat1.Level == cat2.Level && cat1.Level == 1)
                     {
 
@@ -543,15 +546,25 @@ namespace OblaTro.Services
                         IList<Category> subcats = dao.FindCategoriesByNode(cat1.Node);
                         catS.Remove(cat1);
                         subcats.Remove(cat1);
-                        foreach (Category c in catS)
+                        if (cat1.CatSortOrder < cat2.CatSortOrder)
                         {
-                            if (c.CatID == cat2.CatID)
-                                break;
-                            c.CatSortOrder = c.CatSortOrder - 1;
-                        }
+                            foreach (Category c in catS)
+                            {
+                                if (c.CatID == cat2.CatID)
+                                    break;
+                                c.CatSortOrder = c.CatSortOrder - 1;
+                            }
 
-                        cat1.CatSortOrder = cat2.CatSortOrder;
-                        cat2.CatSortOrder = cat2.CatSortOrder - 1;
+                            cat1.CatSortOrder = cat2.CatSortOrder;
+                            cat2.CatSortOrder = cat2.CatSortOrder - 1;
+                            foreach (Category c in dao.FindCategoriesByNode(cat2.Node)) c.CatSortOrder = cat2.CatSortOrder;
+                        }
+                        else
+                        {
+                            foreach (Category c in dao.FindCategoriesSortOrderAfter(cat2))
+                                if (c.CatSortOrder < cat1.CatSortOrder) c.CatSortOrder = c.CatSortOrder + 1;
+                            cat1.CatSortOrder = cat2.CatSortOrder + 1;
+                        }
                         foreach (Category c in subcats)
                         {
                             c.CatSortOrder = cat1.CatSortOrder;

@@ -184,8 +184,8 @@ namespace OblaTro.Services
         
 
         /// <summary>
-        /// Moves a category relative to Ref_CatID: 0 puts it under the reference, 1 after it, -1
-        /// before it; any other value changes nothing. Top-level order lives in CatSortOrder and
+        /// Moves a category relative to Ref_CatID: 0 puts it under the reference, 1 before it, -1
+        /// after it; any other value changes nothing. Top-level order lives in CatSortOrder and
         /// every descendant carries its top ancestor's CatSortOrder, while order among siblings
         /// lives in SubCatSortOrder.
         /// </summary>
@@ -221,6 +221,8 @@ namespace OblaTro.Services
                     cat.Node = refCategory.Node + cat.CatID + ".";
                     
                     cat.CatSortOrder = refCategory.CatSortOrder;
+                    // It goes last among the reference's children, as a new child does.
+                    cat.SubCatSortOrder = categoryDAO.GetMaxSortOrder(refCategory) + 1;
                     cat.PCat = refCategory;
                     
 
@@ -342,7 +344,9 @@ namespace OblaTro.Services
                         overalllist.Remove(cat);
                         foreach (Category node in overalllist)
                         {
-                            node.CatSortOrder = node.CatSortOrder - 1;
+                            // A top-level category leaves a gap among the branches, a deeper one
+                            // among its siblings.
+                            if (cat.Level == 1) node.CatSortOrder = node.CatSortOrder - 1; else node.SubCatSortOrder = node.SubCatSortOrder - 1;
                             if (refCategory.CatID == node.CatID)
                             refCategory.CatSortOrder = node.CatSortOrder;
                         }
@@ -503,25 +507,36 @@ namespace OblaTro.Services
                     }
                     #endregion
                     break;
-                case -1://should be putting before someone
-                    // Placing before a top-level sibling: items between move up one, the category
-                    // takes the reference's slot, and the reference moves back one.
+                case -1://should be putting after someone
+                    // Placing after a top-level sibling that sorts later: items between move up
+                    // one, the category takes the reference's slot, and the reference's branch
+                    // moves back one. From after it, the items between move down one instead.
                     if (cat.Level == refCategory.Level && cat.Level == 1)
                     {
                         IList<Category> afterlist = categoryDAO.FindCategoriesSortOrderAfter(cat);
                         IList<Category> childrenHasSameSortOrder = categoryDAO.FindCategoriesByNode(cat.Node);
                         afterlist.Remove(cat);
                         childrenHasSameSortOrder.Remove(cat);
-                        foreach (Category node in afterlist)
+                        if (cat.CatSortOrder < refCategory.CatSortOrder)
                         {
-                            if (node.CatID == refCategory.CatID)
-                                break;
-                            node.CatSortOrder = node.CatSortOrder - 1;
+                            foreach (Category node in afterlist)
+                            {
+                                if (node.CatID == refCategory.CatID)
+                                    break;
+                                node.CatSortOrder = node.CatSortOrder - 1;
 
+                            }
+
+                            cat.CatSortOrder = refCategory.CatSortOrder;
+                            refCategory.CatSortOrder = refCategory.CatSortOrder - 1;
+                            foreach (Category node in categoryDAO.FindCategoriesByNode(refCategory.Node)) node.CatSortOrder = refCategory.CatSortOrder;
                         }
-
-                        cat.CatSortOrder = refCategory.CatSortOrder;
-                        refCategory.CatSortOrder = refCategory.CatSortOrder - 1;
+                        else
+                        {
+                            foreach (Category node in categoryDAO.FindCategoriesSortOrderAfter(refCategory))
+                                if (node.CatSortOrder < cat.CatSortOrder) node.CatSortOrder = node.CatSortOrder + 1;
+                            cat.CatSortOrder = refCategory.CatSortOrder + 1;
+                        }
                         foreach (Category node in childrenHasSameSortOrder)
                         {
                             node.CatSortOrder = cat.CatSortOrder;

@@ -139,7 +139,7 @@ namespace Lantera.Services
         public void UpdatePage(Page page)
         {
             PageDAO fac = (PageDAO)PersistFactory.GetPersister("Page");
-            fac.MakeTransient(page);
+            fac.UpdatePersistent(page);
         }
 
         /// <summary>
@@ -417,7 +417,9 @@ namespace Lantera.Services
                         NewBrotherCatsFromCatAfter.Remove(cat);
                         foreach (Category c in NewBrotherCatsFromCatAfter)
                         {
-                            c.CatSortOrder -= 1;
+                            // A top-level cat leaves a gap among the trees, a deeper one among
+                            // its siblings.
+                            if (cat.Level == 1) c.CatSortOrder -= 1; else c.SubCatSortOrder -= 1;
                             // The Ref_Cat will be changed meanwhile so we can refresh Ref_Cat's SubCatOrder
                             if (RefCat.CatID == c.CatID)
                                 RefCat.CatSortOrder = c.CatSortOrder;
@@ -592,20 +594,32 @@ namespace Lantera.Services
                     // Relative node "Down" Refresh next node
                     if (cat.Level == RefCat.Level && cat.Level == 1)
                     {
-                        // Cat moves to just after RefCat. The categories in between move up one,
-                        // cat takes RefCat's position, and RefCat steps back one.
+                        // Cat moves to just after RefCat. From before it, the categories in
+                        // between move up one, cat takes RefCat's position, and RefCat's tree steps
+                        // back one; from after it, the categories in between move down one.
                         IList<Category> MyBrotherCatsAfter = CatFac.FindCategoriesSortOrderAfter(cat);
                         IList<Category> MySubCats = CatFac.FindCategoriesByNode(cat.Node);
                         MyBrotherCatsAfter.Remove(cat);
                         MySubCats.Remove(cat);
-                        foreach (Category c in MyBrotherCatsAfter)
+                        if (cat.CatSortOrder < RefCat.CatSortOrder)
                         {
-                            if (c.CatID == RefCat.CatID)
-                                break;
-                            c.CatSortOrder -= 1;
+                            foreach (Category c in MyBrotherCatsAfter)
+                            {
+                                if (c.CatID == RefCat.CatID)
+                                    break;
+                                c.CatSortOrder -= 1;
+                            }
+                            cat.CatSortOrder = RefCat.CatSortOrder;
+                            RefCat.CatSortOrder -= 1;
+                            foreach (Category c in CatFac.FindCategoriesByNode(RefCat.Node))
+                                c.CatSortOrder = RefCat.CatSortOrder;
                         }
-                        cat.CatSortOrder = RefCat.CatSortOrder;
-                        RefCat.CatSortOrder -= 1;
+                        else
+                        {
+                            foreach (Category c in CatFac.FindCategoriesSortOrderAfter(RefCat))
+                                if (c.CatSortOrder < cat.CatSortOrder) c.CatSortOrder += 1;
+                            cat.CatSortOrder = RefCat.CatSortOrder + 1;
+                        }
                         // Cat's descendants follow its new top-level position.
                         foreach (Category c in MySubCats)
                         {
@@ -643,6 +657,7 @@ namespace Lantera.Services
                             // changes so the gap can be closed afterwards.
                             IList<Category> NewBrotherCatsCat = CatFac.FindCategoriesSortOrderAfterWithSameLevel(cat);
                             MyBrotherCatsAfter.Remove(cat);
+                            NewBrotherCatsRef.Remove(RefCat);
                             foreach (Category c in NewBrotherCatsRef)
                             {
                                 c.CatSortOrder += 1;

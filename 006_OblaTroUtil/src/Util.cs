@@ -168,8 +168,8 @@ namespace OblaTro.Util
                 }
                 catch (System.Exception ex)
                 {
-                    // Rethrown only to run the finally block first; the outer catch then writes
-                    // the message to the console, so callers never see a failure from this method.
+                    // Rethrown to run the finally block first; the outer catch then writes the
+                    // message to the console and hands the failure on to the caller.
                     throw ex;
                 }
                 finally
@@ -184,9 +184,10 @@ namespace OblaTro.Util
             }
             catch (System.Exception ex)
             {
-                // All failures, including a missing file or zero sizes, end here and the method
-                // returns without a thumbnail.
+                // All failures, including a missing file or zero sizes, end here: no thumbnail is
+                // written and the caller is told.
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 
@@ -581,8 +582,8 @@ namespace OblaTro.Util
             {
                 resultTable = new DataTable();
 
-                FileStream stream = new FileStream(filename, FileMode.Open);
-                Workbook workbook = Workbook.Load(stream);
+                Workbook workbook;
+                using (FileStream stream = new FileStream(filename, FileMode.Open)) workbook = Workbook.Load(stream);
                 Worksheet worksheet = workbook.Worksheets[0];
 
                 // A blank header cell makes Value null and ToString throws, which is rethrown to

@@ -249,11 +249,11 @@ namespace OblaTro.Modules
                 // When every page fits in the slots the window starts at page 1; otherwise it
                 // starts at the current page, so earlier pages drop out of the strip once the
                 // total exceeds the slot count.
-                int firstPage = this.maxDispNum > totalPageNum ? 1 : this.currentPage;
+                int firstPage = this.maxDispNum >= totalPageNum ? 1 : this.currentPage;
                 // Upper bound of the numbered window: all pages when they fit, else at most
                 // maxDispNum pages from firstPage, clipped to the last page. Example: 12 pages, 5
                 // slots, current page 10 shows 10, 11, 12.
-                for (int i = firstPage; i <= (this.maxDispNum > totalPageNum ? totalPageNum : Math.Min(this.maxDispNum + firstPage - 1, totalPageNum)); i++)
+                for (int i = firstPage; i <= (this.maxDispNum >= totalPageNum ? totalPageNum : Math.Min(this.maxDispNum + firstPage - 1, totalPageNum)); i++)
                 {
                     model = new { text = i, url = this.pageURL + i.ToString(), active = i == this.currentPage };
                     this.pages.Add(model);

@@ -13,7 +13,7 @@ namespace OblaTro.Models.Entities.Account
         /// </summary>
         public virtual int Level { get; set; }
         public virtual int UserNum { get; set; }
-        public virtual Account.UserType UserType { get; set; }  //Admin,Member,Staff.
+        public virtual UserType UserType { get; set; }  //Admin,Member,Staff.
         public virtual UserGroup UserGroup { get; set; }
         public virtual bool Active { get; set; }
         public virtual DateTime CreatedDate { get; set; }
@@ -37,7 +37,7 @@ namespace OblaTro.Models.Entities.Account
         public virtual string Address { get; set; }
         public virtual string DepartmentName { get; set; }
         public virtual string Position { get; set; }
-        public virtual Account.JobType JobType { get; set; }
+        public virtual JobType JobType { get; set; }
         public virtual string BankAccount { get; set; }
         public virtual Module.PaymentType PaymentType { get; set; }
         public virtual PaymentCycle PaymentCycle { get; set; }
