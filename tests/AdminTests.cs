@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Npgsql;
 using PgMembership;
 using Xunit;
 
@@ -31,18 +30,6 @@ namespace CMS.Tests
             Match row = Regex.Match(admin.Get(listPage).Body, "<td>" + Regex.Escape(title) + "</td>.*?ContentGUID=([0-9a-f-]{36})", RegexOptions.Singleline);
             Assert.True(row.Success, title + " is not listed on " + listPage);
             return row.Groups[1].Value;
-        }
-
-        /// <summary>Runs the SQL, with the value @id, on the site's database.</summary>
-        private static object Sql(string sql, Guid id)
-        {
-            using (NpgsqlConnection connection = new NpgsqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["CMS"].ConnectionString))
-            {
-                connection.Open();
-                NpgsqlCommand command = new NpgsqlCommand(sql, connection);
-                command.Parameters.AddWithValue("id", id);
-                return command.ExecuteScalar();
-            }
         }
 
         /// <summary>A new gallery on the Gallery page (the admin has no screen that adds one; the wizard seeds one).</summary>
@@ -83,8 +70,7 @@ namespace CMS.Tests
             // Signed in without an admin role: sent to the sign-in page.
             SiteClient.Response noRole = UserWithRoles().Get("/Admin/CMS");
             Assert.Equal(302, noRole.Status);
-            Assert.Contains("/Account/Login/?ReturnUrl=", noRole.Location);
-            Assert.EndsWith("/Admin/CMS", noRole.Location);
+            Assert.EndsWith("/Account/Login/?ReturnUrl=%2fAdmin%2fCMS", noRole.Location);
         }
 
         [Fact]
@@ -108,7 +94,11 @@ namespace CMS.Tests
             Assert.Contains("<h1>" + renamed + "</h1>", page);
             Assert.Contains("<p>Kept</p>", page);
 
-            Success(admin.Get("/Admin/CMS/DeleteContent?ContentGUID=" + guid + "&Key=Body"));
+            // Deleted only by the admin page's own form: not by a link, nor by a form from elsewhere.
+            admin.Get("/Admin/CMS/DeleteContent?ContentGUID=" + guid + "&Key=Body");
+            admin.Post("/Admin/CMS/DeleteContent", "ContentGUID", guid, "Key", "Body");
+            Assert.Contains("<h1>" + renamed + "</h1>", visitor.Get("/About").Body);
+            Success(Delete(admin, "/Admin/CMS", "/Admin/CMS/DeleteContent", "ContentGUID", guid, "Key", "Body"));
             Assert.Contains("<h1>" + first + "</h1>", visitor.Get("/About").Body);
         }
 
@@ -137,8 +127,14 @@ namespace CMS.Tests
             Success(admin.Post("/Admin/CMS/UpdateNews", "ContentGUID", plainGuid, "Title", renamed, "ShortDesc", "Again", "Key", "Title"));
             Assert.Contains(renamed, visitor.Get("/News").Body);
 
-            Success(admin.Get("/Admin/CMS/DeleteNews?ContentGUID=" + plainGuid + "&Key=Title"));
+            Success(Delete(admin, "/Admin/CMS/News", "/Admin/CMS/DeleteNews", "ContentGUID", plainGuid, "Key", "Title"));
             Assert.DoesNotContain(renamed, visitor.Get("/News").Body);
+
+            // A file sent with no cover named also takes the NoImage cover.
+            string unmarked = Unique("Unmarked");
+            Success(admin.Post("/Admin/CMS/AddNews", "ContentCategory", News, "Title", unmarked, "ShortDesc", "s", "Body", "b", "UploadItem", "plain.jpg"));
+            Assert.Contains("\"FileName\":\"noimage.gif\"", Success(admin.Get("/Admin/CMS/LoadNews?ContentGUID=" + GuidOf("/Admin/CMS/News", unmarked) + "&Key=Title")));
+            Success(Delete(admin, "/Admin/CMS/News", "/Admin/CMS/DeleteNews", "ContentGUID", GuidOf("/Admin/CMS/News", unmarked), "Key", "Title"));
         }
 
         [Fact]
@@ -172,7 +168,7 @@ namespace CMS.Tests
             Assert.Contains("\"FileName\":\"\",\"CoverImage\":\"\"", loaded);
             Assert.Equal(new[] { "a.png", "c.png" }, Regex.Matches(loaded, "\"ImageThumb\":\"[^\"]*\",\"FileName\":\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
             // It is deleted with its images.
-            Success(admin.Get("/Admin/CMS/DeleteImageGallery?ContentGUID=" + doomed));
+            Success(Delete(admin, "/Admin/CMS/Image", "/Admin/CMS/DeleteImageGallery", "ContentGUID", doomed));
             Assert.DoesNotContain(doomed, admin.Get("/Admin/CMS/Image").Body);
             Assert.Contains("alt=\"The hill\"", visitor.Get("/Gallery").Body);
         }
@@ -206,7 +202,7 @@ namespace CMS.Tests
             Success(admin.Post("/Admin/CMS/UpdateDownload", "ContentGUID", sheetGuid, "Title", sheet, "ShortDesc", "Numbers", "FileSize", "12 KB", "ContentCategory", Downloads, "Key", "Title"));
             Assert.Contains("Size: 12 KB, Format: XLS", visitor.Get("/Downloads").Body);
 
-            Success(admin.Get("/Admin/CMS/DeleteDownload?ContentGUID=" + guideGuid + "&Key=Title"));
+            Success(Delete(admin, "/Admin/CMS/Download", "/Admin/CMS/DeleteDownload", "ContentGUID", guideGuid, "Key", "Title"));
             string list = visitor.Get("/Downloads").Body;
             Assert.DoesNotContain(guide, list);
             Assert.Contains(sheet, list);
@@ -245,11 +241,11 @@ namespace CMS.Tests
 
                 string content = Unique("Page text");
                 Success(editor.Post("/Admin/CMS/AddContent", "Title", content, "Body", "<p>x</p>", "Visible", "true", "ContentCategory", About,
-                    "Content-Body-MultipleLangs", "fr:Texte"));
+                    "Content-Body-MultipleLangs", "fr:Texte: un, deux"));
                 string contentGuid = GuidOf("/Admin/CMS", content);
-                Assert.Contains("{\"Lang\":\"fr\",\"Content\":\"Texte\"}", Success(editor.Get("/Admin/CMS/LoadContent?ContentGUID=" + contentGuid + "&Key=Body")));
-                Success(editor.Get("/Admin/CMS/DeleteContent?ContentGUID=" + contentGuid + "&Key=Body"));
-                Success(editor.Get("/Admin/CMS/DeleteNews?ContentGUID=" + guid + "&Key=Title"));
+                Assert.Contains("{\"Lang\":\"fr\",\"Content\":\"Texte: un, deux\"}", Success(editor.Get("/Admin/CMS/LoadContent?ContentGUID=" + contentGuid + "&Key=Body")));
+                Success(Delete(editor, "/Admin/CMS", "/Admin/CMS/DeleteContent", "ContentGUID", contentGuid, "Key", "Body"));
+                Success(Delete(editor, "/Admin/CMS/News", "/Admin/CMS/DeleteNews", "ContentGUID", guid, "Key", "Title"));
 
                 // A gallery's texts come with its images, are replaced by an image's update and go with the gallery.
                 Assert.Contains("name=\"ImageGallery-Title-MultipleLangs\" value=\"zh:\"", editor.Get("/Admin/CMS/Image").Body);
@@ -264,7 +260,7 @@ namespace CMS.Tests
                 loaded = Success(editor.Get("/Admin/CMS/LoadImageGallery?ContentGUID=" + gallery + "&Key=Title"));
                 Assert.Contains("\"Content\":\"Les vagues\"", loaded);
                 Assert.DoesNotContain("La mer", loaded);
-                Success(editor.Get("/Admin/CMS/DeleteImageGallery?ContentGUID=" + gallery + "&Key=Title"));
+                Success(Delete(editor, "/Admin/CMS/Image", "/Admin/CMS/DeleteImageGallery", "ContentGUID", gallery, "Key", "Title"));
                 Assert.Equal(0L, Sql("SELECT count(*) FROM MultipleLang WHERE MatchID = @id::text", Guid.Parse(gallery)));
             }
             finally

@@ -33,6 +33,14 @@ namespace CMS.Tests
             Assert.Contains("<a href=\"/About/Team\">Our team</a>", home);
             Assert.DoesNotContain(">Search</a>", home);
             Assert.Contains("<p>Hello visitor</p>", visitor.Get("/home").Body);
+            // A query part with no '=' is no key for the modules.
+            Assert.Contains("<p>Hello visitor</p>", visitor.Get("/home?preview").Body);
+
+            // A last part with four digits and a dash inside it names a page, not an item.
+            Sql("WITH c AS (INSERT INTO Category (PCatID, Name, Description, Level, CatSortOrder, SubCatSortOrder) VALUES (2, 'Plans-2024-' || left(@id::text, 6), 'Plans', 2, 2, 9) RETURNING CatID)"
+                + " INSERT INTO Page (PageGUID, Title, TemplateID, AuthorizedRoles, CatID) SELECT @id, 'Plans-2024-' || left(@id::text, 6), 2, '', CatID FROM c;"
+                + " UPDATE Category SET Node = '2.' || CatID || '.' WHERE Name = 'Plans-2024-' || left(@id::text, 6)", Guid.Parse("a0000000-0000-0000-0000-000000000001"));
+            Assert.Equal(200, visitor.Get("/About/Plans-2024-a00000").Status);
 
             // No page at the address: an error page, and the site goes on.
             Assert.Equal(500, visitor.Get("/no-such-page").Status);
@@ -74,6 +82,8 @@ namespace CMS.Tests
             string details = visitor.Get(link).Body;
             Assert.Contains("<h1>" + titles[0] + "</h1>", details);
             Assert.Contains("<p>Body of " + titles[0] + "</p>", details);
+            // The item number comes from the address, also when the query names one.
+            Assert.Contains("<h1>" + titles[0] + "</h1>", visitor.Get(link + "?ItemNum=1").Body);
             Assert.Contains("There is no such news item.", visitor.Get("/News/9999-none").Body);
         }
 

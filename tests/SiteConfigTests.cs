@@ -64,9 +64,12 @@ namespace CMS.Tests
             // File names outside the layouts' folder are refused.
             Refused(admin.Post("/Admin/SiteConfig/AddPageLayout", "Filename", "../../Web.config", "PageLayoutSource", "x"));
             Refused(admin.Get("/Admin/SiteConfig/LoadPageLayout?Filename=../../Web.config"));
-            Refused(admin.Get("/Admin/SiteConfig/DeletePageLayout?Filename=../../Global.asax"));
+            Refused(Delete(admin, "/Admin/SiteConfig/PageLayout", "/Admin/SiteConfig/DeletePageLayout", "Filename", "../../Global.asax"));
 
-            Ok(admin.Get("/Admin/SiteConfig/DeletePageLayout?Filename=" + file));
+            // Deleted only by the page's own form, not by a link.
+            admin.Get("/Admin/SiteConfig/DeletePageLayout?Filename=" + file);
+            Assert.Contains("<td>" + file + "</td>", admin.Get("/Admin/SiteConfig/PageLayout").Body);
+            Ok(Delete(admin, "/Admin/SiteConfig/PageLayout", "/Admin/SiteConfig/DeletePageLayout", "Filename", file));
             Assert.DoesNotContain(file, admin.Get("/Admin/SiteConfig/PageLayout").Body);
         }
 
@@ -88,7 +91,7 @@ namespace CMS.Tests
             loaded = Ok(admin.Get("/Admin/SiteConfig/LoadPageTemplate?TemplateID=" + id));
             Assert.Equal(3, Regex.Matches(loaded, "\"ContainerID\":").Count);
             Assert.Contains("\"Title\":\"" + title + " 3\"", loaded);
-            Ok(admin.Get("/Admin/SiteConfig/DeletePageTemplate?TemplateID=" + id));
+            Ok(Delete(admin, "/Admin/SiteConfig/PageTemplate", "/Admin/SiteConfig/DeletePageTemplate", "TemplateID", id));
             Assert.DoesNotContain(title, admin.Get("/Admin/SiteConfig/PageTemplate").Body);
 
             // The contact form installed into the side of the About page's template, then removed.
@@ -101,7 +104,7 @@ namespace CMS.Tests
             Assert.Contains("<form class=\"contact\"", about);
             Assert.Contains("\"title\":\"Contact us\",\"pageModuleGuid\"", admin.Get("/Admin/SiteConfig/LoadPageTemplate?TemplateID=" + ContentTemplate).Body);
 
-            Ok(admin.Get("/Admin/SiteConfig/RemovePageModule?TemplateID=" + ContentTemplate + "&ModuleGUIDs=" + ContactModule));
+            Ok(Delete(admin, "/Admin/SiteConfig/PageTemplate", "/Admin/SiteConfig/RemovePageModule", "TemplateID", ContentTemplate, "ModuleGUIDs", ContactModule));
             Ok(admin.Post("/Admin/SiteConfig/ParsePageLayoutToTemplate", "TemplateID", ContentTemplate));
             about = visitor.Get("/About").Body;
             Assert.DoesNotContain("class=\"contact\"", about);
@@ -122,7 +125,7 @@ namespace CMS.Tests
 
             // Configured into the side of the About page's template.
             Ok(admin.Post("/Admin/SiteConfig/ConfigurePageModule", "Title", name, "Description", "d", "PageTemplate", ContentTemplate,
-                "PageContainerIDs", ContentSide, "ModuleGUID", guid, "Visible", "on"));
+                "PageContainerIDs", ContentSide, "ModuleGUID", guid));
             Ok(admin.Post("/Admin/SiteConfig/ParsePageLayoutToTemplate", "TemplateID", ContentTemplate));
             Assert.Contains("<p class=\"notice\">Closed on Monday</p>", visitor.Get("/About/Team").Body);
 
@@ -140,7 +143,7 @@ namespace CMS.Tests
             Ok(admin.Post("/Admin/SiteConfig/ParsePageLayoutToTemplate", "TemplateID", ContentTemplate));
             Assert.Contains("<p class=\"notice\">Open on Monday</p>", visitor.Get("/About/Team").Body);
 
-            Ok(admin.Get("/Admin/SiteConfig/DeleteModule?ModuleGUID=" + guid));
+            Ok(Delete(admin, "/Admin/SiteConfig/ModuleManager", "/Admin/SiteConfig/DeleteModule", "ModuleGUID", guid));
             Assert.DoesNotContain(name, admin.Get("/Admin/SiteConfig/ModuleManager").Body);
             Ok(admin.Post("/Admin/SiteConfig/ParsePageLayoutToTemplate", "TemplateID", ContentTemplate));
             Assert.DoesNotContain("on Monday", visitor.Get("/About/Team").Body);

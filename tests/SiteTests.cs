@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Npgsql;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -16,20 +18,28 @@ namespace CMS.Tests
     {
         public const string Root = "root", RootPassword = "root-secret";
         public readonly List<SiteClient.Response> Wizard = new List<SiteClient.Response>();
-        public readonly SiteClient.Response InstallPageBefore, InstallPageAfter;
+        public readonly SiteClient.Response InstallPageBefore, InstallPageWithoutFile, InstallPageAfter, WrongPassword, ShortRootPassword;
 
         public InstalledSite()
         {
             SiteClient visitor = new SiteClient();
             InstallPageBefore = visitor.Get("/Admin/Install");
+            // A missing settings file is reported on the page (the page writes it again).
+            File.Delete(Path.Combine(Environment.GetEnvironmentVariable("CMS_RUN") ?? "run", "site/bin/Database.config"));
+            InstallPageWithoutFile = visitor.Get("/Admin/Install");
             string db = Environment.GetEnvironmentVariable("CMS_DB") ?? "cms_site_test";
             string user = Environment.GetEnvironmentVariable("CMS_DB_USER") ?? "cms_site_test";
             string password = Environment.GetEnvironmentVariable("CMS_DB_PASSWORD") ?? "cms_test's";
+            // A mistyped password first; the second try, right, still sets the site up.
+            WrongPassword = visitor.Post("/Admin/Install/SetupDatabase", "DatabaseHost", "127.0.0.1", "DatabaseName", db, "DatabaseUsername", user, "DatabasePassword", "mistyped");
             Wizard.Add(visitor.Post("/Admin/Install/SetupDatabase", "DatabaseHost", "127.0.0.1", "DatabaseName", db, "DatabaseUsername", user, "DatabasePassword", password));
-            string connection = Uri.EscapeDataString("Server=127.0.0.1;Database=" + db + ";User Id=" + user + ";Password=" + password);
+            // The steps run on the database set up above, whatever connection string a request names.
+            string elsewhere = Uri.EscapeDataString("Server=127.0.0.1;Database=postgres;User Id=postgres;Password=x");
             for (int step = 1; step <= 7; step++)
-                Wizard.Add(visitor.Get("/Admin/Install/InstallModules?id=" + step + "&ConnStr=" + connection + "&databasename=" + db));
-            Wizard.Add(visitor.Post("/Admin/Install/ConfigSite", "SiteName", "Test Site", "WebSiteURL", SiteClient.BaseUrl + "/", "SiteRootName", Root,
+                Wizard.Add(visitor.Get("/Admin/Install/InstallModules?id=" + step + (step == 1 ? "&ConnStr=" + elsewhere : "") + "&databasename=" + db));
+            // A root password that the membership refuses: nothing is set up, and the wizard can be run again.
+            ShortRootPassword = visitor.Post("/Admin/Install/ConfigSite", "SiteName", "Test Site", "SiteRootName", Root, "SiteRootPassword", "abc", "SiteEmail", "site@example.org");
+            Wizard.Add(visitor.Post("/Admin/Install/ConfigSite", "SiteName", "Tom & Jerry's Site", "WebSiteURL", SiteClient.BaseUrl + "/", "SiteRootName", Root,
                 "SiteRootPassword", RootPassword, "SiteEmail", "site@example.org", "SysEmailFromTitle", "Test Site", "ContactEmail", "owner@example.org",
                 "SMTP", "127.0.0.1", "SMTPEnableSSL", "0", "SysEmailUsername", "", "SysEmailPassword", "", "ForgetPasswordSubject", "Password"));
             SiteClient.Restart();
@@ -65,6 +75,26 @@ namespace CMS.Tests
         {
             return text + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
         }
+
+        /// <summary>Runs the SQL, with the value @id, on the site's database.</summary>
+        protected static object Sql(string sql, Guid id)
+        {
+            using (NpgsqlConnection connection = new NpgsqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["CMS"].ConnectionString))
+            {
+                connection.Open();
+                NpgsqlCommand command = new NpgsqlCommand(sql, connection);
+                command.Parameters.AddWithValue("id", id);
+                return command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>Sends a delete form of an admin page as its button does: the fields, and the page's anti-forgery field.</summary>
+        protected static SiteClient.Response Delete(SiteClient client, string page, string action, params string[] form)
+        {
+            System.Text.RegularExpressions.Match token = System.Text.RegularExpressions.Regex.Match(client.Get(page).Body, "name=\"__RequestVerificationToken\"[^>]*value=\"([^\"]*)\"");
+            Assert.True(token.Success, "no anti-forgery field on " + page);
+            return client.Post(action, form.Concat(new[] { "__RequestVerificationToken", token.Groups[1].Value }).ToArray());
+        }
     }
 
     [CollectionDefinition("Site")]
@@ -85,6 +115,9 @@ namespace CMS.Tests
         {
             Assert.Contains("bin/Database.config: OK", site.InstallPageBefore.Body);
             Assert.Contains("bin/hibernate.cfg.xml: OK", site.InstallPageBefore.Body);
+            Assert.Contains("bin/Database.config: Failed", site.InstallPageWithoutFile.Body);
+            Assert.StartsWith("{\"status\":false", site.WrongPassword.Body);
+            Assert.Equal("{\"status\":false,\"message\":\"InvalidPassword\"}", site.ShortRootPassword.Body);
             Assert.Equal(9, site.Wizard.Count);
             foreach (SiteClient.Response step in site.Wizard)
                 Assert.StartsWith("{\"status\":true", step.Body);

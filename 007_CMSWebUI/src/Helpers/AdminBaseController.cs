@@ -39,6 +39,8 @@ namespace CMSWebUI.Helpers
 
             ViewData["AdminUser"] = Membership.GetUser(HttpContext.User.Identity.Name);
             ViewData["SiteName"] = MvcApplication.SiteConfigList["SiteName"];
+            // The hidden field that the admin's delete forms post back with its anti-forgery cookie.
+            ViewData["AntiForgeryToken"] = System.Web.Helpers.AntiForgery.GetHtml();
 
 
             var multipleLangEndabled = OblaTro.Util.Util.LoadSiteConfigValue("EnableMultipleLang").Equals("1");
@@ -118,7 +120,7 @@ namespace CMSWebUI.Helpers
                     areaName = currentRequestArea[0];
 
                 if (areaName == OblaTro.Util.Util.LoadSiteConfigValue("AdminAreaName") && !hasRole)
-                    filterContext.Result = Redirect(OblaTro.Util.Util.LoadSiteConfigValue("AdminLoginURL") + "/?ReturnUrl=/" + filterContext.RequestContext.HttpContext.Request.Url.PathAndQuery);
+                    filterContext.Result = Redirect(OblaTro.Util.Util.LoadSiteConfigValue("AdminLoginURL") + "/?ReturnUrl=" + HttpUtility.UrlEncode(filterContext.RequestContext.HttpContext.Request.Url.PathAndQuery));
             }
             else
             {

@@ -143,7 +143,7 @@ namespace CMSWebUI.Helpers
 
             string defaultNodeName = pageNodeName;
             //check if url is a detail page: the last url element starts with 4 digits followed by '-'
-            Regex indicator = new Regex(@"\d{4}-.*");
+            Regex indicator = new Regex(@"^\d{4}-.*");
             bool isDetailPage = false;
             if (indicator.IsMatch(defaultNodeName))
             {
@@ -166,6 +166,8 @@ namespace CMSWebUI.Helpers
                 // categories 1, 5 or 12 qualify.
                 DetailsPage detailsPage = detailPages.Where(p =>
                     defaultPage.Category.Node.Split(new[] { '.' }).Contains(p.PageDetailsFor.Category.CatID.ToString())).FirstOrDefault();
+                // No details page for this category: the address names no item page.
+                if (detailsPage == null) return null;
                 // The first four characters are the item number: "0042-launch" gives 42.
                 detailsPage.ItemNum = Convert.ToInt32(defaultNodeName.Substring(0, 4));
                 return detailsPage;
@@ -182,7 +184,7 @@ namespace CMSWebUI.Helpers
 
                 ISet<PageModule> pageModules = Page.PageTemplate.PageModules;
 
-                // ItemNum goes in first, so a query key also named ItemNum makes Add throw.
+                // ItemNum goes in first and is kept over a query key of the same name.
                 IDictionary<string, string> launchFormKeys = new Dictionary<string, string>();
 
                 //if it's a details page, ItemNum also loaded.
@@ -193,7 +195,8 @@ namespace CMSWebUI.Helpers
                 foreach (string query_key in Request.QueryString.AllKeys)
                 {
                     key = query_key;
-                    launchFormKeys.Add(key, Request.QueryString[key]);
+                    // A query part with no '=' has no key.
+                    if (key != null && !launchFormKeys.ContainsKey(key)) launchFormKeys.Add(key, Request.QueryString[key]);
                 }
 
                 foreach (PageModule pageModule in pageModules)

@@ -107,10 +107,15 @@ namespace CMSWebUI.Helpers
 
                 // A repeated key replaces the earlier code, so only the most recent image for a
                 // key can be matched.
-                if (_capatchaSessions.ContainsKey(key))
-                    _capatchaSessions[key] = captcha;
-                else
-                    _capatchaSessions.Add(key, captcha);
+                // Requests come on many threads at once, so the shared dictionary is changed under
+                // its lock.
+                lock (_capatchaSessions)
+                {
+                    if (_capatchaSessions.ContainsKey(key))
+                        _capatchaSessions[key] = captcha;
+                    else
+                        _capatchaSessions.Add(key, captcha);
+                }
 
                 // The same code is kept both in the shared dictionary and in this visitor's
                 // session under a prefixed name; code that checks answers may read either, so both

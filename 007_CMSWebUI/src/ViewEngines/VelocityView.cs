@@ -51,9 +51,11 @@ namespace CMSWebUI.ViewEngines
             _template = _velocityEngine.GetTemplate(Path.GetFileName(viewPath));
 
 
+            // The master's path is an application path ("~/Views/Shared/Site.vm"), taken from the
+            // application root as a name that begins with '/'.
             _masterTemplate = string.IsNullOrEmpty(masterViewPath) ? 
                 null : 
-                _velocityEngine.GetTemplate(masterViewPath);
+                _velocityEngine.GetTemplate(masterViewPath.TrimStart('~'));
         }
 
         public void Render(ViewContext viewContext, TextWriter writer)
@@ -67,10 +69,19 @@ namespace CMSWebUI.ViewEngines
                 context.Put(key, viewContext.ViewData[key]);
             }
 
-            _template.Merge(context, writer);
+            // With a master, the view's text goes to the master as $childContent.
+            if (_masterTemplate != null)
+            {
+                var childContent = new StringWriter();
+                _template.Merge(context, childContent);
+                context.Put("childContent", childContent.ToString());
+                _masterTemplate.Merge(context, writer);
+            }
+            else
+                _template.Merge(context, writer);
 
+            // The response's writer is shared with what renders after this view, so it stays open.
             viewContext.Writer.Flush();
-            viewContext.Writer.Close();
         }
 
         #endregion

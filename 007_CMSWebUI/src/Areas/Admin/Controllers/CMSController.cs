@@ -92,7 +92,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                             string moduleName = keyObjArray[0];
                             string key = keyObjArray.Length > 1 ? keyObjArray[1] : string.Empty;
 
-                            string[] langInfo = langObj.Split(':');
+                            string[] langInfo = langObj.Split(new[] { ':' }, 2);
                             string lang = langInfo[0];
                             string content = langInfo.Length > 1 ? langInfo[1] : string.Empty;
 
@@ -204,7 +204,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     {
                         foreach (string langObj in langObjs)
                         {
-                            string[] langInfo = langObj.Split(':');
+                            string[] langInfo = langObj.Split(new[] { ':' }, 2);
                             string lang = langInfo[0];
                             string content = langInfo.Length > 1 ? langInfo[1] : string.Empty;
 
@@ -230,7 +230,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeleteContent(Guid ContentGUID, string Key)
         {
             try
@@ -314,7 +314,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                         }
                     }
                 }
-                else
+                if (News.CoverImage == null)
                 {
                     News.CoverImage = imageManager.LoadImage(new Guid(Util.LoadConfigValue("NewsList", "PageModule", "NoImageGuid")));
                 }
@@ -326,9 +326,9 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     foreach (string key in keys)
                     {
                         string[] langObjs = Request.Form.GetValues("News-" + key + "-MultipleLangs");
-                        foreach (string langObj in langObjs)
+                        foreach (string langObj in langObjs ?? new string[0])
                         {
-                            string[] langInfo = langObj.Split(':');
+                            string[] langInfo = langObj.Split(new[] { ':' }, 2);
                             string lang = langInfo[0];
                             string content = langInfo.Length > 1 ? langInfo[1] : string.Empty;
 
@@ -418,7 +418,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeleteNews(Guid ContentGUID, string Key)
         {
             try
@@ -479,7 +479,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                         {
                             foreach (string langObj in langObjs)
                             {
-                                string[] langInfo = langObj.Split(':');
+                                string[] langInfo = langObj.Split(new[] { ':' }, 2);
                                 string lang = langInfo[0];
                                 string content = langInfo.Length > 1 ? langInfo[1] : string.Empty;
 
@@ -586,11 +586,11 @@ namespace CMSWebUI.Areas.Admin.Controllers
                         {
                             ItemGUID = Guid.NewGuid(),
                             CreatedDate = DateTime.Now,
-                            FileName = fileName,
+                            FileName = System.IO.Path.GetFileName(fileName),
                             ItemType = new ItemType { ItemTypeID = 1 },
                             Alt = fileName,
                             Title = fileName,
-                            Path = uploadPath + "/" + fileName
+                            Path = uploadPath + "/" + System.IO.Path.GetFileName(fileName)
                         });
 
                         if (IsDefaultImage == fileName) { imgGallery.CoverImage = img; }
@@ -616,9 +616,9 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     foreach (string key in keys)
                     {
                         string[] langObjs = Request.Form.GetValues("ImageGallery-" + key + "-MultipleLangs");
-                        foreach (string langObj in langObjs)
+                        foreach (string langObj in langObjs ?? new string[0])
                         {
-                            string[] langInfo = langObj.Split(':');
+                            string[] langInfo = langObj.Split(new[] { ':' }, 2);
                             string lang = langInfo[0];
                             string content = langInfo.Length > 1 ? langInfo[1] : string.Empty;
 
@@ -712,7 +712,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeleteImageGallery(Guid ContentGUID, string Key)
         {
             try
@@ -771,9 +771,9 @@ namespace CMSWebUI.Areas.Admin.Controllers
 
                         //Save multiple languages
                         string[] langObjs = Request.Form.GetValues("ImageGallery-" + key + "-MultipleLangs");
-                        foreach (string langObj in langObjs)
+                        foreach (string langObj in langObjs ?? new string[0])
                         {
-                            string[] langInfo = langObj.Split(':');
+                            string[] langInfo = langObj.Split(new[] { ':' }, 2);
                             string lang = langInfo[0];
                             string content = langInfo.Length > 1 ? langInfo[1] : string.Empty;
 
@@ -858,7 +858,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                         }
                     }
                 }
-                else
+                if (Download.CoverImage == null)
                 {
                     Download.CoverImage = imageManager.LoadImage(new Guid(Util.LoadConfigValue("PageTemplate", "Content", "NoImage")));
                 }
@@ -876,7 +876,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                         {
                             foreach (string langObj in langObjs)
                             {
-                                string[] langInfo = langObj.Split(':');
+                                string[] langInfo = langObj.Split(new[] { ':' }, 2);
                                 string lang = langInfo[0];
                                 string content = langInfo.Length > 1 ? langInfo[1] : string.Empty;
 
@@ -948,7 +948,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeleteDownload(Guid ContentGUID, string Key)
         {
             try
@@ -1012,7 +1012,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                         {
                             foreach (string langObj in langObjs)
                             {
-                                string[] langInfo = langObj.Split(':');
+                                string[] langInfo = langObj.Split(new[] { ':' }, 2);
                                 string lang = langInfo[0];
                                 string content = langInfo.Length > 1 ? langInfo[1] : string.Empty;
 

@@ -41,6 +41,17 @@ namespace CMSWebUI.Areas.Admin.Controllers
 
                 XElement rootDatabaseXml = XElement.Load(configFilePath);
                 string connectionString = (string)rootDatabaseXml.Element("add").Attribute("connectionString").Value.Replace("[host]", server).Replace("[databaseName]", database).Replace("[databaseUsername]", username).Replace("[password]",password);
+
+                //Create Database first: a failed try leaves the settings files with their placeholders for the next one
+                string conn = connectionString;
+                FileInfo fileInfo = new FileInfo(Server.MapPath("/Content/db.sql"));
+                string sqlToExec = System.IO.File.ReadAllText(fileInfo.FullName);
+                sqlToExec = sqlToExec.Replace("[DatabaseName]", "[" + (database ?? String.Empty).Replace("]", "]]") + "]");
+
+                SqlConnection sqlConnection = new SqlConnection(conn);
+                Microsoft.SqlServer.Management.Smo.Server server2 = new Microsoft.SqlServer.Management.Smo.Server(new ServerConnection(sqlConnection));
+                int result = server2.ConnectionContext.ExecuteNonQuery(sqlToExec);
+
                 rootDatabaseXml.Element("add").Attribute("connectionString").SetValue(connectionString);
 
                 rootDatabaseXml.Save(configFilePath);
@@ -56,21 +67,10 @@ namespace CMSWebUI.Areas.Admin.Controllers
                 string val = sr.ReadToEnd();
                 sr.Close();
                 GC.Collect();
-                string val2 = val.Replace("[host]", server).Replace("[databaseName]", database).Replace("[databaseUsername]", username).Replace("[password]", password);
+                string val2 = val.Replace("[host]", System.Security.SecurityElement.Escape(server)).Replace("[databaseName]", System.Security.SecurityElement.Escape(database)).Replace("[databaseUsername]", System.Security.SecurityElement.Escape(username)).Replace("[password]", System.Security.SecurityElement.Escape(password));
                 StreamWriter sw = new StreamWriter(sitesConfigPath);
                 sw.Write(val2);
                 sw.Close();
-
-
-                //Create Database
-                string conn = connectionString;
-                FileInfo fileInfo = new FileInfo(Server.MapPath("/Content/db.sql"));
-                string sqlToExec = fileInfo.OpenText().ReadToEnd();
-                sqlToExec = sqlToExec.Replace("[DatabaseName]", database);
-
-                SqlConnection sqlConnection = new SqlConnection(conn);
-                Microsoft.SqlServer.Management.Smo.Server server2 = new Microsoft.SqlServer.Management.Smo.Server(new ServerConnection(sqlConnection));
-                int result = server2.ConnectionContext.ExecuteNonQuery(sqlToExec);
 
                 return Json(new { status = true, message = connectionString }, "text/html");
             }
@@ -124,10 +124,11 @@ namespace CMSWebUI.Areas.Admin.Controllers
                         break;
                 }
 
-                string conn = Request.QueryString["ConnStr"];
-                _connStr = conn;
+                // The scripts run only on the database that SetupDatabase set up and saved.
+                string conn = XElement.Load(Server.MapPath("/Database.cfg.xml")).Element("add").Attribute("connectionString").Value;
+                _connStr = Request.QueryString["ConnStr"];
                 string database = Request.QueryString["databasename"];
-                string sqlToExec = (fileInfo.OpenText().ReadToEnd()).Replace("[DatabaseName]", "[" + (database ?? String.Empty).Replace("]", "]]") + "]");
+                string sqlToExec = (System.IO.File.ReadAllText(fileInfo.FullName)).Replace("[DatabaseName]", "[" + (database ?? String.Empty).Replace("]", "]]") + "]");
                 sqlToExec = sqlToExec.Replace("[DatabaseName]", database );
 
                 SqlConnection sqlConnection = new SqlConnection(conn);
@@ -152,27 +153,31 @@ namespace CMSWebUI.Areas.Admin.Controllers
 
                 if (!String.IsNullOrEmpty(SiteRootName) && !String.IsNullOrEmpty(SiteRootPassword))
                 {
-                    //Module.cfg.xml
-                    String xml = String.Empty;
-                    StreamReader sReader = new StreamReader(Server.MapPath("/bin/Module.cfg.xml"));
-                    xml = sReader.ReadToEnd();
-                    sReader.Close();
-                    xml = xml.Replace("[SiteName]", SiteName).Replace("[IsInstalled]", "1").Replace("[EmailFrom]",SysEmailFromTitle).Replace("[SysEmailAdd]",SiteEmail)
-                        .Replace("[SysEmailUsername]",SysEmailUsername).Replace("[SysEmailPassword]",SysEmailPassword).Replace("[SMTPServer]",SMTP)
-                        .Replace("[WebsiteURL]", WebSiteURL).Replace("[ContactEmail]", ContactEmail).Replace("[ForgetPasswordSubject]", ForgetPasswordSubject);
-                    StreamWriter writer = new StreamWriter(Server.MapPath("/bin/Module.cfg.xml"));
-                    writer.Write(xml);
-                    writer.Close();
+                    MembershipCreateStatus status;
+                    MembershipUser user = Membership.CreateUser(SiteRootName, SiteRootPassword, SiteEmail, "xxx", "xxx", true, out status);
+                    if (status != MembershipCreateStatus.Success)
+                        return Json(new { status = false, message = status.ToString() }, "text/html");
 
                     Roles.CreateRole("Root");
                     Roles.CreateRole("Administrator");
                     Roles.CreateRole("System");
                     Roles.CreateRole("Staff");
 
-                    MembershipCreateStatus status;
-                    MembershipUser user = Membership.CreateUser(SiteRootName, SiteRootPassword, SiteEmail, "xxx", "xxx", true, out status);
-
                     Roles.AddUserToRoles(SiteRootName, new String[] { "Root" });
+
+                    //Module.cfg.xml: the values are escaped as the XML text of its attributes
+                    Func<String, String> xmlText = text => System.Security.SecurityElement.Escape(text);
+                    String xml = String.Empty;
+                    StreamReader sReader = new StreamReader(Server.MapPath("/bin/Module.cfg.xml"));
+                    xml = sReader.ReadToEnd();
+                    sReader.Close();
+                    xml = xml.Replace("[SiteName]", xmlText(SiteName)).Replace("[IsInstalled]", "1").Replace("[EmailFrom]",xmlText(SysEmailFromTitle)).Replace("[SysEmailAdd]",xmlText(SiteEmail))
+                        .Replace("[SysEmailUsername]",xmlText(SysEmailUsername)).Replace("[SysEmailPassword]",xmlText(SysEmailPassword)).Replace("[SMTPServer]",xmlText(SMTP))
+                        .Replace("[WebsiteURL]", xmlText(WebSiteURL)).Replace("[ContactEmail]", xmlText(ContactEmail)).Replace("[ForgetPasswordSubject]", xmlText(ForgetPasswordSubject));
+                    StreamWriter writer = new StreamWriter(Server.MapPath("/bin/Module.cfg.xml"));
+                    writer.Write(xml);
+                    writer.Close();
+
                     FormsAuthentication.SetAuthCookie(user.UserName, true);
                 }
 
@@ -208,94 +213,94 @@ namespace CMSWebUI.Areas.Admin.Controllers
 
                 Boolean canEdit_Database = false;
                 StreamReader r;
-                using (r = new StreamReader(DatabaseFilePath))
+                try
                 {
-                    try
+                    using (r = new StreamReader(DatabaseFilePath))
                     {
                         virtualcontent = r.ReadToEnd();
                         r.Close();
                         canEdit_Database = true;
                     }
-                    catch (Exception ex1)
-                    {
-                    }
+                }
+                catch (Exception ex1)
+                {
                 }
 
 
                 StreamWriter ws;
 
-                using (ws = new StreamWriter(DatabaseFilePath))
+                try
                 {
-                    try
+                    using (ws = new StreamWriter(DatabaseFilePath))
                     {
                         ws.Write(virtualcontent);
                         ws.Close();
                         canEdit_Database = canEdit_Database;
                     }
-                    catch (Exception ex2)
-                    {
-                        canEdit_Database = false;
-                    }
+                }
+                catch (Exception ex2)
+                {
+                    canEdit_Database = false;
                 }
 
 
                 //ModuleConfigPermission Test
                 Boolean canEdit_Module = false;
                 String moduleXml = String.Empty;
-                using (r = new StreamReader(ModuleFilePath))
+                try
                 {
-                    try
+                    using (r = new StreamReader(ModuleFilePath))
                     {
                         moduleXml = r.ReadToEnd();
                         r.Close();
                         canEdit_Module = true;
                     }
-                    catch (Exception ex1)
-                    {
-                    }
                 }
-                using (ws = new StreamWriter(ModuleFilePath))
+                catch (Exception ex1)
                 {
-                    try
+                }
+                try
+                {
+                    using (ws = new StreamWriter(ModuleFilePath))
                     {
                         ws.Write(moduleXml);
                         ws.Close();
                         canEdit_Module = canEdit_Module;
                     }
-                    catch (Exception ex2)
-                    {
-                        canEdit_Module = false;
-                    }
+                }
+                catch (Exception ex2)
+                {
+                    canEdit_Module = false;
                 }
 
 
 
                 Boolean canEdit_Hibernate = false;
                 String hibernateXml = String.Empty;
-                using (r = new StreamReader(HibernateFilePath))
+                try
                 {
-                    try
+                    using (r = new StreamReader(HibernateFilePath))
                     {
                         hibernateXml = r.ReadToEnd();
                         r.Close();
                         canEdit_Hibernate = true;
                     }
-                    catch (Exception ex1)
-                    {
-                    }
                 }
-                using (ws = new StreamWriter(HibernateFilePath))
+                catch (Exception ex1)
                 {
-                    try
+                }
+                try
+                {
+                    using (ws = new StreamWriter(HibernateFilePath))
                     {
                         ws.Write(hibernateXml);
                         ws.Close();
                         canEdit_Hibernate = canEdit_Hibernate;
                     }
-                    catch (Exception ex2)
-                    {
-                        canEdit_Hibernate = false;
-                    }
+                }
+                catch (Exception ex2)
+                {
+                    canEdit_Hibernate = false;
                 }
 
 
@@ -306,122 +311,122 @@ namespace CMSWebUI.Areas.Admin.Controllers
 
                 Boolean canEdit_TestFolder = false;
                 String testFilePath = Server.MapPath("/Content/test.txt");
-                using (ws = new StreamWriter(testFilePath))
+                try
                 {
-                    try
+                    using (ws = new StreamWriter(testFilePath))
                     {
                         ws.Write("");
                         ws.Close();
                         canEdit_TestFolder = true;
                     }
-                    catch (Exception ex2)
-                    {
-                        canEdit_TestFolder = false;
-                    }
+                }
+                catch (Exception ex2)
+                {
+                    canEdit_TestFolder = false;
                 }
                 String testDefaultLayoutXml;
-                using (r = new StreamReader(testFilePath))
+                try
                 {
-                    try
+                    using (r = new StreamReader(testFilePath))
                     {
                         testDefaultLayoutXml = r.ReadToEnd();
                         r.Close();
                         canEdit_TestFolder = canEdit_TestFolder;
                     }
-                    catch (Exception ex1)
-                    {
-                        canEdit_TestFolder = false;
-                    }
+                }
+                catch (Exception ex1)
+                {
+                    canEdit_TestFolder = false;
                 }
 
 
                 Boolean canEdit_TestLayoutFolder = false;
                 String testLayoutFilePath = Server.MapPath("/Views/ViewLayouts/test.vm");
-                using (ws = new StreamWriter(testLayoutFilePath))
+                try
                 {
-                    try
+                    using (ws = new StreamWriter(testLayoutFilePath))
                     {
                         ws.Write("");
                         ws.Close();
                         canEdit_TestLayoutFolder = true;
                     }
-                    catch (Exception ex2)
-                    {
-                        canEdit_TestFolder = false;
-                    }
                 }
-                using (r = new StreamReader(testLayoutFilePath))
+                catch (Exception ex2)
                 {
-                    try
+                    canEdit_TestLayoutFolder = false;
+                }
+                try
+                {
+                    using (r = new StreamReader(testLayoutFilePath))
                     {
                         testDefaultLayoutXml = r.ReadToEnd();
                         r.Close();
                         canEdit_TestLayoutFolder = canEdit_TestLayoutFolder;
                     }
-                    catch (Exception ex1)
-                    {
-                        canEdit_TestLayoutFolder = false;
-                    }
+                }
+                catch (Exception ex1)
+                {
+                    canEdit_TestLayoutFolder = false;
                 }
 
 
 
                 Boolean canEdit_TestTemplateFolder = false;
                 String testTemplateFilePath = Server.MapPath("/Views/ViewTemplates/test.vm");
-                using (ws = new StreamWriter(testTemplateFilePath))
+                try
                 {
-                    try
+                    using (ws = new StreamWriter(testTemplateFilePath))
                     {
                         ws.Write("");
                         ws.Close();
                         canEdit_TestTemplateFolder = true;
                     }
-                    catch (Exception ex2)
-                    {
-                        canEdit_TestTemplateFolder = false;
-                    }
                 }
-                using (r = new StreamReader(testTemplateFilePath))
+                catch (Exception ex2)
                 {
-                    try
+                    canEdit_TestTemplateFolder = false;
+                }
+                try
+                {
+                    using (r = new StreamReader(testTemplateFilePath))
                     {
                         testDefaultLayoutXml = r.ReadToEnd();
                         r.Close();
                         canEdit_TestTemplateFolder = canEdit_TestTemplateFolder;
                     }
-                    catch (Exception ex1)
-                    {
-                        canEdit_TestTemplateFolder = false;
-                    }
+                }
+                catch (Exception ex1)
+                {
+                    canEdit_TestTemplateFolder = false;
                 }
 
                 Boolean canEdit_TestModuleFolder = false;
                 String testModuleFilePath = Server.MapPath("/Views/ModuleTemplates/test.vm");
-                using (ws = new StreamWriter(testModuleFilePath))
+                try
                 {
-                    try
+                    using (ws = new StreamWriter(testModuleFilePath))
                     {
                         ws.Write("");
                         ws.Close();
                         canEdit_TestModuleFolder = true;
                     }
-                    catch (Exception ex2)
-                    {
-                        canEdit_TestModuleFolder = false;
-                    }
                 }
-                using (r = new StreamReader(testModuleFilePath))
+                catch (Exception ex2)
                 {
-                    try
+                    canEdit_TestModuleFolder = false;
+                }
+                try
+                {
+                    using (r = new StreamReader(testModuleFilePath))
                     {
                         testDefaultLayoutXml = r.ReadToEnd();
                         r.Close();
                         canEdit_TestModuleFolder = canEdit_TestModuleFolder;
                     }
-                    catch (Exception ex1)
-                    {
-                        canEdit_TestModuleFolder = false;
-                    }
+                }
+                catch (Exception ex1)
+                {
+                    canEdit_TestModuleFolder = false;
                 }
               
                 

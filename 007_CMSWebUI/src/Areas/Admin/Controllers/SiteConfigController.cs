@@ -168,6 +168,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
             
         }
 
+        [HttpPost]
         [ValidateInput(false)]
         public JsonResult UpdatPageLayout(string Filename, string PageLayoutSource)
         {
@@ -189,6 +190,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
             
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeletePageLayout(string Filename)
         {
             try
@@ -379,6 +381,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
             }
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeletePageTemplate(int TemplateID)
         {
             try
@@ -517,7 +520,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                                                           Module = new Module(){ModuleGUID = ModuleGUID},
                                                           ModuleSortOrder =i+1,
                                                           ModuleIndex = 1,
-                                                          Visible = Request.Form["Visible"].Equals("on")
+                                                          Visible = "on".Equals(Request.Form["Visible"])
                                                       });
                     }
                 }
@@ -529,6 +532,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
             }
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult RemovePageModule(int TemplateID,string ModuleGUIDs)
         {
             try
@@ -671,6 +675,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
             }
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeleteModule(Guid ModuleGUID)
         {
             try
