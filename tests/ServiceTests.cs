@@ -238,6 +238,11 @@ namespace CMS.Tests
                 Assert.Equal(1, moved.Level);
                 Assert.Equal(1, moved.SubCatSortOrder);
                 Assert.Equal(new[] { first, first + 1, first + 2, first + 2, first + 3 }, orders(new[] { c, cChild, b, bChild, a }));
+
+                // 0 from the top level: the branches after it move up one, children and all.
+                resort(cChild, a, 0);
+                Assert.Equal(new[] { first, first + 1, first + 1, first + 2, first + 2 }, orders(new[] { c, b, bChild, a, cChild }));
+                Assert.Equal(2, Load(bChild.CatID).SubCatSortOrder);
             }
         }
 
@@ -255,6 +260,16 @@ namespace CMS.Tests
                 Assert.Null(Get<IPageManager>().LoadDefaultPage(child.Name));
                 Assert.Equal(after.CatSortOrder - 1, all.Single(c => c.CatID == after.CatID).CatSortOrder);
             });
+
+            // A deeper category's siblings close its gap; other parents' children keep their order.
+            Category keep = AddCategory(NewName("Keep"));
+            AddCategory(NewName("KeepChild"), keep.CatID);
+            Category keepLast = AddCategory(NewName("KeepChild"), keep.CatID);
+            Category gone = AddCategory(NewName("Gone3"));
+            Category goneFirst = AddCategory(NewName("GoneChild"), gone.CatID), goneLast = AddCategory(NewName("GoneChild"), gone.CatID);
+            Request(() => Get<ISitemapManager>().DeleteCategory(goneFirst.CatID));
+            Assert.Equal(keepLast.SubCatSortOrder, Load(keepLast.CatID).SubCatSortOrder);
+            Assert.Equal(goneFirst.SubCatSortOrder, Load(goneLast.CatID).SubCatSortOrder);
 
             // An unknown id does nothing, in both services.
             int count = Request(() => Get<ISitemapManager>().LoadCategories().Count);

@@ -57,8 +57,8 @@ namespace OblaTro.Persists
         public IList<Category> FindCategoriesSortOrderAfter(Category cat)
         {
             string CategoriesSortOrderAfter = "select from Category c where c.CatSortOrder > :SortOrder order by c.CatSortOrder asc";//asc
-            // Level 1 compares CatSortOrder; any other level compares SubCatSortOrder across all
-            // categories, with no filter on parent or level.
+            // Level 1 compares CatSortOrder; any other level compares SubCatSortOrder among the
+            // categories of the same parent.
             if (cat.Level == 1)
             {
                 return _IUnitOfWork.Session.CreateQuery(CategoriesSortOrderAfter)
@@ -68,7 +68,8 @@ namespace OblaTro.Persists
             }
             else
             {
-                return _IUnitOfWork.Session.CreateQuery("select from Category c where c.SubCatSortOrder > :SubCatSortOrder order by c.SubCatSortOrder asc")
+                return _IUnitOfWork.Session.CreateQuery("select from Category c where c.PCat = :PCat and c.SubCatSortOrder > :SubCatSortOrder order by c.SubCatSortOrder asc")
+                                       .SetEntity("PCat", cat.PCat)
                                        .SetInt32("SubCatSortOrder", cat.SubCatSortOrder)
                                        .List<Category>();
             }
@@ -87,8 +88,8 @@ namespace OblaTro.Persists
         public IList<Category> FindCategoriesSortOrderAfterWithSameLevel(Category cat)
         {
             string CategoriesSortOrderAfterWithSameLevel = "select from Category c where c.Level = 1 and c.CatSortOrder > :SortOrder order by c.CatSortOrder asc";//asc
-            // Level 1 stays among level-1 categories; deeper levels keep to the same Level but not
-            // to the same parent.
+            // Level 1 stays among level-1 categories; deeper levels keep to the same Level and the
+            // same parent.
             if (cat.Level == 1)
             {
                 return _IUnitOfWork.Session.CreateQuery(CategoriesSortOrderAfterWithSameLevel)
@@ -97,8 +98,9 @@ namespace OblaTro.Persists
             }
             else
             {
-                return _IUnitOfWork.Session.CreateQuery("select from Category c where c.Level =:Level and c.SubCatSortOrder > :SubCatSortOrder order by c.SubCatSortOrder asc")
+                return _IUnitOfWork.Session.CreateQuery("select from Category c where c.Level =:Level and c.PCat = :PCat and c.SubCatSortOrder > :SubCatSortOrder order by c.SubCatSortOrder asc")
                                        .SetInt32("Level", cat.Level)
+                                       .SetEntity("PCat", cat.PCat)
                                        .SetInt32("SubCatSortOrder", cat.SubCatSortOrder)
                                        .List<Category>();
             }

@@ -231,11 +231,12 @@ namespace OblaTro.Services
 
             switch(SortDirection){
                 case 0: // to child category sort item to end of collection list
-                    // Categories that followed cat1 close the gap it leaves. Top-level ones shift
-                    // CatSortOrder and nested ones shift SubCatSortOrder.
+                    // Categories that followed cat1 close the gap it leaves: after a top-level cat1
+                    // the later branches shift CatSortOrder, after a nested one its siblings shift
+                    // SubCatSortOrder.
                     IList<Category> CategoriesAfter = dao.FindCategoriesSortOrderAfter(cat1);
                     foreach(Category tmpCat in CategoriesAfter){
-                        if(tmpCat.Level==1)
+                        if(cat1.Level==1)
                             tmpCat.CatSortOrder=tmpCat.CatSortOrder-1;
                         else
                             tmpCat.SubCatSortOrder=tmpCat.SubCatSortOrder-1;

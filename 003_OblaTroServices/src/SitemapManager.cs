@@ -206,11 +206,12 @@ namespace OblaTro.Services
             {
                 case 0://should be putting under someone
                     // Closes the gap the category leaves at its old position before it takes the
-                    // reference's CatSortOrder.
+                    // reference's CatSortOrder: later branches, children and all, after a top-level
+                    // category, its siblings after a nested one.
                     IList<Category> downlist = categoryDAO.FindCategoriesSortOrderAfter(cat);
                     foreach (Category downNode in downlist)
                     {
-                        if (downNode.Level == 1) downNode.CatSortOrder = downNode.CatSortOrder - 1;
+                        if (cat.Level == 1) downNode.CatSortOrder = downNode.CatSortOrder - 1;
                         else downNode.SubCatSortOrder = downNode.SubCatSortOrder - 1;
                     }
                     
