@@ -133,8 +133,9 @@ namespace CMS.Tests
             // A file sent with no cover named also takes the NoImage cover.
             string unmarked = Unique("Unmarked");
             Success(admin.Post("/Admin/CMS/AddNews", "ContentCategory", News, "Title", unmarked, "ShortDesc", "s", "Body", "b", "UploadItem", "plain.jpg"));
-            Assert.Contains("\"FileName\":\"noimage.gif\"", Success(admin.Get("/Admin/CMS/LoadNews?ContentGUID=" + GuidOf("/Admin/CMS/News", unmarked) + "&Key=Title")));
-            Success(Delete(admin, "/Admin/CMS/News", "/Admin/CMS/DeleteNews", "ContentGUID", GuidOf("/Admin/CMS/News", unmarked), "Key", "Title"));
+            string unmarkedGuid = GuidOf("/Admin/CMS/News", unmarked);
+            Assert.Contains("\"FileName\":\"noimage.gif\"", Success(admin.Get("/Admin/CMS/LoadNews?ContentGUID=" + unmarkedGuid + "&Key=Title")));
+            Success(Delete(admin, "/Admin/CMS/News", "/Admin/CMS/DeleteNews", "ContentGUID", unmarkedGuid, "Key", "Title"));
         }
 
         [Fact]

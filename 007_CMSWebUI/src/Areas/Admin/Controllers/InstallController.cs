@@ -11,6 +11,7 @@ using System.Xml.Linq;
 using System.Configuration;
 using OblaTro.Util;
 using System.Runtime;
+using System.Security;
 using OblaTro.Models.Interface.ServiceInterface;
 using StructureMap;
 
@@ -67,7 +68,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
                 string val = sr.ReadToEnd();
                 sr.Close();
                 GC.Collect();
-                string val2 = val.Replace("[host]", System.Security.SecurityElement.Escape(server)).Replace("[databaseName]", System.Security.SecurityElement.Escape(database)).Replace("[databaseUsername]", System.Security.SecurityElement.Escape(username)).Replace("[password]", System.Security.SecurityElement.Escape(password));
+                string val2 = val.Replace("[host]", SecurityElement.Escape(server)).Replace("[databaseName]", SecurityElement.Escape(database)).Replace("[databaseUsername]", SecurityElement.Escape(username)).Replace("[password]", SecurityElement.Escape(password));
                 StreamWriter sw = new StreamWriter(sitesConfigPath);
                 sw.Write(val2);
                 sw.Close();
@@ -166,14 +167,13 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     Roles.AddUserToRoles(SiteRootName, new String[] { "Root" });
 
                     //Module.cfg.xml: the values are escaped as the XML text of its attributes
-                    Func<String, String> xmlText = text => System.Security.SecurityElement.Escape(text);
                     String xml = String.Empty;
                     StreamReader sReader = new StreamReader(Server.MapPath("/bin/Module.cfg.xml"));
                     xml = sReader.ReadToEnd();
                     sReader.Close();
-                    xml = xml.Replace("[SiteName]", xmlText(SiteName)).Replace("[IsInstalled]", "1").Replace("[EmailFrom]",xmlText(SysEmailFromTitle)).Replace("[SysEmailAdd]",xmlText(SiteEmail))
-                        .Replace("[SysEmailUsername]",xmlText(SysEmailUsername)).Replace("[SysEmailPassword]",xmlText(SysEmailPassword)).Replace("[SMTPServer]",xmlText(SMTP))
-                        .Replace("[WebsiteURL]", xmlText(WebSiteURL)).Replace("[ContactEmail]", xmlText(ContactEmail)).Replace("[ForgetPasswordSubject]", xmlText(ForgetPasswordSubject));
+                    xml = xml.Replace("[SiteName]", SecurityElement.Escape(SiteName)).Replace("[IsInstalled]", "1").Replace("[EmailFrom]",SecurityElement.Escape(SysEmailFromTitle)).Replace("[SysEmailAdd]",SecurityElement.Escape(SiteEmail))
+                        .Replace("[SysEmailUsername]",SecurityElement.Escape(SysEmailUsername)).Replace("[SysEmailPassword]",SecurityElement.Escape(SysEmailPassword)).Replace("[SMTPServer]",SecurityElement.Escape(SMTP))
+                        .Replace("[WebsiteURL]", SecurityElement.Escape(WebSiteURL)).Replace("[ContactEmail]", SecurityElement.Escape(ContactEmail)).Replace("[ForgetPasswordSubject]", SecurityElement.Escape(ForgetPasswordSubject));
                     StreamWriter writer = new StreamWriter(Server.MapPath("/bin/Module.cfg.xml"));
                     writer.Write(xml);
                     writer.Close();
