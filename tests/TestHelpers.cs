@@ -71,8 +71,10 @@ namespace CMS.Tests
                     }
                 }
             }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
+            catch (Exception)
+            {
+                // Stopped by Dispose (or a broken request): a fault left to this thread would end the whole test run.
+            }
         }
 
         public void Dispose()
