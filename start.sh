@@ -29,11 +29,11 @@ dotnet build CMS.slnx -nologo -v q >/dev/null
 if [ "${1:-}" = --fresh ]; then rm -rf "$site"; fi
 if [ ! -d "$site" ]; then
   mkdir -p "$site/Content/Uploads"
-  (cd 007_CMSWebUI && cp -r Global.asax Web.config Database.cfg.xml StructureMap.config bin Content Views Areas "$site/")
+  (cd CMSWebUI && cp -r Global.asax Web.config Database.cfg.xml StructureMap.config bin Content Views Areas "$site/")
   fresh_db=1
 else
-  cp 007_CMSWebUI/bin/*.dll "$site/bin/"
-  cp 007_CMSWebUI/bin/Plugin/*.dll "$site/bin/Plugin/"
+  cp CMSWebUI/bin/*.dll "$site/bin/"
+  cp CMSWebUI/bin/Plugin/*.dll "$site/bin/Plugin/"
 fi
 
 pg_ctlcluster 15 main start 2>/dev/null || true

@@ -13,9 +13,9 @@ DROP DATABASE IF EXISTS cms_test WITH (FORCE);
 DO $$ BEGIN IF NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'cms_test') THEN CREATE ROLE cms_test LOGIN PASSWORD 'cms_test'; END IF; END $$;
 CREATE DATABASE cms_test OWNER cms_test;
 SQL
-PGPASSWORD=cms_test psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U cms_test -d cms_test -f 007_CMSWebUI/Content/db.sql
+PGPASSWORD=cms_test psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U cms_test -d cms_test -f CMSWebUI/Content/db.sql
 sed -e 's/\[host\]/127.0.0.1/; s/\[databaseName\]/cms_test/; s/\[databaseUsername\]/cms_test/; s/\[password\]/cms_test/' \
-  007_CMSWebUI/bin/hibernate.cfg.xml > tests/bin/hibernate.cfg.xml
+  CMSWebUI/bin/hibernate.cfg.xml > tests/bin/hibernate.cfg.xml
 # The site, started as the README's start command starts it, on its own ports, folder and database; its debugging
 # SMTP server (127.0.0.1:2525, as the configs say) receives the mail of all the tests. Its user's password has a quote in it.
 export CMS_RUN="$PWD/tests/bin/run" CMS_PORT=18080 CMS_FCGI_PORT=19000 CMS_DB=cms_site_test CMS_DB_USER=cms_site_test CMS_DB_PASSWORD="cms_test's"

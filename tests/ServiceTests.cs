@@ -474,7 +474,7 @@ namespace CMS.Tests
             ObjectFactory.Configure(c => c.Scan(x =>
             {
                 x.LookForRegistries();
-                x.AssembliesFromPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../007_CMSWebUI/bin/Plugin"));
+                x.AssembliesFromPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../CMSWebUI/bin/Plugin"));
                 x.WithDefaultConventions();
             }));
             Category cat = AddCategory(NewName("Welcome"));
