@@ -70,13 +70,12 @@ namespace OblaTro.Models.Entities.Account
         /// </summary>
         public virtual Account GetAccount(AccountType AccountType)
         {
-            Account account = null;
             if (this.Accounts != null && this.Accounts.Count > 0)
             {
                 return this.Accounts.Where(a => a.AccountType == AccountType).FirstOrDefault();
             }
 
-            return account;
+            return null;
         }
 
         /// <summary>
@@ -191,7 +190,7 @@ namespace OblaTro.Models.Entities.Account
     public class WholesalerApplication
     {
         public virtual Guid ID { get; set; }
-        public virtual Customer customer { get; set; }
+        public virtual Customer Customer { get; set; }
         // 0 -> New Application, 1 -> Pending, 2 -> Approved, 3 -> Declined 
         public virtual ApplicationStatus ApplicationStatus { get; set; }
 

@@ -28,10 +28,9 @@ namespace OblaTro.Models.Entities.Module
             else if (x == null && y != null)
                 return 1;
             else if (x != null && y == null)
-                return -1;			
+                return -1;
 
-			int revResult = x.SortOrder.CompareTo(y.SortOrder);
-            return revResult == 0 ? 0 : revResult;
+            return x.SortOrder.CompareTo(y.SortOrder);
         }
     }
 }

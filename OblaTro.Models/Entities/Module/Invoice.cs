@@ -15,7 +15,7 @@ namespace OblaTro.Models.Entities.Module
         public virtual string InvoiceNum { get; set; }
         public virtual int SerialNo { get; set; }
         /// <summary>
-        /// Sent 날짜.
+        /// Sent date.
         /// </summary>
         public virtual DateTime InvoiceDate { get; set; }
         public virtual string BillToName { get; set; }

@@ -2,7 +2,7 @@ using OblaTro.Models.Entities.Account;
 
 namespace OblaTro.Models.Entities.Module
 {
-    // Order Status Ralated.
+    // Order Status Related.
 
     public enum OrderStatus
     {
@@ -25,7 +25,7 @@ namespace OblaTro.Models.Entities.Module
         Returned,        // status = 5, only user action
     }
 
-    // Payment Ralated.
+    // Payment Related.
 
     public enum PaymentStatus
     {
