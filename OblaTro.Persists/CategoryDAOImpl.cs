@@ -56,12 +56,11 @@ namespace OblaTro.Persists
         /// </returns>
         public IList<Category> FindCategoriesSortOrderAfter(Category cat)
         {
-            string CategoriesSortOrderAfter = "select from Category c where c.CatSortOrder > :SortOrder order by c.CatSortOrder asc";//asc
             // Level 1 compares CatSortOrder; any other level compares SubCatSortOrder among the
             // categories of the same parent.
             if (cat.Level == 1)
             {
-                return _IUnitOfWork.Session.CreateQuery(CategoriesSortOrderAfter)
+                return _IUnitOfWork.Session.CreateQuery("select from Category c where c.CatSortOrder > :SortOrder order by c.CatSortOrder asc")
                                        .SetInt32("SortOrder", cat.CatSortOrder)
                                        .List<Category>();
 
@@ -87,12 +86,11 @@ namespace OblaTro.Persists
         /// </returns>
         public IList<Category> FindCategoriesSortOrderAfterWithSameLevel(Category cat)
         {
-            string CategoriesSortOrderAfterWithSameLevel = "select from Category c where c.Level = 1 and c.CatSortOrder > :SortOrder order by c.CatSortOrder asc";//asc
             // Level 1 stays among level-1 categories; deeper levels keep to the same Level and the
             // same parent.
             if (cat.Level == 1)
             {
-                return _IUnitOfWork.Session.CreateQuery(CategoriesSortOrderAfterWithSameLevel)
+                return _IUnitOfWork.Session.CreateQuery("select from Category c where c.Level = 1 and c.CatSortOrder > :SortOrder order by c.CatSortOrder asc")
                                        .SetInt32("SortOrder", cat.CatSortOrder)
                                        .List<Category>();
             }

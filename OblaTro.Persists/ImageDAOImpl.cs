@@ -9,8 +9,8 @@ namespace OblaTro.Persists
     /// </summary>
     public class ImageDAOImpl : GenericNHibernateDAO<Image, Guid>, ImageDAO
     {
-        public ImageDAOImpl(IUnitOfWork _IUnitOfWork)
-            : base(_IUnitOfWork)
+        public ImageDAOImpl(IUnitOfWork unitOfWork)
+            : base(unitOfWork)
         { }
     }
 }
