@@ -37,8 +37,7 @@ namespace OblaTro.Services
             PageDAO dao = PersistFactory.GetPersister("Page") as PageDAO;
             // The new page goes last in its category. A category with 3 pages gives the new page
             // SortOrder 4.
-            int Sortorder = dao.FindAll().Where(p => p.Category.CatID == page.Category.CatID).Count() + 1;
-            page.SortOrder = Sortorder;
+            page.SortOrder = dao.FindAll().Where(p => p.Category.CatID == page.Category.CatID).Count() + 1;
             return dao.MakePersistent(page);
         }
 
@@ -221,175 +220,171 @@ namespace OblaTro.Services
 
             CategoryDAO dao = PersistFactory.GetPersister("Category") as CategoryDAO;
 
-            Category cat1 = dao.FindById(CatID);
-            Category cat2 = dao.FindById(Ref_CatID);
+            Category cat = dao.FindById(CatID);
+            Category refCategory = dao.FindById(Ref_CatID);
 
             // The node path and level are captured before any change, because the descendant
             // lookups and level shifts below need the values from before the move.
-            string OldNode = cat1.Node;
-            int OldLevel = cat1.Level;
+            string OldNode = cat.Node;
+            int OldLevel = cat.Level;
 
             switch(SortDirection){
                 case 0: // to child category sort item to end of collection list
-                    // Categories that followed cat1 close the gap it leaves: after a top-level cat1
+                    // Categories that followed cat close the gap it leaves: after a top-level cat
                     // the later branches shift CatSortOrder, after a nested one its siblings shift
                     // SubCatSortOrder.
-                    IList<Category> CategoriesAfter = dao.FindCategoriesSortOrderAfter(cat1);
+                    IList<Category> CategoriesAfter = dao.FindCategoriesSortOrderAfter(cat);
                     foreach(Category tmpCat in CategoriesAfter){
-                        if(cat1.Level==1)
+                        if(cat.Level==1)
                             tmpCat.CatSortOrder=tmpCat.CatSortOrder-1;
                         else
                             tmpCat.SubCatSortOrder=tmpCat.SubCatSortOrder-1;
                     }
 
-                    cat1.Level = cat2.Level+1;
-
-                    string OldNode_= cat1.Node;
+                    cat.Level = refCategory.Level+1;
 
                     // Node is the chain of ids from the root, each followed by a dot. A parent
-                    // with node "3.7." and a cat1 with id 12 give "3.7.12.".
-                    cat1.Node = cat2.Node + cat1.CatID + ".";
-                    cat1.CatSortOrder=cat2.CatSortOrder;
+                    // with node "3.7." and a cat with id 12 give "3.7.12.".
+                    cat.Node = refCategory.Node + cat.CatID + ".";
+                    cat.CatSortOrder=refCategory.CatSortOrder;
                     
-                    cat2.SubCats.Remove(cat2);
-                    cat1.SubCatSortOrder = dao.GetMaxSortOrder(cat2) + 1;
-                    cat1.PCat = cat2;
+                    refCategory.SubCats.Remove(refCategory);
+                    cat.SubCatSortOrder = dao.GetMaxSortOrder(refCategory) + 1;
+                    cat.PCat = refCategory;
 
                     // Descendants are found by the old node prefix, and the prefix is swapped for
                     // the new one. With old "5.12." and new "3.7.12.", "5.12.20." becomes
                     // "3.7.12.20.".
-                    IList<Category> SubCats=dao.FindCategoriesByNode(OldNode_);
+                    IList<Category> SubCats=dao.FindCategoriesByNode(OldNode);
                     foreach (Category c in SubCats)
                     {
-                        c.Node = c.Node.Replace(OldNode_, cat1.Node);
+                        c.Node = c.Node.Replace(OldNode, cat.Node);
                         c.Level = c.PCat.Level + 1;
                         c.CatSortOrder = c.PCat.CatSortOrder;
 
                     }
                     break;
                 case 1: // insert before ref_cat
-                    Category _cat2 = cat2;
-
                     // Both are top-level, so only CatSortOrder moves. Descendants then copy their
                     // root's new CatSortOrder.
-                    if (cat1.Level == cat2.Level && cat2.Level == 1)
+                    if (cat.Level == refCategory.Level && refCategory.Level == 1)
                     {
-                        // Moving forward: the categories between cat1 and cat2 shift down by one,
-                        // and cat1 takes the slot just before cat2. The loop stops when it reaches
-                        // cat2.
-                        if (cat1.CatSortOrder < cat2.CatSortOrder)
+                        // Moving forward: the categories between cat and refCategory shift down by one,
+                        // and cat takes the slot just before refCategory. The loop stops when it reaches
+                        // refCategory.
+                        if (cat.CatSortOrder < refCategory.CatSortOrder)
                         {
-                            IList<Category> catS = dao.FindCategoriesSortOrderAfter(cat1);
-                            catS.Remove(cat1);
-                            cat1.CatSortOrder = cat2.CatSortOrder - 1;
+                            IList<Category> catS = dao.FindCategoriesSortOrderAfter(cat);
+                            catS.Remove(cat);
+                            cat.CatSortOrder = refCategory.CatSortOrder - 1;
                             foreach (Category c in catS)
                             {
-                                if (c.CatID == cat2.CatID)
+                                if (c.CatID == refCategory.CatID)
                                     break;
                                 c.CatSortOrder = c.CatSortOrder - 1;
                             }
                         }
                         else
                         {
-                            // Moving backward: cat2 and the categories after it, up to cat1, shift
-                            // up by one, and cat1 takes cat2's old slot.
-                            IList<Category> catS = dao.FindCategoriesSortOrderAfter(cat2);
-                            catS.Remove(cat2);
-                            cat1.CatSortOrder = cat2.CatSortOrder;
-                            cat2.CatSortOrder = cat2.CatSortOrder + 1;
+                            // Moving backward: refCategory and the categories after it, up to cat, shift
+                            // up by one, and cat takes refCategory's old slot.
+                            IList<Category> catS = dao.FindCategoriesSortOrderAfter(refCategory);
+                            catS.Remove(refCategory);
+                            cat.CatSortOrder = refCategory.CatSortOrder;
+                            refCategory.CatSortOrder = refCategory.CatSortOrder + 1;
                             foreach (Category c in catS)
                             {
-                                if (c.CatID == cat1.CatID)
+                                if (c.CatID == cat.CatID)
                                     break;
                                 c.CatSortOrder = c.CatSortOrder + 1;
                             }
 
 
 
-                            // cat2's CatSortOrder changed, so its descendants are given the same
+                            // refCategory's CatSortOrder changed, so its descendants are given the same
                             // value to stay in its branch.
-                            IList<Category> subCats = dao.FindCategoriesByNode(cat2.Node);
-                            subCats.Remove(cat2);
+                            IList<Category> subCats = dao.FindCategoriesByNode(refCategory.Node);
+                            subCats.Remove(refCategory);
                             foreach (Category c in subCats)
                             {
-                                c.CatSortOrder = cat2.CatSortOrder;
+                                c.CatSortOrder = refCategory.CatSortOrder;
                             }
                         }
 
-                        IList<Category> subCats1 = dao.FindCategoriesByNode(cat1.Node);
-                        subCats1.Remove(cat1);
+                        IList<Category> subCats1 = dao.FindCategoriesByNode(cat.Node);
+                        subCats1.Remove(cat);
                         foreach (Category c in subCats1)
                         {
-                            c.CatSortOrder = cat1.CatSortOrder;
+                            c.CatSortOrder = cat.CatSortOrder;
                         }
 
 
                     }
-                    else if (cat1.Level == cat2.Level)
+                    else if (cat.Level == refCategory.Level)
                     {
                         // Same nested level: the same shifting as the top-level case, applied to
                         // SubCatSortOrder among siblings found by
                         // FindCategoriesSortOrderAfterWithSameLevel.
-                        if (cat1.SubCatSortOrder < cat2.SubCatSortOrder)
+                        if (cat.SubCatSortOrder < refCategory.SubCatSortOrder)
                         {
-                            IList<Category> catS = dao.FindCategoriesSortOrderAfterWithSameLevel(cat1);
-                            catS.Remove(cat1);
-                            cat1.SubCatSortOrder = cat2.SubCatSortOrder - 1;
+                            IList<Category> catS = dao.FindCategoriesSortOrderAfterWithSameLevel(cat);
+                            catS.Remove(cat);
+                            cat.SubCatSortOrder = refCategory.SubCatSortOrder - 1;
                             foreach (Category c in catS)
                             {
-                                if (c.CatID == cat2.CatID)
+                                if (c.CatID == refCategory.CatID)
                                     break;
                                 c.SubCatSortOrder = c.SubCatSortOrder - 1;
                             }
                         }
                         else
                         {
-                            IList<Category> catS = dao.FindCategoriesSortOrderAfterWithSameLevel(cat2);
-                            catS.Remove(cat2);
-                            cat1.SubCatSortOrder = cat2.SubCatSortOrder;
-                            cat2.SubCatSortOrder = cat2.SubCatSortOrder + 1;
+                            IList<Category> catS = dao.FindCategoriesSortOrderAfterWithSameLevel(refCategory);
+                            catS.Remove(refCategory);
+                            cat.SubCatSortOrder = refCategory.SubCatSortOrder;
+                            refCategory.SubCatSortOrder = refCategory.SubCatSortOrder + 1;
                             foreach (Category c in catS)
                             {
-                                if (c.CatID == cat1.CatID)
+                                if (c.CatID == cat.CatID)
                                     break;
                                 c.SubCatSortOrder = c.SubCatSortOrder + 1;
                             }
                         }
                     }
-                    else if (cat1.Level < cat2.Level)
+                    else if (cat.Level < refCategory.Level)
                     {
-                        // cat1 is moved to a deeper level. The categories after it shift down, and
-                        // cat2's CatSortOrder is kept in step with the shifted value so cat1 can
+                        // cat is moved to a deeper level. The categories after it shift down, and
+                        // refCategory's CatSortOrder is kept in step with the shifted value so cat can
                         // copy it.
-                        IList<Category> catS = dao.FindCategoriesSortOrderAfter(cat1);
-                        catS.Remove(cat1);
+                        IList<Category> catS = dao.FindCategoriesSortOrderAfter(cat);
+                        catS.Remove(cat);
                         foreach (Category c in catS)
                         {
-                            // A top-level cat1 leaves a gap among the branches, a deeper one among
+                            // A top-level cat leaves a gap among the branches, a deeper one among
                             // its siblings.
-                            if (cat1.Level == 1) c.CatSortOrder = c.CatSortOrder - 1; else c.SubCatSortOrder = c.SubCatSortOrder - 1;
-                            if (cat2.CatID == c.CatID)
-                                cat2.CatSortOrder = c.CatSortOrder;
+                            if (cat.Level == 1) c.CatSortOrder = c.CatSortOrder - 1; else c.SubCatSortOrder = c.SubCatSortOrder - 1;
+                            if (refCategory.CatID == c.CatID)
+                                refCategory.CatSortOrder = c.CatSortOrder;
                             
                         }
 
-                        cat1.Level = cat2.Level;
-                        // cat1 becomes a sibling of cat2, so its path is built from cat2's parent
-                        // and not from cat2.
-                        cat1.Node = cat2.PCat.Node + cat1.CatID + ".";
-                        cat1.CatSortOrder = cat2.CatSortOrder ;
-                        cat1.PCat = cat2.PCat;
-                        cat1.SubCatSortOrder = cat2.SubCatSortOrder;
+                        cat.Level = refCategory.Level;
+                        // cat becomes a sibling of refCategory, so its path is built from refCategory's parent
+                        // and not from refCategory.
+                        cat.Node = refCategory.PCat.Node + cat.CatID + ".";
+                        cat.CatSortOrder = refCategory.CatSortOrder ;
+                        cat.PCat = refCategory.PCat;
+                        cat.SubCatSortOrder = refCategory.SubCatSortOrder;
 
                         IList<Category> subCats = dao.FindCategoriesByNode(OldNode);
-                        subCats.Remove(cat1);
+                        subCats.Remove(cat);
 
                         foreach (Category c in subCats)
                         {
-                            c.CatSortOrder = cat1.CatSortOrder;
-                            // Descendants move down by the same number of levels as cat1. Going
+                            c.CatSortOrder = cat.CatSortOrder;
+                            // Descendants move down by the same number of levels as cat. Going
                             // from level 2 to level 3 adds 1 to each.
-                            c.Level = c.Level + (cat2.Level - OldLevel);
+                            c.Level = c.Level + (refCategory.Level - OldLevel);
 
                             // Rebuilds the node by walking PCat up to the root, which is its own
                             // parent, and then writing the ids root first. Chain 20 to 12 to 3
@@ -409,60 +404,60 @@ namespace OblaTro.Services
                             }
                         }
 
-                        // cat2 and the siblings after it shift up by one to make room for cat1 at
-                        // cat2's old SubCatSortOrder.
-                        IList<Category> catS1 = dao.FindCategoriesSortOrderAfterWithSameLevel(_cat2);
-                        catS1.Remove(cat2);
-                        cat2.SubCatSortOrder = cat2.SubCatSortOrder + 1;
+                        // refCategory and the siblings after it shift up by one to make room for cat at
+                        // refCategory's old SubCatSortOrder.
+                        IList<Category> catS1 = dao.FindCategoriesSortOrderAfterWithSameLevel(refCategory);
+                        catS1.Remove(refCategory);
+                        refCategory.SubCatSortOrder = refCategory.SubCatSortOrder + 1;
                         foreach (Category c in catS1)
                         {
                             c.SubCatSortOrder = c.SubCatSortOrder + 1;
                         }
 
                     }
-                    else if (cat1.Level >= cat2.Level)
+                    else if (cat.Level >= refCategory.Level)
                     {
                         // cross level 
-                        if (cat2.Level == 1)
+                        if (refCategory.Level == 1)
                         {
-                            // cat1 is lifted to the top level in front of cat2. Top-level
-                            // categories after cat2 shift up, and cat1's former siblings after it
+                            // cat is lifted to the top level in front of refCategory. Top-level
+                            // categories after refCategory shift up, and cat's former siblings after it
                             // shift down.
-                            IList<Category> catS1 = dao.FindCategoriesSortOrderAfter(cat2);
-                            IList<Category> catS = dao.FindCategoriesSortOrderAfterWithSameLevel(cat1);
-                            catS.Remove(cat1);
+                            IList<Category> catS1 = dao.FindCategoriesSortOrderAfter(refCategory);
+                            IList<Category> catS = dao.FindCategoriesSortOrderAfterWithSameLevel(cat);
+                            catS.Remove(cat);
 
-                            catS1.Remove(cat2);
+                            catS1.Remove(refCategory);
 
                             foreach (Category c in catS1)
                             {
                                 c.CatSortOrder = c.CatSortOrder + 1;
                             }
 
-                            cat1.CatSortOrder = cat2.CatSortOrder;
+                            cat.CatSortOrder = refCategory.CatSortOrder;
                             // A top-level category is its own parent, and its node is just its own
                             // id, for example "12.".
-                            cat1.PCat = cat1;
-                            cat1.Node = cat1.CatID + ".";
-                            cat1.SubCatSortOrder = 1;
-                            cat1.Level = 1;
+                            cat.PCat = cat;
+                            cat.Node = cat.CatID + ".";
+                            cat.SubCatSortOrder = 1;
+                            cat.Level = 1;
 
-                            cat2.CatSortOrder = cat2.CatSortOrder + 1;
-                            IList<Category> subCats1 = dao.FindCategoriesByNode(cat2.Node);
-                            subCats1.Remove(cat2);
+                            refCategory.CatSortOrder = refCategory.CatSortOrder + 1;
+                            IList<Category> subCats1 = dao.FindCategoriesByNode(refCategory.Node);
+                            subCats1.Remove(refCategory);
                             foreach (Category c in subCats1)
                             {
-                                c.CatSortOrder = cat2.CatSortOrder;
+                                c.CatSortOrder = refCategory.CatSortOrder;
                             }
 
                             IList<Category> subCats = dao.FindCategoriesByNode(OldNode);
-                            subCats.Remove(cat1);
+                            subCats.Remove(cat);
                             foreach (Category c in subCats)
                             {
-                                c.CatSortOrder = cat1.CatSortOrder;
-                                // Descendants move up by the number of levels cat1 rose. Going
+                                c.CatSortOrder = cat.CatSortOrder;
+                                // Descendants move up by the number of levels cat rose. Going
                                 // from level 3 to level 1 subtracts 2.
-                                c.Level = c.Level - (OldLevel - cat1.Level);
+                                c.Level = c.Level - (OldLevel - cat.Level);
 
                                 Category tmpCategory = c;
                                 List<int> ids = new List<int>();
@@ -484,30 +479,30 @@ namespace OblaTro.Services
                                 c.SubCatSortOrder = c.SubCatSortOrder - 1;
                             }
                         }
-                        else if (cat1.CatSortOrder == cat2.CatSortOrder)
+                        else if (cat.CatSortOrder == refCategory.CatSortOrder)
                         {
-                            IList<Category> cats = dao.FindCategoriesSortOrderAfterWithSameLevel(cat2);
-                            IList<Category> catS = dao.FindCategoriesSortOrderAfterWithSameLevel(cat1);
-                            catS.Remove(cat1);
+                            IList<Category> refSiblingsAfter = dao.FindCategoriesSortOrderAfterWithSameLevel(refCategory);
+                            IList<Category> catS = dao.FindCategoriesSortOrderAfterWithSameLevel(cat);
+                            catS.Remove(cat);
 
-                            cats.Remove(cat2);
-                            foreach (Category c in cats)
+                            refSiblingsAfter.Remove(refCategory);
+                            foreach (Category c in refSiblingsAfter)
                             {
                                 c.SubCatSortOrder = c.SubCatSortOrder + 1;
                             }
 
-                            cat1.SubCatSortOrder = cat2.SubCatSortOrder;
-                            cat1.PCat = cat2.PCat;
-                            cat1.Node = cat2.PCat.Node + cat1.CatID + ".";
-                            cat1.Level = cat2.Level;
-                            cat2.SubCatSortOrder = cat2.SubCatSortOrder + 1;
+                            cat.SubCatSortOrder = refCategory.SubCatSortOrder;
+                            cat.PCat = refCategory.PCat;
+                            cat.Node = refCategory.PCat.Node + cat.CatID + ".";
+                            cat.Level = refCategory.Level;
+                            refCategory.SubCatSortOrder = refCategory.SubCatSortOrder + 1;
 
                             IList<Category> subCats = dao.FindCategoriesByNode(OldNode);
-                            subCats.Remove(cat1);
+                            subCats.Remove(cat);
 
                             foreach (Category c in subCats)
                             {
-                                c.Level = c.Level - (OldLevel - cat1.Level);
+                                c.Level = c.Level - (OldLevel - cat.Level);
 
                                 Category tmpCategory = c;
                                 List<int> ids = new List<int>();
@@ -534,92 +529,92 @@ namespace OblaTro.Services
                     break;
                 case -1: // insert after ref_cat
 
-                    // Top-level move after a later cat2: the categories between them shift down by
-                    // one, cat1 takes cat2's slot, and cat2's branch moves one place earlier. After
-                    // an earlier cat2, the categories between shift up by one instead.
-                    if (cat1.Level == cat2.Level && cat1.Level == 1)
+                    // Top-level move after a later refCategory: the categories between them shift down by
+                    // one, cat takes refCategory's slot, and refCategory's branch moves one place earlier. After
+                    // an earlier refCategory, the categories between shift up by one instead.
+                    if (cat.Level == refCategory.Level && cat.Level == 1)
                     {
 
 
-                        IList<Category> catS = dao.FindCategoriesSortOrderAfter(cat1);
-                        // Descendants are collected before the renumbering, by cat1's current
-                        // node, so they can follow cat1's new CatSortOrder.
-                        IList<Category> subcats = dao.FindCategoriesByNode(cat1.Node);
-                        catS.Remove(cat1);
-                        subcats.Remove(cat1);
-                        if (cat1.CatSortOrder < cat2.CatSortOrder)
+                        IList<Category> catS = dao.FindCategoriesSortOrderAfter(cat);
+                        // Descendants are collected before the renumbering, by cat's current
+                        // node, so they can follow cat's new CatSortOrder.
+                        IList<Category> subcats = dao.FindCategoriesByNode(cat.Node);
+                        catS.Remove(cat);
+                        subcats.Remove(cat);
+                        if (cat.CatSortOrder < refCategory.CatSortOrder)
                         {
                             foreach (Category c in catS)
                             {
-                                if (c.CatID == cat2.CatID)
+                                if (c.CatID == refCategory.CatID)
                                     break;
                                 c.CatSortOrder = c.CatSortOrder - 1;
                             }
 
-                            cat1.CatSortOrder = cat2.CatSortOrder;
-                            cat2.CatSortOrder = cat2.CatSortOrder - 1;
-                            foreach (Category c in dao.FindCategoriesByNode(cat2.Node)) c.CatSortOrder = cat2.CatSortOrder;
+                            cat.CatSortOrder = refCategory.CatSortOrder;
+                            refCategory.CatSortOrder = refCategory.CatSortOrder - 1;
+                            foreach (Category c in dao.FindCategoriesByNode(refCategory.Node)) c.CatSortOrder = refCategory.CatSortOrder;
                         }
                         else
                         {
-                            foreach (Category c in dao.FindCategoriesSortOrderAfter(cat2))
-                                if (c.CatSortOrder < cat1.CatSortOrder) c.CatSortOrder = c.CatSortOrder + 1;
-                            cat1.CatSortOrder = cat2.CatSortOrder + 1;
+                            foreach (Category c in dao.FindCategoriesSortOrderAfter(refCategory))
+                                if (c.CatSortOrder < cat.CatSortOrder) c.CatSortOrder = c.CatSortOrder + 1;
+                            cat.CatSortOrder = refCategory.CatSortOrder + 1;
                         }
                         foreach (Category c in subcats)
                         {
-                            c.CatSortOrder = cat1.CatSortOrder;
+                            c.CatSortOrder = cat.CatSortOrder;
                         }
 
 
                     }
-                    else if (cat1.Level == cat2.Level)
+                    else if (cat.Level == refCategory.Level)
                     {
 
                         // Nested siblings are reordered only within the same top-level branch.
-                        if (cat1.CatSortOrder == cat2.CatSortOrder)
+                        if (cat.CatSortOrder == refCategory.CatSortOrder)
                         {
-                            IList<Category> catS = dao.FindCategoriesSortOrderAfter(cat1);
-                            catS.Remove(cat1);
+                            IList<Category> catS = dao.FindCategoriesSortOrderAfter(cat);
+                            catS.Remove(cat);
                             foreach (Category c in catS)
                             {
-                                if (c.CatID == cat2.CatID)
+                                if (c.CatID == refCategory.CatID)
                                     break;
                                 c.SubCatSortOrder = c.SubCatSortOrder - 1;
                             }
 
-                            cat1.SubCatSortOrder = cat2.SubCatSortOrder;
-                            cat2.SubCatSortOrder = cat2.SubCatSortOrder - 1;
+                            cat.SubCatSortOrder = refCategory.SubCatSortOrder;
+                            refCategory.SubCatSortOrder = refCategory.SubCatSortOrder - 1;
 
 
                         }
                     }
-                    else if (cat1.Level > cat2.Level && cat2.Level == 1)
+                    else if (cat.Level > refCategory.Level && refCategory.Level == 1)
                     {
 
-                        IList<Category> catS1 = dao.FindCategoriesSortOrderAfter(cat2);
-                        IList<Category> subCats = dao.FindCategoriesByNode(cat1.Node);
-                        IList<Category> catS = dao.FindCategoriesSortOrderAfterWithSameLevel(cat1);
+                        IList<Category> catS1 = dao.FindCategoriesSortOrderAfter(refCategory);
+                        IList<Category> subCats = dao.FindCategoriesByNode(cat.Node);
+                        IList<Category> catS = dao.FindCategoriesSortOrderAfterWithSameLevel(cat);
 
-                        subCats.Remove(cat1);
+                        subCats.Remove(cat);
 
                         foreach (Category c in catS1)
                         {
                             c.CatSortOrder = c.CatSortOrder + 1;
                         }
 
-                        // cat1 takes cat2's CatSortOrder plus 1, for example 5 becomes 6. The
-                        // categories after cat2 have already shifted past that slot.
-                        cat1.CatSortOrder = cat2.CatSortOrder + 1;
-                        cat1.Level = 1;
-                        cat1.Node = cat1.CatID + ".";
-                        cat1.PCat = cat1;
-                        cat1.SubCatSortOrder = 1;
+                        // cat takes refCategory's CatSortOrder plus 1, for example 5 becomes 6. The
+                        // categories after refCategory have already shifted past that slot.
+                        cat.CatSortOrder = refCategory.CatSortOrder + 1;
+                        cat.Level = 1;
+                        cat.Node = cat.CatID + ".";
+                        cat.PCat = cat;
+                        cat.SubCatSortOrder = 1;
 
                         foreach (Category c in subCats)
                         {
-                            c.CatSortOrder = cat1.CatSortOrder;
-                            c.Level = c.Level - (OldLevel - cat1.Level);
+                            c.CatSortOrder = cat.CatSortOrder;
+                            c.Level = c.Level - (OldLevel - cat.Level);
 
                             Category tmpCategory = c;
                             List<int> ids = new List<int>();

@@ -50,8 +50,7 @@ namespace OblaTro.Services
         {
             // Deletion goes through a fresh load by GUID, so the entity handed to MakeTransient
             // comes from this DAO.
-            Content contentToDelete = LoadContent(ContentGUID);
-            contentDAO.MakeTransient(contentToDelete);
+            contentDAO.MakeTransient(LoadContent(ContentGUID));
         }
 
         public void UpdateContent(Content Content)

@@ -36,8 +36,7 @@ namespace OblaTro.Services
         /// </summary>
         public void DeleteImage(Guid ItemGUID)
         {
-            Image imageToDelete = LoadImage(ItemGUID);
-            imageDAO.MakeTransient(imageToDelete);
+            imageDAO.MakeTransient(LoadImage(ItemGUID));
         }
 
         public IList<Image> LoadImages()

@@ -43,9 +43,8 @@ namespace OblaTro.Services
         
         public void DeleteNews(Guid ID)
         {
-            News n = LoadNews(ID);
             // No null check here, so an unknown id passes null to MakeTransient.
-            newsDAO.MakeTransient(n); 
+            newsDAO.MakeTransient(LoadNews(ID));
 
         }
     }

@@ -81,10 +81,9 @@ namespace OblaTro.Services
             // The new page goes last in its category: with 4 pages already in that category it
             // gets SortOrder 5. Gaps left by deletes or two concurrent adds can give repeated or
             // skipped numbers.
-            int NewSortOrder = pageDAO.FindAll().Where(p => p.Category.CatID == page.Category.CatID).Count() + 1;    //Add new page sort order
             // SortOrder is set before saving, so any value the caller put on the page is
             // overwritten.
-            page.SortOrder = NewSortOrder;
+            page.SortOrder = pageDAO.FindAll().Where(p => p.Category.CatID == page.Category.CatID).Count() + 1;
 
             return pageDAO.MakePersistent(page);      
         }

@@ -129,7 +129,7 @@ namespace OblaTro.Services
         {
             // True when at least one category with this name exists anywhere, not only under one
             // parent.
-            return (categoryDAO.FindCategoriesByName(Name).Count > 0) ? true : false;
+            return categoryDAO.FindCategoriesByName(Name).Count > 0;
         }
 
         /// <summary>
@@ -199,8 +199,8 @@ namespace OblaTro.Services
 
             // Node and Level are captured before they are overwritten, because descendants are
             // still found by the old Node path and shifted by the old level.
-            string node_ref = cat.Node;
-            int oriLevel = cat.Level;
+            string oldNode = cat.Node;
+            int oldLevel = cat.Level;
 
             switch (SortDirection)
             {
@@ -216,7 +216,6 @@ namespace OblaTro.Services
                     }
                     
                     cat.Level = refCategory.Level + 1;
-                    string tempNode = cat.Node;
                     // Node is a dotted path of ids from the root, such as "3.7.12." for category
                     // 12 under 7 under 3.
                     cat.Node = refCategory.Node + cat.CatID + ".";
@@ -231,10 +230,10 @@ namespace OblaTro.Services
                         // Descendants are looked up by the old path and their prefix is swapped
                         // for the new one, so "3.7.12.15." becomes "5.12.15." when 12 moves under
                         // 5.
-                        IList<Category> paddings = categoryDAO.FindCategoriesByNode(tempNode);
-                        foreach (Category node in paddings)
+                        IList<Category> descendants = categoryDAO.FindCategoriesByNode(oldNode);
+                        foreach (Category node in descendants)
                         {
-                            node.Node = node.Node.Replace(tempNode, cat.Node);
+                            node.Node = node.Node.Replace(oldNode, cat.Node);
                             // This relies on each parent being processed before its children, so
                             // node.PCat.Level is already updated when a child reads it.
                             node.Level = node.PCat.Level + 1;
@@ -244,8 +243,6 @@ namespace OblaTro.Services
 
                     break;
                 case 1: //should be putting up or after someone
-                    Category catB = refCategory;
-
                     #region Swap the SortOrder between the 2 siblings nodes
                     // Both are top-level, so CatSortOrder is shifted and the whole subtree of each
                     // moved item must follow its new value.
@@ -335,8 +332,8 @@ namespace OblaTro.Services
                         }
                     }//when target is different level 
                     #endregion
-                    #region moving highar level up to a lower level cat 
-                    else if (cat.Level < refCategory.Level) //moving highar level up to a lower level cat
+                    #region moving higher level up to a lower level cat 
+                    else if (cat.Level < refCategory.Level) //moving higher level up to a lower level cat
                     {
                         // Moving to a deeper level removes the category from its old place, so
                         // everything after it shifts up by one; the reference's own value is
@@ -363,12 +360,12 @@ namespace OblaTro.Services
                         cat.SubCatSortOrder = refCategory.SubCatSortOrder;
 
                         //Sort Children Node
-                        IList<Category> childrenHasSameSortOrder = categoryDAO.FindCategoriesByNode(node_ref);
+                        IList<Category> childrenHasSameSortOrder = categoryDAO.FindCategoriesByNode(oldNode);
                         childrenHasSameSortOrder.Remove(cat);
                         foreach (Category node in childrenHasSameSortOrder)
                         {
                             node.CatSortOrder = cat.CatSortOrder;
-                            node.Level = node.Level + (refCategory.Level - oriLevel);
+                            node.Level = node.Level + (refCategory.Level - oldLevel);
 
                             Category c = node;
                             List<int> nodes = new List<int>();
@@ -391,7 +388,7 @@ namespace OblaTro.Services
 
                         // The reference and the siblings after it move down one slot to make room
                         // for the inserted category.
-                        IList<Category> afterlist2 = categoryDAO.FindCategoriesSortOrderAfterWithSameLevel(catB);
+                        IList<Category> afterlist2 = categoryDAO.FindCategoriesSortOrderAfterWithSameLevel(refCategory);
                         afterlist2.Remove(refCategory);
 
                         refCategory.SubCatSortOrder = refCategory.SubCatSortOrder + 1;
@@ -409,8 +406,8 @@ namespace OblaTro.Services
                         if (refCategory.Level == 1)//Top Category Problem is different from the rest
                         {
                             IList<Category> afterlist = categoryDAO.FindCategoriesSortOrderAfter(refCategory);
-                            IList<Category> childrenHasSameSortOrder = categoryDAO.FindCategoriesSortOrderAfterWithSameLevel(cat);
-                            childrenHasSameSortOrder.Remove(cat);
+                            IList<Category> siblingsAfter = categoryDAO.FindCategoriesSortOrderAfterWithSameLevel(cat);
+                            siblingsAfter.Remove(cat);
                             afterlist.Remove(refCategory);
 
                             foreach (Category node in afterlist) node.CatSortOrder = node.CatSortOrder + 1;
@@ -431,13 +428,13 @@ namespace OblaTro.Services
                                 node.CatSortOrder = refCategory.CatSortOrder;
                             }
 
-                            IList<Category> sortingChildArrays = categoryDAO.FindCategoriesByNode(node_ref);
+                            IList<Category> sortingChildArrays = categoryDAO.FindCategoriesByNode(oldNode);
                             sortingChildArrays.Remove(cat);
                             foreach (Category node in sortingChildArrays)
                             {
                                 node.CatSortOrder = cat.CatSortOrder;
                                 // Descendants rise by the same number of levels the category did.
-                                node.Level = node.Level - (oriLevel - cat.Level);
+                                node.Level = node.Level - (oldLevel - cat.Level);
 
                                 Category c = node;
                                 List<int> nodes = new List<int>();
@@ -454,7 +451,7 @@ namespace OblaTro.Services
 
                             // Siblings the category left behind close the gap it leaves in
                             // SubCatSortOrder.
-                            foreach (Category node in childrenHasSameSortOrder)
+                            foreach (Category node in siblingsAfter)
                             {
                                 node.SubCatSortOrder = node.SubCatSortOrder - 1;
                             }
@@ -466,8 +463,8 @@ namespace OblaTro.Services
                             if (cat.CatSortOrder == refCategory.CatSortOrder)
                             {
                                 IList<Category> afterlist3 = categoryDAO.FindCategoriesSortOrderAfterWithSameLevel(refCategory);
-                                IList<Category> childrenHasSameSortOrder = categoryDAO.FindCategoriesSortOrderAfterWithSameLevel(cat);
-                                childrenHasSameSortOrder.Remove(cat);
+                                IList<Category> siblingsAfter = categoryDAO.FindCategoriesSortOrderAfterWithSameLevel(cat);
+                                siblingsAfter.Remove(cat);
                                 afterlist3.Remove(refCategory);
 
                                 foreach (Category node in afterlist3) node.SubCatSortOrder = node.SubCatSortOrder + 1;
@@ -479,11 +476,11 @@ namespace OblaTro.Services
 
                                 refCategory.SubCatSortOrder = refCategory.SubCatSortOrder + 1;
 
-                                IList<Category> sortingChildArrays = categoryDAO.FindCategoriesByNode(node_ref);
+                                IList<Category> sortingChildArrays = categoryDAO.FindCategoriesByNode(oldNode);
                                 sortingChildArrays.Remove(cat);
                                 foreach (Category node in sortingChildArrays)
                                 {                                    
-                                    node.Level = node.Level - (oriLevel - cat.Level);
+                                    node.Level = node.Level - (oldLevel - cat.Level);
 
                                     Category c = node;
                                     List<int> nodes = new List<int>();
@@ -499,7 +496,7 @@ namespace OblaTro.Services
                                 }
 
 
-                                foreach (Category node in childrenHasSameSortOrder)
+                                foreach (Category node in siblingsAfter)
                                 {
                                     node.SubCatSortOrder = node.SubCatSortOrder - 1;
                                 }
@@ -589,7 +586,7 @@ namespace OblaTro.Services
                             foreach (Category node in childrenHasSameSortOrder)
                             {
                                 node.CatSortOrder = cat.CatSortOrder;
-                                node.Level = node.Level - (oriLevel - cat.Level);
+                                node.Level = node.Level - (oldLevel - cat.Level);
 
                                 Category c = node;
                                 List<int> nodes = new List<int>();
