@@ -60,8 +60,7 @@ namespace Lantera.Services
             PageDAO fac = (PageDAO)PersistFactory.GetPersister("Page");
             // The new page goes last in its category. With 3 existing pages it gets SortOrder 4.
             // Every page is loaded to count them.
-            int SortOrder = fac.FindAll().Where(p => p.Category.CatID == page.Category.CatID).Count() + 1;
-            page.SortOrder = SortOrder;
+            page.SortOrder = fac.FindAll().Where(p => p.Category.CatID == page.Category.CatID).Count() + 1;
             return fac.MakePersistent(page);
         }
 

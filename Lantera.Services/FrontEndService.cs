@@ -21,12 +21,12 @@ namespace Lantera.Services
             // First find the category
             var categoryDAO = PersistFactory.GetPersister("Category") as CategoryDAO;
             // The as casts give null if the factory returns another persister type.
-            var PageDAO = PersistFactory.GetPersister("Page") as PageDAO;
+            var pageDAO = PersistFactory.GetPersister("Page") as PageDAO;
             var category = categoryDAO.FindCategoriesByName(CatName).FirstOrDefault();
             // An unknown category name yields null rather than an error, and no page lookup is
             // made.
             if (category != null)
-                return PageDAO.FindDefaultPage(category);
+                return pageDAO.FindDefaultPage(category);
             return null;
         }
 
@@ -38,10 +38,10 @@ namespace Lantera.Services
 
         public IList<Category> LoadTopLevelMenus()
         {
-            var pageDAO = PersistFactory.GetPersister("Category") as CategoryDAO;
+            var categoryDAO = PersistFactory.GetPersister("Category") as CategoryDAO;
             // Only visible, active first-level categories are menus; all categories are loaded,
             // then filtered and sorted in memory by CatSortOrder.
-            return pageDAO.FindAll().Where<Category>(c => c.Visible == true && c.Active == true && c.Level == 1).OrderBy<Category, int>(c => c.CatSortOrder).ToList<Category>();
+            return categoryDAO.FindAll().Where(c => c.Visible && c.Active && c.Level == 1).OrderBy(c => c.CatSortOrder).ToList();
         }
 
         public Page LoadPage(string PageTitle, string CatName)
