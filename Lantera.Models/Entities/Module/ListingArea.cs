@@ -3,7 +3,7 @@ using System;
 namespace Lantera.Models.Entities.Module {
 	public class ListingArea {
 
-		private System.Guid id;
+		private Guid id;
 		private Listing listing;
 		private City city;
 		private Suburb suburb;
@@ -14,7 +14,7 @@ namespace Lantera.Models.Entities.Module {
 		/// <summary>
 		/// Members stay virtual so a persistence layer can override them to load lazily.
 		/// </summary>
-		public virtual System.Guid ID {
+		public virtual Guid ID {
 			get => id;
 			set => id = value;
 		}
