@@ -8,7 +8,7 @@ namespace OblaTro.Util
     {
         private string _Title;
         private string _DetailLink;
-        private string _SmlImgLinl;
+        private string _SmlImgLink;
         private string _BigImgLink;
         private string _Barcode;
         private string _ShortDesc;
@@ -25,10 +25,10 @@ namespace OblaTro.Util
             get { return this._DetailLink; }
             set { this._DetailLink = value; }
         }
-        public string SmlImgLinl
+        public string SmlImgLink
         {
-            get { return this._SmlImgLinl; }
-            set { this._SmlImgLinl = value; }
+            get { return this._SmlImgLink; }
+            set { this._SmlImgLink = value; }
         }
         public string BigImgLink
         {

@@ -96,7 +96,7 @@ namespace OblaTro.Util
                     case "Cut":
                         // Cut mode picks the largest source region with the target aspect ratio
                         // and centres it; the output keeps the requested w and h.
-                        if ((double)originalImg.Width / (double)originalImg.Height > (double)w / (double)h)
+                        if ((double)originalImg.Width / originalImg.Height > (double)w / h)
                         {
                             oh = originalImg.Height;
                             // Source is wider than the target: full height is kept, e.g. 1000x500
@@ -225,7 +225,7 @@ namespace OblaTro.Util
             string smtpServer = LoadSiteConfigValue("SMTP");
             // SSL is on only when the setting is exactly "1"; a missing setting reads as an empty
             // string and leaves SSL off.
-            bool enableSSL = LoadSiteConfigValue("SMTP_EnableSSL").ToString().Equals("1") ? true : false;
+            bool enableSSL = LoadSiteConfigValue("SMTP_EnableSSL").Equals("1");
             string email = LoadSiteConfigValue("SysEmailUsername");
             string password = LoadSiteConfigValue("SysEmailPassword");
 
@@ -326,12 +326,11 @@ namespace OblaTro.Util
 
         #region Math calculation
         /// <summary>
-        /// True for any text decimal.TryParse accepts in the current culture; the initial -1 is
-        /// always overwritten.
+        /// True for any text decimal.TryParse accepts in the current culture.
         /// </summary>
-        public static bool VaildIsNumeric(string input)
+        public static bool ValidIsNumeric(string input)
         {
-            decimal result = new decimal(-1);
+            decimal result;
             return decimal.TryParse(input, out result);
         }
 
@@ -341,22 +340,18 @@ namespace OblaTro.Util
         /// </summary>
         public static decimal ValueInclGST(decimal ExclGSTValue)
         {
-            decimal InclGSTValue = new decimal(0);
             double GSTRate = System.Convert.ToDouble(LoadSiteConfigValue("GSTRate"));
 
-            InclGSTValue = decimal.Round(System.Convert.ToDecimal(System.Convert.ToDouble(ExclGSTValue) + (System.Convert.ToDouble(ExclGSTValue) * GSTRate)), 2, MidpointRounding.AwayFromZero);
-            return InclGSTValue;
+            return decimal.Round(System.Convert.ToDecimal(System.Convert.ToDouble(ExclGSTValue) + (System.Convert.ToDouble(ExclGSTValue) * GSTRate)), 2, MidpointRounding.AwayFromZero);
         }
 
         public static decimal GetGSTValue(decimal ExclGSTValue)
         {
-            decimal GSTValue = new decimal(0);
             double GSTRate = System.Convert.ToDouble(LoadSiteConfigValue("GSTRate"));
 
             // Unlike ValueInclGST this rounds with the default banker's rounding, so 0.125 becomes
             // 0.12, and the tax from the two methods can differ by a cent at a midpoint.
-            GSTValue = decimal.Round(ExclGSTValue * System.Convert.ToDecimal(GSTRate), 2);
-            return GSTValue;
+            return decimal.Round(ExclGSTValue * System.Convert.ToDecimal(GSTRate), 2);
         }
 
         #endregion
@@ -661,7 +656,7 @@ namespace OblaTro.Util
                 {
                     Winista.Text.HtmlParser.INode currentNode = nodeList[i];
 
-                    Winista.Text.HtmlParser.ITag currentTag = currentNode is Winista.Text.HtmlParser.ITag ? currentNode as Winista.Text.HtmlParser.ITag : null;
+                    Winista.Text.HtmlParser.ITag currentTag = currentNode as Winista.Text.HtmlParser.ITag;
                     if (currentTag != null)
                     {
                         // The class must match ListWrapperTagClass exactly, including the order of
@@ -710,7 +705,7 @@ namespace OblaTro.Util
                 ProductObject product = null;
                 for (int i = 0; i < nodeList.Count; i++)
                 {
-                    Winista.Text.HtmlParser.ITag currentTag = nodeList[i] is Winista.Text.HtmlParser.ITag ? nodeList[i] as Winista.Text.HtmlParser.ITag : null;
+                    Winista.Text.HtmlParser.ITag currentTag = nodeList[i] as Winista.Text.HtmlParser.ITag;
                     Winista.Text.HtmlParser.INode currentNode = nodeList[i];
                     if (currentTag != null)
                     {
@@ -718,11 +713,11 @@ namespace OblaTro.Util
                         if (currentTag.TagName.ToLower() == "h1")
                         {
                             title = currentNode.ToPlainTextString();
-                            string detailLink = string.Empty, smlImgLinl = string.Empty, bigImgLink = string.Empty,
+                            string detailLink = string.Empty, smlImgLink = string.Empty, bigImgLink = string.Empty,
                                 barcode = string.Empty, shortDesc = string.Empty, fullDesc = string.Empty, price = string.Empty;
                             if (currentTag.Children.Count > 0)
                             {
-                                Winista.Text.HtmlParser.ITag itag = currentTag.Children[0] is Winista.Text.HtmlParser.ITag ? currentTag.Children[0] as Winista.Text.HtmlParser.ITag : null;
+                                Winista.Text.HtmlParser.ITag itag = currentTag.Children[0] as Winista.Text.HtmlParser.ITag;
                                 if (itag != null)
                                 {
                                     detailLink = itag.GetAttribute("href");
@@ -744,7 +739,7 @@ namespace OblaTro.Util
                                 for (int j = 0; j < detailNodeList.Count; j++)
                                 {
                                     Winista.Text.HtmlParser.INode detailNode = detailNodeList[j];
-                                    Winista.Text.HtmlParser.ITag detailTag = detailNodeList[j] is Winista.Text.HtmlParser.ITag ? detailNodeList[j] as Winista.Text.HtmlParser.ITag : null;
+                                    Winista.Text.HtmlParser.ITag detailTag = detailNodeList[j] as Winista.Text.HtmlParser.ITag;
                                     // The detail page is parsed again from scratch for each
                                     // "GoodsInfoWarp" div found.
                                     if (detailTag.GetAttribute("class") == "GoodsInfoWarp")
@@ -756,7 +751,7 @@ namespace OblaTro.Util
                                         for (int k = 0; k < inputList.Count; k++)
                                         {
                                             Winista.Text.HtmlParser.INode inputNode = inputList[k];
-                                            Winista.Text.HtmlParser.ITag inputTag = inputList[k] is Winista.Text.HtmlParser.ITag ? inputList[k] as Winista.Text.HtmlParser.ITag : null;
+                                            Winista.Text.HtmlParser.ITag inputTag = inputList[k] as Winista.Text.HtmlParser.ITag;
                                             if (inputTag != null)
                                             {
                                                 // The product ID from the hidden FORM_GOODS_ID input
@@ -765,7 +760,7 @@ namespace OblaTro.Util
                                                 if (inputTag.GetAttribute("id") == "FORM_GOODS_ID")
                                                 {
                                                     productID = inputTag.GetAttribute("value");
-                                                    smlImgLinl = "http://www.shop.example/syssite/home/shop/1/pictures/productsimg/small/" + productID + ".jpg";
+                                                    smlImgLink = "http://www.shop.example/syssite/home/shop/1/pictures/productsimg/small/" + productID + ".jpg";
                                                     bigImgLink = "http://www.shop.example/syssite/home/shop/1/pictures/productsimg/big/" + productID + ".jpg";
                                                 }
                                             }
@@ -778,7 +773,7 @@ namespace OblaTro.Util
                                         if (descList.Count > 0)
                                         {
                                             Winista.Text.HtmlParser.INode node = descList[0];
-                                            Winista.Text.HtmlParser.ITag tag = descList[0] is Winista.Text.HtmlParser.ITag ? descList[0] as Winista.Text.HtmlParser.ITag : null;
+                                            Winista.Text.HtmlParser.ITag tag = descList[0] as Winista.Text.HtmlParser.ITag;
                                             if (tag != null)
                                             {
                                                 if (tag.TagName.ToLower() == "h2")
@@ -792,7 +787,7 @@ namespace OblaTro.Util
                                                     for (int j2 = 0; j2 < descList2.Count; j2++)
                                                     {
                                                         Winista.Text.HtmlParser.INode node2 = descList2[j2];
-                                                        Winista.Text.HtmlParser.ITag tag2 = descList2[j2] is Winista.Text.HtmlParser.ITag ? descList2[j2] as Winista.Text.HtmlParser.ITag : null;
+                                                        Winista.Text.HtmlParser.ITag tag2 = descList2[j2] as Winista.Text.HtmlParser.ITag;
                                                         if (tag2 != null)
                                                         {
                                                             // Each field takes the value two siblings after its
@@ -814,7 +809,7 @@ namespace OblaTro.Util
                                         for (int j2 = 0; j2 < passList.Count; j2++)
                                         {
                                             Winista.Text.HtmlParser.INode node2 = passList[j2];
-                                            Winista.Text.HtmlParser.ITag tag2 = passList[j2] is Winista.Text.HtmlParser.ITag ? passList[j2] as Winista.Text.HtmlParser.ITag : null;
+                                            Winista.Text.HtmlParser.ITag tag2 = passList[j2] as Winista.Text.HtmlParser.ITag;
                                             if (tag2 != null)
                                             {
                                                 if (tag2.GetAttribute("class") == "GoodsDetailsWarp")
@@ -836,7 +831,7 @@ namespace OblaTro.Util
                             {
                                 Title = title,
                                 DetailLink = detailLink,
-                                SmlImgLinl = smlImgLinl,
+                                SmlImgLink = smlImgLink,
                                 BigImgLink = bigImgLink,
                                 Barcode = barcode,
                                 ShortDesc = shortDesc,

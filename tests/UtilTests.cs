@@ -170,7 +170,7 @@ namespace CMS.Tests
                     Assert.Equal(new[] { "Desk lamp", "Floor lamp", "Wall lamp" }, products.Select(p => p.Title));
                     ProductObject product = products[0];
                     Assert.Equal("http://www.shop.example/goods.php?id=7", product.DetailLink);
-                    Assert.EndsWith("/small/7.jpg", product.SmlImgLinl);
+                    Assert.EndsWith("/small/7.jpg", product.SmlImgLink);
                     Assert.EndsWith("/big/7.jpg", product.BigImgLink);
                     Assert.Equal("B-007", product.Barcode);
                     Assert.Equal("Bright", product.ShortDesc);
