@@ -37,20 +37,19 @@ namespace OblaTro.Modules
             Dictionary<string, object> viewData = new Dictionary<string, object>();
             // Siblings are the categories sharing the current category's parent, so the current
             // page appears among them.
-            IList<Category> cat = this.sitemapManager.LoadCategoriesByParentCategory(ModuleContext.Page.Category.PCat);
+            IList<Category> cats = this.sitemapManager.LoadCategoriesByParentCategory(ModuleContext.Page.Category.PCat);
 
-            object modelItem = null;
             IList<object> viewDataList = new List<object>();
 
-            for (int i = 0; i < cat.Count; i++)
+            for (int i = 0; i < cats.Count; i++)
             {
                 // Marks the sibling that is the current page's own category so the view can
                 // highlight it.
-                bool itemActive = cat[i].CatID == ModuleContext.Page.Category.CatID;
+                bool itemActive = cats[i].CatID == ModuleContext.Page.Category.CatID;
 
                 // Node lists the ancestor category ids separated by dots; empty segments are
                 // dropped so leading or trailing dots do not produce an id.
-                string[] node = cat[i].Node.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] node = cats[i].Node.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                 string url = "/";
                 foreach (string id in node)
                 {
@@ -64,8 +63,7 @@ namespace OblaTro.Modules
                 // The trailing slash is removed so URLs have none, while a node with no ids leaves
                 // "/" trimmed to an empty string.
                 url = url.TrimEnd(new char[] { '/' });
-                modelItem = new { Name = cat[i].Name, Desc = cat[i].Desc, URL = url, ItemActive = itemActive };
-                viewDataList.Add(modelItem);
+                viewDataList.Add(new { Name = cats[i].Name, Desc = cats[i].Desc, URL = url, ItemActive = itemActive });
             }
 
             viewData.Add("SubNavs", viewDataList);
@@ -354,12 +352,12 @@ namespace OblaTro.Modules
             // The gallery is chosen by the first one whose Page equals the current page; with
             // none, null is passed on to the image load.
             ImageGallery imageGallery = this.imageGalleryManager.LoadImageGalleries().Where(i => i.Page == ModuleContext.Page).FirstOrDefault();
-            IList<GalleryImage> galleryImaged = this.imageGalleryManager.LoadGalleryImages(imageGallery);
+            IList<GalleryImage> galleryImages = this.imageGalleryManager.LoadGalleryImages(imageGallery);
 
             int pageSize = Convert.ToInt32(Util.LoadConfigValue(ModuleContext.PageModule.Module.ConfigName, "PageModule", "PageSize"));
             IList<object> viewDataList = new List<object>();
 
-            foreach (GalleryImage gi in galleryImaged)
+            foreach (GalleryImage gi in galleryImages)
             {
                 if (gi.Visible)
                 {
@@ -548,7 +546,7 @@ namespace OblaTro.Modules
     }
 
     /// <summary>
-    /// The bread crump menu.
+    /// The bread crumb menu.
     /// </summary>
     public class BreadCrumbMenu
     {
