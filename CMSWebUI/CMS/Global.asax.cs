@@ -28,10 +28,10 @@ namespace CMS
         {
             get
             {
-                lock (obj)
+                lock (lockObj)
                 {
                     if (_SiteConfigList == null)
-                        lock (obj)
+                        lock (lockObj)
                         {
                             _SiteConfigList = Util.AddAllSiteConfigValues();
                         }
@@ -41,7 +41,7 @@ namespace CMS
             }
         }
         private static IDictionary<String, String> _SiteConfigList = null;
-        private  static readonly object obj = new object();
+        private  static readonly object lockObj = new object();
 
         private static Action<IInitializationExpression> action;
 

@@ -43,9 +43,9 @@ namespace CMSWebUI.Helpers
             ViewData["AntiForgeryToken"] = System.Web.Helpers.AntiForgery.GetHtml();
 
 
-            var multipleLangEndabled = OblaTro.Util.Util.LoadSiteConfigValue("EnableMultipleLang").Equals("1");
-            ViewData["MultipleLangEnabled"] = multipleLangEndabled;
-            if (multipleLangEndabled)
+            var multipleLangEnabled = OblaTro.Util.Util.LoadSiteConfigValue("EnableMultipleLang").Equals("1");
+            ViewData["MultipleLangEnabled"] = multipleLangEnabled;
+            if (multipleLangEnabled)
             {
                 string[] multipleLangList = OblaTro.Util.Util.LoadSiteConfigValue("MultipleLangList").Split(',');
                 IDictionary<string, string> supportedLang = new Dictionary<string, string>();

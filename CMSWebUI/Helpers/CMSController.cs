@@ -191,10 +191,8 @@ namespace CMSWebUI.Helpers
                 if (Page.IsDetailsPage())
                     launchFormKeys.Add("ItemNum", ((DetailsPage)Page).ItemNum.ToString());
                 
-                string key;
-                foreach (string query_key in Request.QueryString.AllKeys)
+                foreach (string key in Request.QueryString.AllKeys)
                 {
-                    key = query_key;
                     // A query part with no '=' has no key.
                     if (key != null && !launchFormKeys.ContainsKey(key)) launchFormKeys.Add(key, Request.QueryString[key]);
                 }
@@ -211,9 +209,8 @@ namespace CMSWebUI.Helpers
 
                     // All modules write into the same ViewData, so a later module replaces an
                     // earlier module's value under the same key.
-                    foreach (string objKey in moduleContents.Keys)
+                    foreach (string key in moduleContents.Keys)
                     {
-                        key = objKey;
                         this.ViewData[key] = moduleContents[key];
                     }
                 }

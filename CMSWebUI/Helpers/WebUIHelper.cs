@@ -31,7 +31,7 @@ namespace CMSWebUI.Helpers
         {
             // Only the exact string "1" turns multiple-language support on; any other value means
             // off.
-            return CMS.MvcApplication.SiteConfigList["EnableMultipleLang"].Equals("1") ? true : false;
+            return CMS.MvcApplication.SiteConfigList["EnableMultipleLang"].Equals("1");
         }
 
         #endregion
@@ -39,27 +39,27 @@ namespace CMSWebUI.Helpers
 
         #region Captcha Session Manager
 
-        private static Dictionary<string, string> _capatchaSessions = null;
+        private static Dictionary<string, string> _captchaSessions = null;
         /// <summary>
         /// Created lazily with double-checked locking so concurrent first requests share a single
         /// dictionary. Keys are captcha keys and values are the current code text.
         /// </summary>
-        public static Dictionary<string, string> CapatchaSessions
+        public static Dictionary<string, string> CaptchaSessions
         {
             get
             {
-                if (_capatchaSessions == null)
+                if (_captchaSessions == null)
                 {
                     lock (lockObj)
                     {
 
-                        if (_capatchaSessions == null)
+                        if (_captchaSessions == null)
                         {
-                            _capatchaSessions = new Dictionary<string, string>();
+                            _captchaSessions = new Dictionary<string, string>();
                         }
                     }
                 }
-                return _capatchaSessions;
+                return _captchaSessions;
             }
         }
 
@@ -77,10 +77,10 @@ namespace CMSWebUI.Helpers
         }
 
         /// <summary>
-        /// Genetate captcha and capatcha session
+        /// Generate captcha and captcha session
         /// </summary>
         /// <param name="key"></param>
-        public static void GenerateCapatchaSession(string key)
+        public static void GenerateCaptchaSession(string key)
         {
             
             try
@@ -102,19 +102,19 @@ namespace CMSWebUI.Helpers
                     sb.Append(letters[SecureNext(letters.Length)]);
                 }
                 string captcha  = sb.ToString();
-                if (CapatchaSessions == null)
-                    _capatchaSessions = CapatchaSessions;
+                if (CaptchaSessions == null)
+                    _captchaSessions = CaptchaSessions;
 
                 // A repeated key replaces the earlier code, so only the most recent image for a
                 // key can be matched.
                 // Requests come on many threads at once, so the shared dictionary is changed under
                 // its lock.
-                lock (_capatchaSessions)
+                lock (_captchaSessions)
                 {
-                    if (_capatchaSessions.ContainsKey(key))
-                        _capatchaSessions[key] = captcha;
+                    if (_captchaSessions.ContainsKey(key))
+                        _captchaSessions[key] = captcha;
                     else
-                        _capatchaSessions.Add(key, captcha);
+                        _captchaSessions.Add(key, captcha);
                 }
 
                 // The same code is kept both in the shared dictionary and in this visitor's
@@ -178,20 +178,20 @@ namespace CMSWebUI.Helpers
                 }
                 font.Dispose();
             }
-            catch (Exception pro)
+            catch (Exception ex)
             {
-                throw pro;
+                throw ex;
             }
         }
 
         /// <summary>
-        /// Genetate captcha and capatcha session
+        /// Generate captcha and captcha session
         /// </summary>
         /// <param name="key"></param>
-        public static void GenerateCapatchaSession(this HtmlHelper helper, string key)
+        public static void GenerateCaptchaSession(this HtmlHelper helper, string key)
         {
             
-            GenerateCapatchaSession(key);
+            GenerateCaptchaSession(key);
         }
         #endregion
 
@@ -228,7 +228,6 @@ namespace CMSWebUI.Helpers
 
         public static bool IsCurrentAdminAction(string Controller, string ActionName, bool IsSection)
         {
-            bool result = false;
             var requestPath = HttpContext.Current.Request.Url.LocalPath;
             var path = requestPath.Trim('/');
             // The local path is split into segments after trimming slashes. Example:
@@ -280,8 +279,8 @@ namespace CMSWebUI.Helpers
         #region Category URL
         public static string DispURL(string catName)
         {
-            ISitemapManager iSitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
-            Category category = iSitemapManager.LoadCategories().Where(c => c.Name == catName).FirstOrDefault();
+            ISitemapManager sitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
+            Category category = sitemapManager.LoadCategories().Where(c => c.Name == catName).FirstOrDefault();
             string url = "/";
             // Node holds dot-separated category IDs from the root down to this category. Example:
             // "1.4.9" builds "/Name1/Name4/Name9". An unknown catName leaves category null and
@@ -290,7 +289,7 @@ namespace CMSWebUI.Helpers
             foreach (string p in parent)
             {
                 int id = Convert.ToInt32(p);
-                url += iSitemapManager.LoadCategory(id).Name + "/";
+                url += sitemapManager.LoadCategory(id).Name + "/";
             }
             // The trailing slash is trimmed, but when Node has no IDs the result is the empty
             // string instead of "/".
@@ -301,14 +300,14 @@ namespace CMSWebUI.Helpers
 		
 		 public static string DispURL(string catName, bool WithQuery)
         {
-            ISitemapManager iSitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
-            Category category = iSitemapManager.LoadCategories().Where(c => c.Name == catName).FirstOrDefault();
+            ISitemapManager sitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
+            Category category = sitemapManager.LoadCategories().Where(c => c.Name == catName).FirstOrDefault();
             string url = "/";
             string[] parent = category.Node.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string p in parent)
             {
                 int id = Convert.ToInt32(p);
-                url += iSitemapManager.LoadCategory(id).Name + "/";
+                url += sitemapManager.LoadCategory(id).Name + "/";
             }
             url = url.TrimEnd('/');
             // Url.Query keeps its leading "?", so the current query string is appended unchanged.
@@ -320,7 +319,6 @@ namespace CMSWebUI.Helpers
         #region Is Homepage
         public static bool IsHomepage(this HtmlHelper helper, string CategoryName)
         {
-            bool result = false;
             var requestPath = HttpContext.Current.Request.Url.LocalPath;
             var path = requestPath.Trim('/');
             // Only the last path segment is compared; an empty path means the site root.
@@ -338,7 +336,6 @@ namespace CMSWebUI.Helpers
 
         public static bool IsHomepage(string CategoryName)
         {
-            bool result = false;
             var requestPath = HttpContext.Current.Request.Url.LocalPath;
             var path = requestPath.Trim('/');
             string actionName = path.Split('/').Length > 1 ?
@@ -356,7 +353,6 @@ namespace CMSWebUI.Helpers
         #region IsCurrent Category pages
         public static bool IsCurrentCategory(this HtmlHelper helper, string CategoryName)
         {
-            bool result = false;
             var requestPath = HttpContext.Current.Request.Url.LocalPath;
             var path = requestPath.Trim('/');
             //Handle those category page can be the homepage
@@ -376,7 +372,6 @@ namespace CMSWebUI.Helpers
 
         public static bool IsCurrentCategory(string CategoryName)
         {
-            bool result = false;
             var requestPath = HttpContext.Current.Request.Url.LocalPath;
             var path = requestPath.Trim('/');
             //Handle those category page can be the homepage
@@ -404,8 +399,8 @@ namespace CMSWebUI.Helpers
         /// <returns></returns>
         public static string CategoriesTree()
         {
-            ISitemapManager iSitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
-            IList<Category> cats = iSitemapManager.LoadTopLevelCategories();
+            ISitemapManager sitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
+            IList<Category> cats = sitemapManager.LoadTopLevelCategories();
             string html = "<ul>";
             if (cats != null && cats.Count > 0)
             {
@@ -422,13 +417,13 @@ namespace CMSWebUI.Helpers
 
         public static string CategoriesTree(string Name, int[] CatIDs)
         {
-            ISitemapManager iSitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
+            ISitemapManager sitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
             IList<Category> cats = new List<Category>();
             foreach (int catID in CatIDs)
             {
                 // An ID that does not load adds a null entry, which fails when its fields are read
                 // below.
-                cats.Add(iSitemapManager.LoadCategory(catID));
+                cats.Add(sitemapManager.LoadCategory(catID));
             }
             string html = "<ul>";
             if (cats != null && cats.Count > 0)
@@ -446,9 +441,9 @@ namespace CMSWebUI.Helpers
 
         public static string CategoriesTree(string Name, string className, int CatID)
         {
-            ISitemapManager iSitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
+            ISitemapManager sitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
             IList<Category> cats = new List<Category>();
-            cats.Add(iSitemapManager.LoadCategory(CatID));
+            cats.Add(sitemapManager.LoadCategory(CatID));
 
             string html = "<ul>";
             if (cats != null && cats.Count > 0)
@@ -466,8 +461,8 @@ namespace CMSWebUI.Helpers
 
         public static string CategoriesTree(this HtmlHelper helper, string Name, string className)
         {
-            ISitemapManager iSitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
-            IList<Category> cats = iSitemapManager.LoadTopLevelCategories();
+            ISitemapManager sitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
+            IList<Category> cats = sitemapManager.LoadTopLevelCategories();
             string html = "<ul>";
             if (cats != null && cats.Count > 0)
             {
@@ -524,8 +519,8 @@ namespace CMSWebUI.Helpers
         /// <returns></returns>
         public static string CategoriesDropDownList(string Name, string className, int SelectedID)
         {
-            ISitemapManager iSitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
-            IList<Category> cats = iSitemapManager.LoadTopLevelCategories();
+            ISitemapManager sitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
+            IList<Category> cats = sitemapManager.LoadTopLevelCategories();
             // Name and className are written into the markup without encoding, so callers must
             // pass values that are already safe for attributes.
             string html = "<select id=\"" + Name + "\" class=\"" + className + "\" name=\"" + Name + "\"><option value=\"\">--Select--</option>";
@@ -546,9 +541,9 @@ namespace CMSWebUI.Helpers
 
         public static string CategoriesDropDownList(string Name, string className, int SelectedID, int BindCatID)
         {
-            ISitemapManager iSitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
+            ISitemapManager sitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
             IList<Category> cats = new List<Category>();
-            cats.Add(iSitemapManager.LoadCategory(BindCatID));
+            cats.Add(sitemapManager.LoadCategory(BindCatID));
 
 
             string html = "<select id=\"" + Name + "\" class=\"" + className + "\" name=\"" + Name + "\"><option value=\"\">--Select--</option>";
@@ -568,11 +563,11 @@ namespace CMSWebUI.Helpers
         }
         public static string CategoriesDropDownList(string Name, string className, int[] BindCatIDs)
         {
-            ISitemapManager iSitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
+            ISitemapManager sitemapManager = ObjectFactory.GetInstance<ISitemapManager>();
             IList<Category> cats = new List<Category>();
             foreach (int catID in BindCatIDs)
             {
-                cats.Add(iSitemapManager.LoadCategory(catID));
+                cats.Add(sitemapManager.LoadCategory(catID));
             }
 
             string html = "<select id=\"" + Name + "\" class=\"" + className + "\" name=\"" + Name + "\"><option value=\"\">--Select--</option>";

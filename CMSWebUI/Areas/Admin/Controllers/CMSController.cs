@@ -550,9 +550,8 @@ namespace CMSWebUI.Areas.Admin.Controllers
             {
                 ImageGallery imgGallery = imageGalleryManager.LoadImageGallery(ImageGallery.ContentGUID);
                 IDictionary<string, string> imageTitles = new Dictionary<string,string>();
-                foreach (string formKey in Request.Form.Keys)
+                foreach (string key in Request.Form.Keys)
                 {
-                    string key = (string)formKey;
                     if (key.StartsWith("ImageTitle-"))
                     {
                         imageTitles.Add(key.Replace("ImageTitle-", ""), Request.Form[key]);

@@ -41,15 +41,14 @@ namespace CMSWebUI.Areas.Admin.Controllers
                 
 
                 XElement rootDatabaseXml = XElement.Load(configFilePath);
-                string connectionString = (string)rootDatabaseXml.Element("add").Attribute("connectionString").Value.Replace("[host]", server).Replace("[databaseName]", database).Replace("[databaseUsername]", username).Replace("[password]",password);
+                string connectionString = rootDatabaseXml.Element("add").Attribute("connectionString").Value.Replace("[host]", server).Replace("[databaseName]", database).Replace("[databaseUsername]", username).Replace("[password]",password);
 
                 //Create Database first: a failed try leaves the settings files with their placeholders for the next one
-                string conn = connectionString;
                 FileInfo fileInfo = new FileInfo(Server.MapPath("/Content/db.sql"));
                 string sqlToExec = System.IO.File.ReadAllText(fileInfo.FullName);
                 sqlToExec = sqlToExec.Replace("[DatabaseName]", "[" + (database ?? String.Empty).Replace("]", "]]") + "]");
 
-                SqlConnection sqlConnection = new SqlConnection(conn);
+                SqlConnection sqlConnection = new SqlConnection(connectionString);
                 Microsoft.SqlServer.Management.Smo.Server server2 = new Microsoft.SqlServer.Management.Smo.Server(new ServerConnection(sqlConnection));
                 int result = server2.ConnectionContext.ExecuteNonQuery(sqlToExec);
 
@@ -196,8 +195,7 @@ namespace CMSWebUI.Areas.Admin.Controllers
 
         public ActionResult Index()
         { 
-            Boolean installed = global::CMS.MvcApplication.SiteConfigList["IsInstalled"].Equals("1");
-            if (installed)
+            if (IsInstalled())
             {
                 ViewData["InstalledMessage"] = "CMS has been installed!";
             }
@@ -235,7 +233,6 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     {
                         ws.Write(virtualcontent);
                         ws.Close();
-                        canEdit_Database = canEdit_Database;
                     }
                 }
                 catch (Exception ex2)
@@ -265,7 +262,6 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     {
                         ws.Write(moduleXml);
                         ws.Close();
-                        canEdit_Module = canEdit_Module;
                     }
                 }
                 catch (Exception ex2)
@@ -295,7 +291,6 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     {
                         ws.Write(hibernateXml);
                         ws.Close();
-                        canEdit_Hibernate = canEdit_Hibernate;
                     }
                 }
                 catch (Exception ex2)
@@ -331,7 +326,6 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     {
                         testDefaultLayoutXml = r.ReadToEnd();
                         r.Close();
-                        canEdit_TestFolder = canEdit_TestFolder;
                     }
                 }
                 catch (Exception ex1)
@@ -361,7 +355,6 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     {
                         testDefaultLayoutXml = r.ReadToEnd();
                         r.Close();
-                        canEdit_TestLayoutFolder = canEdit_TestLayoutFolder;
                     }
                 }
                 catch (Exception ex1)
@@ -392,7 +385,6 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     {
                         testDefaultLayoutXml = r.ReadToEnd();
                         r.Close();
-                        canEdit_TestTemplateFolder = canEdit_TestTemplateFolder;
                     }
                 }
                 catch (Exception ex1)
@@ -421,7 +413,6 @@ namespace CMSWebUI.Areas.Admin.Controllers
                     {
                         testDefaultLayoutXml = r.ReadToEnd();
                         r.Close();
-                        canEdit_TestModuleFolder = canEdit_TestModuleFolder;
                     }
                 }
                 catch (Exception ex1)
@@ -430,11 +421,11 @@ namespace CMSWebUI.Areas.Admin.Controllers
                 }
               
                 
-                ViewData["FilePermission_DatabaseConfig"] = canEdit_Database == true ? "OK" : "Failed";
-                ViewData["FilePermission_ModuleConfig"] = canEdit_Module == true ? "OK" : "Failed";
-                ViewData["FilePermission_HibernateConfig"] = canEdit_Hibernate == true ? "OK" : "Failed";
+                ViewData["FilePermission_DatabaseConfig"] = canEdit_Database ? "OK" : "Failed";
+                ViewData["FilePermission_ModuleConfig"] = canEdit_Module ? "OK" : "Failed";
+                ViewData["FilePermission_HibernateConfig"] = canEdit_Hibernate ? "OK" : "Failed";
 
-                ViewData["VerifyPassed"] = canEdit_Database == true && canEdit_Module != false && canEdit_Hibernate == true;
+                ViewData["VerifyPassed"] = canEdit_Database && canEdit_Module && canEdit_Hibernate;
             }
             return View();
         }

@@ -129,9 +129,9 @@ namespace CMSWebUI.Areas.Admin.Controllers
                 if (!string.IsNullOrEmpty(Filename))
                 {
                     string filepath = MapPathInFolder("/Views/ViewLayouts/", Filename);
-                    var fi = new StreamWriter(filepath);
-                    fi.Write(PageLayoutSource);
-                    fi.Close();
+                    var sw = new StreamWriter(filepath);
+                    sw.Write(PageLayoutSource);
+                    sw.Close();
                 }
                 return Json(new {OpResult = true}, "text/html");
             }
@@ -176,10 +176,10 @@ namespace CMSWebUI.Areas.Admin.Controllers
             {
                 
                 string filepath = MapPathInFolder("/Views/ViewLayouts/", Filename);
-                using (var sr = new StreamWriter(filepath, false))
+                using (var sw = new StreamWriter(filepath, false))
                 {
-                    sr.Write(PageLayoutSource);
-                    sr.Close();
+                    sw.Write(PageLayoutSource);
+                    sw.Close();
                 }
                 return Json(new { OpResult = true }, "text/html");
             }
@@ -403,7 +403,6 @@ namespace CMSWebUI.Areas.Admin.Controllers
             {
                 if (InstalledModule != null)
                 {
-                    IModuleService moduleService = ObjectFactory.GetInstance<IModuleService>();
                     PageTemplate targetTemplate = pageManager.LoadPageTemplate(PageTemplate);
                     foreach (Guid moduleID in InstalledModule)
                     {
@@ -418,9 +417,9 @@ namespace CMSWebUI.Areas.Admin.Controllers
                                                                                                  pageContainerID
                                                                                          });
                             IList<PageModule> PageModules = modules.OrderBy(p => p.ModuleSortOrder).ToList();
-                            var Container = pageManager.LoadPageContainer(pageContainerID);
-                            int sortOrder = Container.ContainerID*100;
-                            if (!Request.Form["SortOrder-" + moduleID.ToString()].ToString().Equals("-1"))
+                            var container = pageManager.LoadPageContainer(pageContainerID);
+                            int sortOrder = container.ContainerID*100;
+                            if (!Request.Form["SortOrder-" + moduleID.ToString()].Equals("-1"))
                             {
                                 Guid pageModuleGUID = new Guid(Request.Form["SortOrder-" + moduleID.ToString()]);
                                 sortOrder = PageModules.FirstOrDefault(p => p.PageModuleGUID == pageModuleGUID).ModuleSortOrder;
