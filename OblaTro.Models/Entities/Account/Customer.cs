@@ -45,13 +45,13 @@ namespace OblaTro.Models.Entities.Account
     /// </summary>
     public class Customer : User
     {
-        public virtual Iesi.Collections.Generic.ISet<CustomerInformation> CustomerInformations
+        public virtual ISet<CustomerInformation> CustomerInformations
         {
             get;
             set;
         }
 
-        public virtual Iesi.Collections.Generic.ISet<Account> Accounts
+        public virtual ISet<Account> Accounts
         {
             get;
             set;
@@ -230,7 +230,7 @@ namespace OblaTro.Models.Entities.Account
         /// Supplier references for this application; each reference points back through
         /// WholesalerReference.WholesalerInformation.
         /// </summary>
-        public virtual Iesi.Collections.Generic.ISet<WholesalerReference> WholesalerReferences { get; set; }
+        public virtual ISet<WholesalerReference> WholesalerReferences { get; set; }
     }
 
     public class WholesalerReference
