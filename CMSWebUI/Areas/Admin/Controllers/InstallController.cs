@@ -64,12 +64,12 @@ namespace CMSWebUI.Areas.Admin.Controllers
                 String sitesConfigPath = Server.MapPath("/bin/hibernate.cfg.xml");
                 FileInfo sitesConfigFile = new FileInfo(sitesConfigPath);
                 StreamReader sr = sitesConfigFile.OpenText();
-                string val = sr.ReadToEnd();
+                string hibernateXml = sr.ReadToEnd();
                 sr.Close();
                 GC.Collect();
-                string val2 = val.Replace("[host]", SecurityElement.Escape(server)).Replace("[databaseName]", SecurityElement.Escape(database)).Replace("[databaseUsername]", SecurityElement.Escape(username)).Replace("[password]", SecurityElement.Escape(password));
+                string filledHibernateXml = hibernateXml.Replace("[host]", SecurityElement.Escape(server)).Replace("[databaseName]", SecurityElement.Escape(database)).Replace("[databaseUsername]", SecurityElement.Escape(username)).Replace("[password]", SecurityElement.Escape(password));
                 StreamWriter sw = new StreamWriter(sitesConfigPath);
-                sw.Write(val2);
+                sw.Write(filledHibernateXml);
                 sw.Close();
 
                 return Json(new { status = true, message = connectionString }, "text/html");

@@ -416,21 +416,21 @@ namespace CMSWebUI.Areas.Admin.Controllers
                                                                                              PageContainerID =
                                                                                                  pageContainerID
                                                                                          });
-                            IList<PageModule> PageModules = modules.OrderBy(p => p.ModuleSortOrder).ToList();
+                            IList<PageModule> sortedModules = modules.OrderBy(p => p.ModuleSortOrder).ToList();
                             var container = pageManager.LoadPageContainer(pageContainerID);
                             int sortOrder = container.ContainerID*100;
                             if (!Request.Form["SortOrder-" + moduleID.ToString()].Equals("-1"))
                             {
                                 Guid pageModuleGUID = new Guid(Request.Form["SortOrder-" + moduleID.ToString()]);
-                                sortOrder = PageModules.FirstOrDefault(p => p.PageModuleGUID == pageModuleGUID).ModuleSortOrder;
-                                PageModules.FirstOrDefault(p => p.PageModuleGUID == pageModuleGUID).ModuleSortOrder =
+                                sortOrder = sortedModules.FirstOrDefault(p => p.PageModuleGUID == pageModuleGUID).ModuleSortOrder;
+                                sortedModules.FirstOrDefault(p => p.PageModuleGUID == pageModuleGUID).ModuleSortOrder =
                                     sortOrder - 1;
                             }
                             else
                             {
-                                if (PageModules != null)
+                                if (sortedModules != null)
                                 {
-                                    sortOrder += PageModules.Count + 1;
+                                    sortOrder += sortedModules.Count + 1;
                                 }
                             }
                             pageManager.AddPageModule(new PageModule()
